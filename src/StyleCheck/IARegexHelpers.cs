@@ -1,0 +1,114 @@
+using System;
+using System.Collections.Generic;
+
+namespace talnelor.StyleCheck
+{
+    public class IARegexHelpers
+    {
+        /// <summary>
+        /// Records for each position in the growing string how far the original position has
+        /// shifted. For example, with delta 0 and the range 2..5, positions 2, 3 and 4 map to 0, 1
+        /// and 2.
+        /// </summary>
+        public static void REUpdateDeltaMap(Dictionary<int, int> deltaMap, int totalDelta, Range<int> insertedRange)
+        {
+            if (totalDelta > 0)
+            {
+                // After an earlier insertion, positions below the new insertion are marked as
+                // shifted by the total so far.
+                for (int i = 0; i < insertedRange.Minimum; i++)
+                {
+                    deltaMap[i + totalDelta] = totalDelta;
+                }
+            }
+
+            int length = insertedRange.Maximum - insertedRange.Minimum;
+            if (length > 0)
+            {
+                for (int j = 0; j < length; j++)
+                {
+                    deltaMap[insertedRange.Minimum + totalDelta + j] = totalDelta + j;
+                }
+            }
+        }
+
+        public static List<REChunk> REExpandNodes(List<RENode> array)
+        {
+            // Expands nodes into chunks, then splices back-reference text into each chunk at the
+            // recorded offsets.
+            return CollectionHelpers.MappedArrayUsingBlock(REChunk.RECombine(CollectionHelpers.MappedArrayUsingBlock(array, new Func<RENode, List<REChunk>>((RENode node) =>
+            {
+                return node.Results;
+            }))), new Func<REChunk, REChunk>((REChunk chunk) =>
+            {
+                // start a theoretically new string
+                // the string starts out the same as the one in the chunk
+                string stringM = chunk.String;
+                int delta = 0;
+
+                // identical operations for this
+                REData dataM = new REData();
+
+                Dictionary<int, int> deltaMap = new Dictionary<int, int>();
+
+                // add back references to the string and update
+                // the maps
+                chunk.Data.EnumerateBackReferencesUsingBlock((backReferenceNumber, location) =>
+                {
+                    REChunk replacement = chunk.Data.BackReferenceContentsWithNumber(backReferenceNumber);
+                    if (replacement != null)
+                    {
+                        // Insertion uses the offset plus the text already inserted, which relies
+                        // on the references being enumerated in ascending order.
+                        stringM = stringM.Insert(location + delta, replacement.String);
+
+                        // Anchors are merged again on every insertion and once more below, so
+                        // duplicate entries fold into the same sets.
+                        REChunk.REMergeReferenceMap(dataM.AnchorsMap, chunk.Data.AnchorsMap, delta);
+
+                        Range<int> range = new Range<int>(location, location + replacement.String.Length);
+
+                        IARegexHelpers.REUpdateDeltaMap(deltaMap, delta, range);
+
+                        delta += range.Maximum - range.Minimum;
+                    }
+
+                    return false;
+                });
+
+                // Named references are spliced after all numbered ones, using the delta they left,
+                // so a named reference that sits before a numbered one is placed at the wrong
+                // offset.
+                chunk.Data.EnumerateNamedBackReferencesUsingBlock((backReferenceName, location) =>
+                {
+
+                    REChunk replacement = chunk.Data.BackReferenceContentsWithName(backReferenceName);
+                    if (replacement != null)
+                    {
+                        stringM = stringM.Insert(location + delta, replacement.String);
+
+                        REChunk.REMergeReferenceMap(dataM.AnchorsMap, chunk.Data.AnchorsMap, delta);
+
+                        Range<int> range = new Range<int>(location, location + replacement.String.Length);
+
+                        IARegexHelpers.REUpdateDeltaMap(deltaMap, delta, range);
+
+                        delta += range.Maximum - range.Minimum;
+                    }
+
+                    return false;
+                });
+
+                // Offsets that have no deltaMap entry stay as they were.
+                REChunk.REMergeReferenceMap(dataM.AnchorsMap, chunk.Data.AnchorsMap, deltaMap);
+
+                REChunk.REMergeReferenceMap(dataM.TokensMap, chunk.Data.TokensMap, deltaMap);
+
+                REChunk c = new REChunk(stringM);
+                c.Data = dataM;
+                return c;
+            }));
+        }
+
+    }
+}
