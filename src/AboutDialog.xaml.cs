@@ -57,8 +57,8 @@ namespace talnelor
             {
                 if (Paddle.Instance.Product.Activated)
                 {
-                    licenseKeyLabel.Text = Paddle.Instance.Product.ActivationEmail;
-                    licenseNameLabel.Content = TranslationProvider.Translate("about-licensed-to") + Paddle.Instance.Product.LicenseCode;
+                    licenseKeyLabel.Text = Paddle.Instance.Product.LicenseCode;
+                    licenseNameLabel.Content = TranslationProvider.Translate("about-licensed-to") + Paddle.Instance.Product.ActivationEmail;
                 }
             }
             catch (Exception ex)

@@ -1,18 +1,74 @@
 using System;
+using System.IO;
 using System.Windows;
+using System.Windows.Input;
+using AutoUpdaterDotNET;
+using talnelor.StyleCheck;
+using talnelor.templates;
 
 namespace talnelor
 {
     /// <summary>
-    /// The program's start.
+    /// The program's start: loads the settings, creates the shared managers and the main window.
     /// </summary>
     public partial class App : Application
     {
+        public static PreferencesDataModel UserSettings
+        {
+            get { return Settings.UserSettings; }
+        }
+
+        public static TemplatesManager TemplatesManager { get; private set; }
+
+        public static CustomStyleCheckRulesManager CustomStyleCheckRules { get; private set; }
+
+        public static KeyboardShortcuts Shortcuts { get; private set; }
+
+        public static string TempPath { get; private set; }
+
         [STAThread]
         public static void Main(string[] args)
         {
+            // The converter, the templates, the editor and the library read the settings while
+            // they are built, so the settings come first.
+            Settings.UserSettings = PreferencesDataModel.Load();
+            TemplatesManager = new TemplatesManager();
+            CustomStyleCheckRules = CustomStyleCheckRulesManager.Load();
+            Shortcuts = new KeyboardShortcuts();
+            TempPath = Path.Combine(Path.GetTempPath(), "talnelor");
+            Directory.CreateDirectory(TempPath);
+
             var app = new App();
+            if (args.Length > 0)
+            {
+                app.Properties["startupFileName"] = args[0];
+            }
+            app.Exit += (s, e) =>
+            {
+                SdApp.GetInstance().Dispose();
+                UserSettings.Save();
+            };
             app.Run();
         }
+
+        /// <summary>
+        /// Asks the update service of the chosen channel for a newer version.
+        /// </summary>
+        public static void checkForUpdate()
+        {
+            AutoUpdater.Start(UserSettings.UseBetaChannel ? UpdateFeed + "beta.xml" : UpdateFeed + "stable.xml");
+        }
+
+        private const string UpdateFeed = "https://localhost/talnelor/";
+    }
+
+    /// <summary>
+    /// The key gestures of the commands whose shortcut depends on the keyboard.
+    /// </summary>
+    public class KeyboardShortcuts
+    {
+        public KeyGesture OrderedListShortcut { get; } = new KeyGesture(Key.L, ModifierKeys.Control | ModifierKeys.Shift);
+        public KeyGesture Header1Shortcut { get; } = new KeyGesture(Key.D1, ModifierKeys.Control);
+        public KeyGesture Header2Shortcut { get; } = new KeyGesture(Key.D2, ModifierKeys.Control);
     }
 }

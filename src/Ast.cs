@@ -7,6 +7,7 @@ namespace talnelor
     public class Ast
     {
         private MarkdownPipeline pipeline;
+        private int version;
 
         public MarkdownDocument Document { get; set; }
 
@@ -20,13 +21,23 @@ namespace talnelor
         
         /// <summary>
         /// Parses on a worker thread. Document keeps the previous tree until parsing ends, so
-        /// readers may see a tree built from older text.
+        /// readers may see a tree built from older text; a parse that an older call finishes
+        /// after a newer one is dropped.
         /// </summary>
         public void UpdateAbstractSyntaxTree(string markdown)
         {
+            int requested;
+            lock (pipeline) {
+                requested = ++version;
+            }
             BackgroundWorker worker = new BackgroundWorker();
             worker.DoWork += ((_, __) => {
-                Document = Markdig.Markdown.Parse(markdown, pipeline);
+                var document = Markdig.Markdown.Parse(markdown, pipeline);
+                lock (pipeline) {
+                    if (requested == version) {
+                        Document = document;
+                    }
+                }
             });
             worker.RunWorkerAsync();
         }

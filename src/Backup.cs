@@ -25,7 +25,7 @@ namespace talnelor {
 		String body;
 		public String Body {
 			get => body;
-			set => Set(ref body, value, "Text");
+			set => Set(ref body, value, "Body");
 		}
 		
 		DateTime date;
@@ -38,7 +38,7 @@ namespace talnelor {
 		String path;
 		public String Path {
 			get => path;
-			set => Set (ref path, value, "Url");
+			set => Set (ref path, value, "Path");
 		}
 
 		/// <summary>
@@ -65,7 +65,7 @@ namespace talnelor {
 				// unchanged.
 				if (dir.StartsWith (location)) {
 					var remainder = dir.Substring (location.Length);
-					return System.IO.Path.Combine (System.IO.Path.GetFileName (location), remainder);
+					return System.IO.Path.GetFileName (location) + remainder;
 				}
 				return dir;
 			}

@@ -116,7 +116,7 @@ namespace talnelor
 		{
 			var result = new AsyncObservableCollection<Backup>();
 
-			var query = new Query("Backup").WhereStarts("path", path).OrderByDesc("path").GroupBy("path").HavingRaw(" date = max(date)");
+			var query = new Query("Backup").WhereStarts("path", path.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar).OrderByDesc("path").GroupBy("path").HavingRaw(" date = max(date)");
 			var sqlResult = compiler.Compile(query);
 
 			var list = db.Query<Backup>(sqlResult.Sql, sqlResult.Bindings.ToArray());

@@ -62,6 +62,7 @@ namespace talnelor
 
 
 
+				Directory.CreateDirectory(Path.GetDirectoryName(DbPath()));
 				db = new SQLiteConnection(DbPath());
 				
 				 db.BusyTimeout = new TimeSpan(0, 0, 0, 0, 500);
@@ -90,8 +91,8 @@ namespace talnelor
 
 		public void Dispose()
 		{
-			db.Close();
-			db.Dispose();
+			db?.Close();
+			db?.Dispose();
 		}
 	}
 }

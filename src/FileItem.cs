@@ -1,4 +1,3 @@
-using MpClasses;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -363,7 +362,7 @@ namespace talnelor
                 }
                 else if (Directory.Exists(value))
                 {
-                    _isFolder = true;
+                    IsFolder = true;
 
                     // A non-empty localized name replaces the on-disk folder name for display.
                     var localizedNameExtract = FilePath.GetLocalizedResourceName();
@@ -463,13 +462,14 @@ namespace talnelor
         {
             StringBuilder h1s = new StringBuilder();
             // Removing empty entries drops blank LF lines, and the "\r" test drops blank CRLF
-            // lines. Kept lines are joined with no separator. For example, "#
-            // Title\r\n\r\nHello\r\nWorld" gives "Hello\rWorld".
+            // lines. Kept lines are joined by "\n". For example, "#
+            // Title\r\n\r\nHello\r\nWorld" gives "Hello\r\nWorld".
             var lines = rawPreview.Split(new[] { "\n" }, StringSplitOptions.RemoveEmptyEntries);
             foreach (var line in lines)
             {
                 if (!line.StartsWith("#", StringComparison.Ordinal) && !line.StartsWith("\r") && !line.StartsWith("\n"))
                 {
+                    if (h1s.Length > 0) h1s.Append("\n");
                     h1s.Append(line);
                 }
             }

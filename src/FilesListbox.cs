@@ -8,7 +8,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using GongSolutions.Wpf.DragDrop.Utilities;
 
 namespace talnelor
 {
@@ -287,7 +286,7 @@ namespace talnelor
                         int sourceIndex = items.IndexOf(sourceItem);
                         if((sourceIndex > -1) && dropInfo.InsertIndex > -1 && dropInfo.InsertIndex < items.Count)
                         {
-                            App.UserSettings.Favorites.Move(sourceIndex, dropInfo.InsertIndex);                        
+                            App.UserSettings.Favorites.Move(sourceIndex, sourceIndex < dropInfo.InsertIndex ? dropInfo.InsertIndex - 1 : dropInfo.InsertIndex);                        
                         }
                     }
 

@@ -175,7 +175,7 @@ namespace talnelor
                 }
             }
             // No boundary was found, so the sentence starts at the line start.
-            return Math.Min(startLineOffset, textView.Document.TextLength - 1);
+            return startLineOffset;
         }
 
         private int EndOffset()

@@ -37,9 +37,9 @@ namespace talnelor
       // LineTransformers again.
       this.textArea.TextView.LineTransformers.Add(this);
 
-      // Lazy groups keep each match to one link when a line holds several; link text may be empty,
-      // the address may not.
-      linkRegex = new Regex(@"\[(.*?)\]\((.+?)\)", RegexOptions.Compiled);
+      // The link text holds no bracket and the address group is lazy, so each match is one link
+      // when a line holds several; link text may be empty, the address may not.
+      linkRegex = new Regex(@"\[([^\[\]]*)\]\((.+?)\)", RegexOptions.Compiled);
 
       fadedOutBrush = new SolidColorBrush(Color.FromArgb(255, 204, 204, 204));
       // Frozen brushes are read-only and can be shared across every rendered element.

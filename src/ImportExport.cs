@@ -69,7 +69,7 @@ namespace talnelor {
                 }
             }
             catch (Exception) {
-                System.Windows.MessageBox.Show("iA Writer DocX Export", "An error occured saving your file", MessageBoxButton.OK, MessageBoxImage.Error);
+                System.Windows.MessageBox.Show("An error occured saving your file", "iA Writer DocX Export", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 
@@ -139,7 +139,7 @@ namespace talnelor {
                 }
             }
             catch (Exception) {
-                System.Windows.MessageBox.Show("iA Writer DocX Export", "An error occured saving your file", MessageBoxButton.OK, MessageBoxImage.Error);
+                System.Windows.MessageBox.Show("An error occured saving your file", "iA Writer DocX Export", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 

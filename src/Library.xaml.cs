@@ -335,7 +335,7 @@ namespace talnelor
 			ScrollViewer sv = GetScrollViewer(ListBox_Files);
 			// Offsets are truncated to whole pixels, so sub-pixel scroll changes neither show the
 			// bar nor restart the hide timer.
-			if((int)sv.VerticalOffset != previousScrollOffset)
+			if(sv != null && (int)sv.VerticalOffset != previousScrollOffset)
 			{
 				if (sv != null)
 				{ 

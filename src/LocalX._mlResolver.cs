@@ -17,7 +17,7 @@ namespace talnelor {
         public override object GetEntity(System.Uri absoluteUri, string role, System.Type ofObjectToReturn) {
             if (absoluteUri.IsFile) {
                 // Extract the filename from URI:
-                string filename = Path.GetFileName(absoluteUri.AbsolutePath);
+                string filename = Path.GetFileName(absoluteUri.LocalPath);
 
                 string absolutPath;
                 // Relationship parts are looked up in a "_rels" subfolder of the base directory,

@@ -22,12 +22,9 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input.StylusPlugIns;
 using System.Windows.Shapes;
 using System.Windows.Interop;
-using CookComputing.XmlRpc;
-using OpenNLP.Tools.Tokenize;
 using System.Windows.Documents.Serialization;
 using PaddleSDK;
 using PaddleSDK.Product;
-using PaddleSDK.Product.Enums;
 
 namespace talnelor
 {

@@ -28,11 +28,9 @@ using Image = System.Windows.Controls.Image;
 using ICSharpCode.AvalonEdit.Editing;
 using Path = System.IO.Path;
 using ICSharpCode.AvalonEdit.Folding;
-using Microsoft.AppCenter.Crashes;
 using AutoUpdaterDotNET;
 using ICSharpCode.AvalonEdit.Utils;
-using talnelor.Library;
-using Utility = talnelor.Helpers.Utility;
+using Utility = talnelor.Utility;
 
 namespace talnelor
 {

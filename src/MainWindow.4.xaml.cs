@@ -1,6 +1,5 @@
 using AutoUpdaterDotNET;
 using ICSharpCode.AvalonEdit.Editing;
-using talnelor.Controllers;
 using talnelor.Helpers;
 using System;
 using System.ComponentModel;

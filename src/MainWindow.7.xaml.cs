@@ -12,7 +12,6 @@ using System.Net.Http.Headers;
 using MahApps.Metro.Controls;
 using MahApps.Metro.Controls.Dialogs;
 
-using WPFTaskbarNotification;
 
 using Microsoft.Win32;
 
@@ -20,18 +19,11 @@ using talnelor.StyleCheck;
 
 using CefSharp;
 using CefSharp.Wpf;
-using CookComputing.XmlRpc;
 using System.Windows.Forms;
 using System.Runtime.Caching;
 
-using Microsoft.AppCenter;
-using Microsoft.AppCenter.Crashes;
 using static talnelor.Settings;
-using static talnelor.SharedUtils;
 using HtmlAgilityPack;
-using talnelor.Library;
-using talnelor.Library.Features.Keywords;
-using talnelor.Library.Features.Dates;
 using System.Windows.Automation.Peers;
 using System.Windows.Automation.Provider;
 using System.Windows.Automation;

@@ -1,12 +1,7 @@
-using FolderSelect;
 using MahApps.Metro.Controls;
 using MahApps.Metro.Controls.Dialogs;
-using Markdown.Tools.MarkDownTableEditor;
-using Microsoft.AppCenter.Crashes;
 using Microsoft.Win32;
 using MSTimer = System.Timers;
-using talnelor.controls;
-using SimpleArrayExtension;
 using System;
 using System.ComponentModel;
 using System.IO;
@@ -16,14 +11,12 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
-using damienbod.FindAndReplace;
 using ICSharpCode.AvalonEdit;
 using ICSharpCode.AvalonEdit.Editing;
 using ICSharpCode.AvalonEdit.Folding;
 using ICSharpCode.AvalonEdit.Rendering;
 using Markdig;
 using Newtonsoft.Json;
-using SyntaxConstructs;
 using ScrollChangedEventArgs = System.Windows.Controls.ScrollChangedEventArgs;
 using System.Net.Http;
 using System.Windows.Media.Animation;
@@ -225,7 +218,7 @@ namespace talnelor
                 new CommandBinding(InstallTemplateCommand, this.ExecuteInstallTemplate));
 
             this.CommandBindings.Add(
-                new CommandBinding(this.preferencesCommand, this.ExecutePreferences));
+                new CommandBinding(preferencesCommand, this.ExecutePreferences));
 
             // MISC COMMANDS
             this.CommandBindings.Add(
@@ -664,10 +657,10 @@ namespace talnelor
             this.filePrintMenuItem.Command = PrintFileCommand;
             this.fileQuitMenuItem.Command = QuitCommand;
             this.fileShowInExplorerMenuItem.Command = ShowInExplorerCommand;
-            this.filePreferencesMenuItem.Command = this.preferencesCommand;
-            this.fileLibrary.showPreferencesButton.Command = this.preferencesCommand;
+            this.filePreferencesMenuItem.Command = preferencesCommand;
+            this.fileLibrary.showPreferencesButton.Command = preferencesCommand;
 
-            this.filePdfExportMenuItem.Command = this.PdfExportCommand;
+            this.filePdfExportMenuItem.Command = PdfExportCommand;
 
             // Templates
             this.fileInstallTemplateMenuItem.Command = InstallTemplateCommand;
@@ -722,92 +715,92 @@ namespace talnelor
             this.formatInsertRowBelowMenuItem.Command = MarkDownTable.InsertRowBelow;
 
             // Edit Menu
-            this.editSnippetsMenuItem.Command = this.SnippetsCommand;
-            this.formatAddTocMenuItem.Command = this.InsertTocCommand;
+            this.editSnippetsMenuItem.Command = SnippetsCommand;
+            this.formatAddTocMenuItem.Command = InsertTocCommand;
             // Bold and italic use commands exposed by MdEditor rather than commands defined in
             // this window.
             this.formatStrongMenuItem.Command = MdEditor.BoldCommand;
             this.formatEmphasisMenuItem.Command = MdEditor.ItalicCommand;
-            this.formatStrongEmphasisMenuItem.Command = this.FormatStrongEmphasisCommand;
+            this.formatStrongEmphasisMenuItem.Command = FormatStrongEmphasisCommand;
 
             // Tools Menu
-            this.toolsToggleDarkModeMenuItem.Command = this.ToggleDarkMode;
+            this.toolsToggleDarkModeMenuItem.Command = ToggleDarkMode;
 
             // View Menu
-            this.viewTogglePreviewMenuItem.Command = this.ToggleSidePreviewCommand;
+            this.viewTogglePreviewMenuItem.Command = ToggleSidePreviewCommand;
 
             // The paged preview button raises ShowPdfPreviewCommand through CheckChangedCommand
             // whenever its checked state changes.
-            this.showPagedPreviewButton.CheckChangedCommand = this.ShowPdfPreviewCommand;
+            this.showPagedPreviewButton.CheckChangedCommand = ShowPdfPreviewCommand;
 
-            this.toggleTypeWriterMenuItem.Command = this.ToggleTypeWriterMode;
-            this.focusNoneMenuItem.Command = this.SetFocusModeNone;
-            this.focusSentenceMenuItem.Command = this.SetFocusModeSentence;
-            this.focusParagraphMenuItem.Command = this.SetFocusModeParagraph;
-            this.viewResetDefaultsMenuItem.Command = this.ResetViewDefaults;
+            this.toggleTypeWriterMenuItem.Command = ToggleTypeWriterMode;
+            this.focusNoneMenuItem.Command = SetFocusModeNone;
+            this.focusSentenceMenuItem.Command = SetFocusModeSentence;
+            this.focusParagraphMenuItem.Command = SetFocusModeParagraph;
+            this.viewResetDefaultsMenuItem.Command = ResetViewDefaults;
 
-            this.findNextButton.Command = this.FindNextCommand;
-            this.findPrevButton.Command = this.FindPreviousCommand;
-            this.replaceButton.Command = this.ReplaceOneCommand;
-            this.replaceAllButton.Command = this.ReplaceAllCommand;
+            this.findNextButton.Command = FindNextCommand;
+            this.findPrevButton.Command = FindPreviousCommand;
+            this.replaceButton.Command = ReplaceOneCommand;
+            this.replaceAllButton.Command = ReplaceAllCommand;
 
             // Search
-            this.searchFindMenuItem.Command = this.FindCommand;
-            this.searchReplaceMenuItem.Command = this.ReplaceCommand;
+            this.searchFindMenuItem.Command = FindCommand;
+            this.searchReplaceMenuItem.Command = ReplaceCommand;
 
             // Edit
-            this.editCopyAsHtmlMenuItem.Command = this.MdEditor.CopyHtmlCommand;
-            this.editFindMenuItem.Command = this.FindCommand;
-            this.editFindAgainMenuItem.Command = this.FindNextCommand;
-            this.editFindReplaceMenuItem.Command = this.ReplaceCommand;
-            this.editReplaceAllMenuItem.Command = this.ReplaceAllCommand;
-            this.editSelectAllMenuItem.Command = this.SelectAllCommand;
+            this.editCopyAsHtmlMenuItem.Command = MdEditor.CopyHtmlCommand;
+            this.editFindMenuItem.Command = FindCommand;
+            this.editFindAgainMenuItem.Command = FindNextCommand;
+            this.editFindReplaceMenuItem.Command = ReplaceCommand;
+            this.editReplaceAllMenuItem.Command = ReplaceAllCommand;
+            this.editSelectAllMenuItem.Command = SelectAllCommand;
 
-            this.statsCharsMenuItem.Command = this.statsCharsCommand;
-            this.statsSentencesMenuItem.Command = this.statsSentencesCommand;
-            this.statsWordsMenuItem.Command = this.statsWordsCommand;
-            this.statsReadingTimeMenuItem.Command = this.statsReadingTimeCommand;
+            this.statsCharsMenuItem.Command = statsCharsCommand;
+            this.statsSentencesMenuItem.Command = statsSentencesCommand;
+            this.statsWordsMenuItem.Command = statsWordsCommand;
+            this.statsReadingTimeMenuItem.Command = statsReadingTimeCommand;
 
-            this.toolsShowStatsMenuItem.Command = this.toggleStatsVisibilityCommand;
-            this.viewShowStatsMenuItem.Command = this.toggleStatsVisibilityCommand;
-            this.toolsShowHidenCharsMenuItem.Command = this.toggleShowHiddenCharsCommand;
+            this.toolsShowStatsMenuItem.Command = toggleStatsVisibilityCommand;
+            this.viewShowStatsMenuItem.Command = toggleStatsVisibilityCommand;
+            this.toolsShowHidenCharsMenuItem.Command = toggleShowHiddenCharsCommand;
 
-            this.addGoalMenuItem.Command = this.statsGoalsCommand;
+            this.addGoalMenuItem.Command = statsGoalsCommand;
 
-            this.viewToggleFullScreenMenuItem.Command = this.ToggleFullScreenCommand;
-            this.increaseTextSizeButton.Command = this.IncreaseFontSizeCommand;
-            this.decreaseTextSizeButton.Command = this.DecreaseFontSizeCommand;
-            this.viewLineLengthMenuItem.Command = this.LineLenghtCommand;
+            this.viewToggleFullScreenMenuItem.Command = ToggleFullScreenCommand;
+            this.increaseTextSizeButton.Command = IncreaseFontSizeCommand;
+            this.decreaseTextSizeButton.Command = DecreaseFontSizeCommand;
+            this.viewLineLengthMenuItem.Command = LineLenghtCommand;
 
-            this.viewToggleLibraryMenuItem.Command = this.ToggleLibraryCommand;
-            this.toggleLibraryButton.Command = this.ToggleLibraryCommand;
+            this.viewToggleLibraryMenuItem.Command = ToggleLibraryCommand;
+            this.toggleLibraryButton.Command = ToggleLibraryCommand;
 
             // Comment Check
-            this.highlightAdjectivesMenuItem.Command = this.HighlightAdjectivesCommand;
-            this.highlightAdverbsMenuItem.Command = this.HighlightAdverbsCommand;
-            this.highlightConjuctionsMenuItem.Command = this.HighlightConjunctionsCommand;
-            this.highlightNounsMenuItem.Command = this.HighlightNounsCommand;
-            this.highlightVerbsMenuItem.Command = this.HighlightVerbsCommand;
-            this.syntaxControlMenuItem.Command = this.UseSyntaxControlCommand;
+            this.highlightAdjectivesMenuItem.Command = HighlightAdjectivesCommand;
+            this.highlightAdverbsMenuItem.Command = HighlightAdverbsCommand;
+            this.highlightConjuctionsMenuItem.Command = HighlightConjunctionsCommand;
+            this.highlightNounsMenuItem.Command = HighlightNounsCommand;
+            this.highlightVerbsMenuItem.Command = HighlightVerbsCommand;
+            this.syntaxControlMenuItem.Command = UseSyntaxControlCommand;
 
-            this.highlightClichesMenuItem.Command = this.HighlightClichesCommand;
-            this.highlightFillersMenuItem.Command = this.HighlightFillersCommand;
-            this.highlightRedundanciesMenuItem.Command = this.HighlightRedundanciesCommand;
-            this.highlightCustomMenuItem.Command = this.HighlightCustomCommand;
+            this.highlightClichesMenuItem.Command = HighlightClichesCommand;
+            this.highlightFillersMenuItem.Command = HighlightFillersCommand;
+            this.highlightRedundanciesMenuItem.Command = HighlightRedundanciesCommand;
+            this.highlightCustomMenuItem.Command = HighlightCustomCommand;
 
             // Tools
-            this.styleCheckMenuItem.Command = this.UseStyleCheckCommand;
+            this.styleCheckMenuItem.Command = UseStyleCheckCommand;
 
             // Tools / Style Check Language
 
-            this.StyleCheckLanguageAutoMenuItem.Command = this.StyleCheckLanguageAutoCommand;
-            this.StyleCheckLanguageGermanMenuItem.Command = this.StyleCheckLanguageGermanCommand;
-            this.StyleCheckLanguageEnglishMenuItem.Command = this.StyleCheckLanguageEnglishCommand;
-            this.StyleCheckLanguageFrenchMenuItem.Command = this.StyleCheckLanguageFrenchCommand;
+            this.StyleCheckLanguageAutoMenuItem.Command = StyleCheckLanguageAutoCommand;
+            this.StyleCheckLanguageGermanMenuItem.Command = StyleCheckLanguageGermanCommand;
+            this.StyleCheckLanguageEnglishMenuItem.Command = StyleCheckLanguageEnglishCommand;
+            this.StyleCheckLanguageFrenchMenuItem.Command = StyleCheckLanguageFrenchCommand;
 
-            this.embedImageMenuItem.Command = this.TranscludeImageFileCommand;
-            this.embedTextfileMenuItem.Command = this.TranscludeMarkdownFileCommand;
-            this.embedCsvMenuItem.Command = this.TranscludeCsvFileCommand;
+            this.embedImageMenuItem.Command = TranscludeImageFileCommand;
+            this.embedTextfileMenuItem.Command = TranscludeMarkdownFileCommand;
+            this.embedCsvMenuItem.Command = TranscludeCsvFileCommand;
 
             // Help Menu
             // Handle by our code
@@ -823,11 +816,11 @@ namespace talnelor
             this.registerMenuItem.Command = registerCommand;
 
             // Non language notifications
-            nonSupportedLanguageCloseOnceMenuItem.Command = this.CloseOnceNonSupportedLanguageNotificationCommand;
-            nonSupportedLanguageCloseForeverMenuItem.Command = this.CloseForeeverNonSupportedLanguageNotificationCommand;
+            nonSupportedLanguageCloseOnceMenuItem.Command = CloseOnceNonSupportedLanguageNotificationCommand;
+            nonSupportedLanguageCloseForeverMenuItem.Command = CloseForeeverNonSupportedLanguageNotificationCommand;
 
             // Bind the pdf preview refresh button to the refresh pdf preview command.
-            this.webKitPreview.pdfPreviewRefreshButton.Command = this.RefreshPdfPreviewCommand;
+            this.webKitPreview.pdfPreviewRefreshButton.Command = RefreshPdfPreviewCommand;
             // Scroll positions reported by the preview are handled here to keep the editor in sync
             // with it.
             this.webKitPreview.OnSyncScroll += this.WebKitPreview_OnSyncScroll;

@@ -177,11 +177,11 @@ namespace talnelor
             return numSentences;
         }
 
-        // Removes all <> and &nbsp; within the html. Doesn't handle other
+        // Removes all <> within the html and turns &nbsp; into a space. Doesn't handle other
         // HTML special characters.
         public static string scrubHtml(string value)
         {
-            var step1 = Regex.Replace(value, @"<[^>]+>|&nbsp;", "").Trim();
+            var step1 = Regex.Replace(value, @"<[^>]+>|&nbsp;", m => m.Value == "&nbsp;" ? " " : "").Trim();
             var step2 = Regex.Replace(step1, @"\s{2,}", " ");
             return step2;
         }
@@ -285,7 +285,7 @@ namespace talnelor
                 int indexOfKV = line.IndexOf(':');            
                 if (indexOfKV != -1)
                 {
-                    var key = line.Substring(0, indexOfKV).Trim();
+                    var key = line.Substring(0, indexOfKV).Trim().ToLower();
                     var value = line.Substring(indexOfKV + 1).Trim();
                     // "Goal: 500 words" parses as 500. The value is lower-cased and "words" is
                     // removed before "word", so a singular "1 word" also parses. Any value that
@@ -308,15 +308,13 @@ namespace talnelor
             
             // Lines starting with %% are comments and are skipped
             for (int count = 0; count < int.MaxValue; count++) {
-                // Math.Min keeps the start position within the string when index reaches
-                // workpiece.Length, so IndexOf does not throw on a trailing newline. Each slice
-                // includes its own '\n', and lines are re-joined exactly as they were.
-                int lineEnd = workpiece.IndexOf('\n',  Math.Min(index + 1, workpiece.Length));
+                // The search starts at the line's own first character, so an empty line is a
+                // slice of its own. Each slice includes its own '\n', and lines are re-joined
+                // exactly as they were.
+                int lineEnd = workpiece.IndexOf('\n', index);
                 if (lineEnd != -1) {
                     string line = workpiece.Substring(index, lineEnd - index + 1);
-                    // Only lines that begin with "%%" at their very first character are dropped. A
-                    // slice that starts with the header block's leftover '\n' does not begin with
-                    // "%%", so that first body line is kept even when it is a comment.
+                    // Only lines that begin with "%%" at their very first character are dropped.
                     if (!line.StartsWith("%%")) {
                         sb.Append(line);
                     }
@@ -551,7 +549,6 @@ namespace talnelor
         public string PreProcess(string input, bool partial, List<OffsetMapping> mappings)
         {
             var sb = new StringBuilder();
-            Dictionary<string, bool> locallyTranscludedFiles = new Dictionary<string, bool>();
             var currentOffset = 0;
             LineReader block = new LineReader(input);
             while (true)
@@ -563,9 +560,8 @@ namespace talnelor
                 {
                     if (SdApp.GetInstance().FileMngr.CurrentItem != null)
                     {
-                        // The search continues from the previous match so that repeated identical
-                        // lines map to successive occurrences. When an earlier identical line was
-                        // not a block, an offset may still match it.
+                        // The search continues past the previous match so that repeated identical
+                        // lines map to successive occurrences.
                         currentOffset = input.IndexOf(line, currentOffset);
                         OffsetMapping mapping = new OffsetMapping();
                         mapping.Offset = currentOffset;
@@ -573,6 +569,7 @@ namespace talnelor
                         // span would fall short by one or two characters on every substituted
                         // line.
                         mapping.OriginalLength = result.HasValue ? result.Value.ToStringWithLineEnding().Length : line.Length;
+                        currentOffset += mapping.OriginalLength;
 
                         // parse transclusion definition
                         var transclusionDefinition = parseTransclusionDefinition(line);
@@ -588,7 +585,7 @@ namespace talnelor
                             if (FileExtensions.IsValidPath(cleanTrimmedPath))
                             {
                                 // construct absolute path to image
-                                var imagePath = System.IO.Path.Combine(basePath, cleanTrimmedPath);
+                                var imagePath = System.IO.Path.GetFullPath(System.IO.Path.Combine(basePath, cleanTrimmedPath));
                                 if (File.Exists(imagePath))
                                 {
                                     if (isImage(transclusionDefinition.Key))
@@ -605,9 +602,9 @@ namespace talnelor
                                     {
                                         //  content of external file read
                                         var encoding = UdeEncodingHelpers.DetectFileEncoding(imagePath);
-                                        // transcludedFiles holds the current document and every
-                                        // file transcluded in earlier branches. Meeting one of
-                                        // them again would recurse without end, so the expansion
+                                        // transcludedFiles holds the current document and the
+                                        // files that transclude this one. Meeting one of them
+                                        // again would recurse without end, so the expansion
                                         // stops here and returns the text built so far.
                                         if (transcludedFiles.ContainsKey(imagePath))
                                         {
@@ -621,17 +618,17 @@ namespace talnelor
                                         }
                                         else
                                         {
-                                            // New files are collected locally and merged into
-                                            // transcludedFiles only once this level has finished.
-                                            // Sibling blocks therefore do not see each other as
-                                            // recursion.
-                                            locallyTranscludedFiles[imagePath] = true;
+                                            // The file stays in transcludedFiles only while its
+                                            // own blocks are expanded, so sibling blocks and
+                                            // repeated files are not taken for recursion.
+                                            transcludedFiles[imagePath] = true;
                                         }
                                         var contents = File.ReadAllText(imagePath, encoding);
                                         // The nested expansion writes its mappings into this
                                         // mapping's children, which keeps offsets relative to the
                                         // included file.
                                         var processed = PreProcess(contents, partial, mapping.ChildMappings);
+                                        transcludedFiles.Remove(imagePath);
                                         mapping.SubstitutionLength = processed.Length;
                                         mappings.Add(mapping);
 
@@ -689,9 +686,6 @@ namespace talnelor
                 if (!result.HasValue) break;
             }
 
-            // This runs only after a full pass. An early recursion return skips it, so files from
-            // that level are not recorded.
-            CollectionHelpers.AddRange(transcludedFiles, locallyTranscludedFiles);
             return sb.ToString();
         }
         
@@ -1189,7 +1183,7 @@ namespace talnelor
                 if (last == "”") {
                     return "&rdquo;";
                 } else if (last == "“") {
-                    return "&rdquor;";
+                    return "&ldquo;";
                 } else if (last == "»") {
                     return "&raquo;";
                 } else if (last == "«") {
@@ -1314,8 +1308,9 @@ namespace talnelor
 
 
         /// <summary>
-        /// Quote mappings are set on both pipelines so that preview and full output render quotes
-        /// the same way. The method runs again whenever either quote setting changes.
+        /// Quote mappings (and the HideHashtags setting) are set on both pipelines so that preview
+        /// and full output render them the same way. The method runs again whenever either quote
+        /// setting changes, and the preview runs it when HideHashtags changes.
         /// </summary>
         public void SetQuotesStyle()
         {
@@ -1335,6 +1330,11 @@ namespace talnelor
                     y.Options.Mapping[SmartyPantType.Quote] = quoteFromSettings();
                 }
 
+                var hashTags = x as Markdig.Extensions.HashTagExtension;
+                if (hashTags != null)
+                {
+                    hashTags.Hide = App.UserSettings.HideHashtags;
+                }
             }
 
             foreach (var x in partialPipeline.Extensions)
@@ -1353,6 +1353,11 @@ namespace talnelor
                     y.Options.Mapping[SmartyPantType.Quote] = quoteFromSettings();
                 }
 
+                var hashTags = x as Markdig.Extensions.HashTagExtension;
+                if (hashTags != null)
+                {
+                    hashTags.Hide = App.UserSettings.HideHashtags;
+                }
             }
 
         }
@@ -1375,7 +1380,7 @@ namespace talnelor
                 try
                 {
                 
-                contentBlockPathRegex = new Regex("^([\\t\\ \\ ]*)((\\.{0,2}/.*\\.([a-zA-Z0-9]+)))", RegexOptions.Compiled);
+                contentBlockPathRegex = new Regex("^([\\t\\ \\ ]*)((\\.{0,2}/.*?\\.([a-zA-Z0-9]+)(?=\\s|$)))", RegexOptions.Compiled);
                 var builder = new MarkdownPipelineBuilder().UsePipeTables().UseTaskLists().UseEmphasisExtras(EmphasisExtraOptions.Default).UsePreciseSourceLocation().UseFootnotes().UseAutoIdentifiers(AutoIdentifierOptions.Default);
                     builder.Extensions.AddIfNotAlready<Markdig.Extensions.TocExtension>();
                     builder.Extensions.AddIfNotAlready<Markdig.Extensions.PageBreakExtension>();

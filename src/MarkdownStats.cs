@@ -33,7 +33,7 @@ namespace talnelor
             }
 
             // Seconds are always appended, even when zero.
-            res += ", " + seconds.ToString();
+            res += ", " + seconds.ToString() + " ";
             if (mode == StatsDisplayMode.Full)
             {
                 // Only the full form adds the reading-time label after the seconds.

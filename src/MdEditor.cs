@@ -33,7 +33,6 @@ using System.Windows.Navigation;
 using Microsoft.Win32;
 using GongSolutions.Wpf.DragDrop;
 using GongSolutions.Wpf.DragDrop.Utilities;
-using talnelor.Properties;
 using talnelor.StyleCheck;
 using System.Windows.Markup;
 
@@ -706,10 +705,9 @@ namespace talnelor
         {
             TextView textView = TextArea.TextView;
             var height = GetScrollHeight();
-            // When the view is scrolled to the bottom or beyond, Int32.MaxValue is returned in
-            // place of a line offset.
+            // When the view is scrolled to the bottom or beyond, the end of the text is returned.
             if (textView.ScrollOffset.Y >= height) {
-                return new Tuple<int, double>(Int32.MaxValue, 0);
+                return new Tuple<int, double>(Document.TextLength, 0);
             }
             // Find # of top visible block and % of visible
             var topLine = textView.GetDocumentLineByVisualTop(textView.ScrollOffset.Y);
@@ -757,7 +755,7 @@ namespace talnelor
                 }
 
                 if (lColor.FontSize != null) {
-                    lThemeItem.FontSize = (double) lColor.FontSize;
+                    lThemeItem.FontSize = (int) lColor.FontSize;
                 }
             }
             return theme;
@@ -1560,11 +1558,10 @@ namespace talnelor
 
         private void removeLeadingSharps()
         {
-            // docLine is used before the null check below.
             DocumentLine docLine = this.Document.GetLineByOffset(this.CaretOffset);
-            var startOffset = docLine.Offset;
 
             if (docLine != null) {
+                var startOffset = docLine.Offset;
                 // The loop removes leading '#' and space characters one at a time, stopping at the
                 // first other character or at the end of the text. It is not limited to the
                 // current line.
@@ -1595,9 +1592,9 @@ namespace talnelor
             DocumentLine docLine = this.Document.GetLineByOffset(this.CaretOffset);
             if (docLine != null) {
                 if (docLine.Length > 0 && Document.GetText(docLine.Offset, 1) == ">") {
-                    // When removing a quote, "> " is removed as two characters, but only a lone
-                    // ">" on a one-character line. A line starting with ">x" also loses its 'x'.
-                    if (docLine.Length > 1) {
+                    // When removing a quote, "> " is removed as two characters, and a ">" not
+                    // followed by a space as one.
+                    if (docLine.Length > 1 && Document.GetText(docLine.Offset + 1, 1) == " ") {
                         Document.Remove(docLine.Offset, 2);
                     }
                     else {

@@ -1,6 +1,6 @@
 namespace talnelor
 {
-    class ObservableFileItemsCollection : AsyncObservableCollection<FileItem>
+    public class ObservableFileItemsCollection : AsyncObservableCollection<FileItem>
     {
 
         /// <summary>

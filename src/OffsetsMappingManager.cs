@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 
 namespace talnelor
@@ -60,7 +61,8 @@ namespace talnelor
                 ret += mapping.GetTotalLength();
             }
 
-            return sourceIndex + ret;
+            // Computed in long so that a grown text does not overflow past int.MaxValue.
+            return (int)Math.Min((long)sourceIndex + ret, int.MaxValue);
         }
 
         public void Clear()

@@ -18,6 +18,9 @@ namespace talnelor
 		{
 			// Page size
 			pageSizesComboBox.ItemsSource = PagesSizeManager.AvailableSizes;
+			pageSizesComboBox.SelectedItem = PagesSizeManager.GetPageSizeFromUserSettings();
+			authorTextBox.Text = App.UserSettings.AuthorName;
+			coverCheckBox.IsChecked = App.UserSettings.PdfExportCover;
 		}
 
 		#region Overrides
@@ -128,6 +131,9 @@ namespace talnelor
 
 		private void ExportButton_Click(object sender, RoutedEventArgs e)
 		{
+			App.UserSettings.PdfPageSize = ((PageSize)pageSizesComboBox.SelectedItem).Name;
+			App.UserSettings.AuthorName = authorTextBox.Text;
+			App.UserSettings.PdfExportCover = coverCheckBox.IsChecked == true;
 			// The export is announced before the dialog switches to the progress layout.
 			NotifyExportStarted();
 			DialogStep = ExportDialogStep.InProgress;

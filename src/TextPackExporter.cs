@@ -114,7 +114,7 @@ namespace talnelor {
                         MessageBox.Show("Export Done");
                     }
                 } catch (Exception) {
-                    MessageBox.Show("iA Writer TextPack Export", "An error occured saving your file", MessageBoxButton.OK, MessageBoxImage.Error);
+                    MessageBox.Show("An error occured saving your file", "iA Writer TextPack Export", MessageBoxButton.OK, MessageBoxImage.Error);
                 }
             }
 

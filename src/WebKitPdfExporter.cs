@@ -215,8 +215,8 @@ namespace talnelor
                     var outputPage = outputDocument.AddPage();
                     // The page size values are divided by 1000 before conversion from millimetres,
                     // so they are held in thousandths of a millimetre, e.g. 210000 becomes 210 mm.
-                    outputPage.Width = (XUnit.FromMillimeter(PagesSizeManager.GetPageSizeFromUserSettings().Width/1000));
-                    outputPage.Height = (XUnit.FromMillimeter(PagesSizeManager.GetPageSizeFromUserSettings().Height/1000));
+                    outputPage.Width = (XUnit.FromMillimeter(PagesSizeManager.GetPageSizeFromUserSettings().Width/1000d));
+                    outputPage.Height = (XUnit.FromMillimeter(PagesSizeManager.GetPageSizeFromUserSettings().Height/1000d));
                     var outputGraphics = XGraphics.FromPdfPage(outputPage);
 
                     double verticalOffset = 0;
@@ -467,7 +467,7 @@ namespace talnelor
         {
             // Blocks up to one second waiting for the template to report which date formats it
             // uses.
-            var result = BrowserExtensions.EvaluateScript(browser, "Template.getFormatsForKey('date');", default(CancellationToken), TimeSpan.FromSeconds(1)).GetAwaiter();
+            var result = BrowserExtensions.EvaluateScript(browser, "Template.getFormatsForKey('date');", "[]", TimeSpan.FromSeconds(1)).GetAwaiter();
             var tmpFormats=result.GetResult().ToString();
 
             var keyFormats = JsonConvert.DeserializeObject<string[]>(tmpFormats);

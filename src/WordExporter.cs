@@ -51,7 +51,7 @@ namespace talnelor
 
 			// inject misc polyfills
 			var miscPolyFills = getResource("talnelor.Resources.misc.polyfill.js", true);
-			if (urlPolyFills != string.Empty)
+			if (miscPolyFills != string.Empty)
 				sb.AppendLine(miscPolyFills);
 
 			var katex = getResource("talnelor.Resources.KaTeX.js", false);

@@ -66,7 +66,7 @@ namespace talnelor.StyleCheck
 
 		public override int GetHashCode()
 		{
-			return (1 ^ CustomRules.GetHashCode());
+			return (1 ^ (CustomRules?.GetHashCode() ?? 0));
 		}
 
 		public static string CustomRulesFolder()

@@ -6,30 +6,14 @@ namespace talnelor.StyleCheck
     public class IARegexHelpers
     {
         /// <summary>
-        /// Records for each position in the growing string how far the original position has
-        /// shifted. For example, with delta 0 and the range 2..5, positions 2, 3 and 4 map to 0, 1
-        /// and 2.
+        /// Records the length inserted at an original offset; REMergeReferenceMap then moves every
+        /// offset at or after it by that length. For example, the range 2..5 moves offsets from 2
+        /// on by 3.
         /// </summary>
         public static void REUpdateDeltaMap(Dictionary<int, int> deltaMap, int totalDelta, Range<int> insertedRange)
         {
-            if (totalDelta > 0)
-            {
-                // After an earlier insertion, positions below the new insertion are marked as
-                // shifted by the total so far.
-                for (int i = 0; i < insertedRange.Minimum; i++)
-                {
-                    deltaMap[i + totalDelta] = totalDelta;
-                }
-            }
-
             int length = insertedRange.Maximum - insertedRange.Minimum;
-            if (length > 0)
-            {
-                for (int j = 0; j < length; j++)
-                {
-                    deltaMap[insertedRange.Minimum + totalDelta + j] = totalDelta + j;
-                }
-            }
+            deltaMap[insertedRange.Minimum] = (deltaMap.ContainsKey(insertedRange.Minimum) ? deltaMap[insertedRange.Minimum] : 0) + length;
         }
 
         public static List<REChunk> REExpandNodes(List<RENode> array)
@@ -62,10 +46,6 @@ namespace talnelor.StyleCheck
                         // on the references being enumerated in ascending order.
                         stringM = stringM.Insert(location + delta, replacement.String);
 
-                        // Anchors are merged again on every insertion and once more below, so
-                        // duplicate entries fold into the same sets.
-                        REChunk.REMergeReferenceMap(dataM.AnchorsMap, chunk.Data.AnchorsMap, delta);
-
                         Range<int> range = new Range<int>(location, location + replacement.String.Length);
 
                         IARegexHelpers.REUpdateDeltaMap(deltaMap, delta, range);
@@ -87,8 +67,6 @@ namespace talnelor.StyleCheck
                     {
                         stringM = stringM.Insert(location + delta, replacement.String);
 
-                        REChunk.REMergeReferenceMap(dataM.AnchorsMap, chunk.Data.AnchorsMap, delta);
-
                         Range<int> range = new Range<int>(location, location + replacement.String.Length);
 
                         IARegexHelpers.REUpdateDeltaMap(deltaMap, delta, range);
@@ -99,7 +77,7 @@ namespace talnelor.StyleCheck
                     return false;
                 });
 
-                // Offsets that have no deltaMap entry stay as they were.
+                // Anchors and tokens move by the text inserted at or before their offset.
                 REChunk.REMergeReferenceMap(dataM.AnchorsMap, chunk.Data.AnchorsMap, deltaMap);
 
                 REChunk.REMergeReferenceMap(dataM.TokensMap, chunk.Data.TokensMap, deltaMap);

@@ -72,10 +72,17 @@ namespace talnelor.StyleCheck
 
                             IARegexParser.REEmptyCharacterSetBuffer(ref buffer, results);
                         }
-                    }
 
-                    // Skips the character after the '-' so it is not read again as a literal.
-                    i++;
+                        // Skips the character after the '-' so it is not read again as a literal.
+                        i++;
+                    }
+                    else
+                    {
+                        // Not a range: the '-' is a literal and the next character is read as usual.
+                        buffer += c.ToString();
+
+                        IARegexParser.REEmptyCharacterSetBuffer(ref buffer, results);
+                    }
                 }
                 else
                 {
@@ -114,30 +121,24 @@ namespace talnelor.StyleCheck
 
         /// <summary>
         /// Collects characters from the current one while test holds; test also gets the count
-        /// collected so far. If a character fails after at least one match, it steps back so the
-        /// slice rests on the last collected character. The caller's next NextChar then lands on
-        /// the terminator. If nothing was collected, the slice stays on the failing character.
+        /// collected so far. When a character fails, it steps back so the slice rests just before
+        /// it, on the last collected character (or the one before the start when nothing was
+        /// collected). The caller's next NextChar then lands on the terminator.
         /// </summary>
         static string RECollectWhile(ref StringSlice line, Func<char, int, bool> test)
         {
             var sb = new StringBuilder();
             char ch = line.CurrentChar;
 
-            var previousWasTrue = false;
-
             while (ch != (char)0)
             {
                 if (test(ch, sb.Length))
                 {
                     sb.Append(ch);
-                    previousWasTrue = true;
                 }
                 else
                 {
-                    if (previousWasTrue)
-                    {
-                        line.GoBack(1);
-                    }
+                    line.GoBack(1);
 
                     break;
                 }
@@ -190,7 +191,7 @@ namespace talnelor.StyleCheck
 
                                 if (REAdvanceIf(ref line, (ch) => ch == '=' || ch == '!'))
                                 {
-                                    lookaroundType = RELookaroundAssertion.RELookaroundTypeFromCharacter(currentCharacter);
+                                    lookaroundType = RELookaroundAssertion.RELookaroundTypeFromCharacter(line.CurrentChar);
                                     line.NextChar();
                                     previousNode = new RELookaroundAssertion(REParsePattern(ref line, numberOfGroups, configuration), RELookaroundDirection.RELookahead, lookaroundType);
                                 }
@@ -198,7 +199,7 @@ namespace talnelor.StyleCheck
                                 {
                                     if (REAdvanceIf(ref line, (ch) => ch == '=' || ch == '!'))
                                     {
-                                        lookaroundType = RELookaroundAssertion.RELookaroundTypeFromCharacter(currentCharacter);
+                                        lookaroundType = RELookaroundAssertion.RELookaroundTypeFromCharacter(line.CurrentChar);
                                         line.NextChar();
                                         previousNode = new RELookaroundAssertion(REParsePattern(ref line, numberOfGroups, configuration), RELookaroundDirection.RELookbehind, lookaroundType);
                                     }
@@ -258,7 +259,7 @@ namespace talnelor.StyleCheck
                         var id = IARegexParser.RECollectWhile(ref line, (ch, idx) => ch != ']');
 
                         line.NextChar();
-                        previousNode = new RECharacterSet(IARegexParser.REParseCharacterSet(id));
+                        previousNode = new RECharacterSet(IARegexParser.REParseCharacterSet(id.StripPrefix("^")), id.StartsWith("^"));
                         break;
                     case '.':
                         previousNode = new REDot();
@@ -279,7 +280,7 @@ namespace talnelor.StyleCheck
                         break;
                     case '\\':
                         {
-                            var regexNumber = RECollectWhile(ref line, (ch, idx) => ch.IsDigit());
+                            var regexNumber = REAdvanceIf(ref line, (ch) => ch.IsDigit()) ? RECollectWhile(ref line, (ch, idx) => ch.IsDigit()) : "";
                             if (regexNumber.Length > 0)
                             {
                                 if (regexNumber.StartsWith("0"))

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 
 namespace talnelor.StyleCheck
 {
@@ -54,24 +55,25 @@ namespace talnelor.StyleCheck
         }
 
         /// <summary>
-        /// An existing set at the index is extended in place; otherwise the source set itself is
-        /// stored, so the two maps then share that HashSet instance.
+        /// The set at the index is replaced by a new one holding both, so a set that other chunks
+        /// share is never changed in place.
         /// </summary>
         public static void REMergeReferenceMapAtIndex<T>(SortedDictionary<int, HashSet<T>> destination, int idx, HashSet<T> values)
         {
             if (destination.ContainsKey(idx))
             {
+                destination[idx] = new HashSet<T>(destination[idx]);
                 destination[idx].UnionWith(values);
             }
             else
             {
-                destination[idx] = values;
+                destination[idx] = new HashSet<T>(values);
             }
         }
 
         /// <summary>
-        /// Each source offset is moved by its own delta from deltaDic, or kept as is if it has no
-        /// entry.
+        /// deltaDic maps an insertion offset to the length inserted there; each source offset is
+        /// moved by the lengths inserted at or before it.
         /// </summary>
         public static void REMergeReferenceMap<T>(SortedDictionary<int, HashSet<T>> destination, SortedDictionary<int, HashSet<T>> source, Dictionary<int, int> deltaDic)
         {
@@ -81,11 +83,7 @@ namespace talnelor.StyleCheck
             }
             foreach (KeyValuePair<int, HashSet<T>> entry in source)
             {
-                int delta = 0;
-                if (deltaDic.ContainsKey(entry.Key))
-                {
-                    delta = deltaDic[entry.Key];
-                }
+                int delta = deltaDic.Where(d => d.Key <= entry.Key).Sum(d => d.Value);
                 REMergeReferenceMapAtIndex(destination, delta + entry.Key, entry.Value);
             }
         }
@@ -115,8 +113,8 @@ namespace talnelor.StyleCheck
             REData aData = a.DataIfExists;
             if (aData != null)
             {
-                // The copy constructors copy the outer maps but still share the inner HashSets
-                // with a, so a later in-place UnionWith can change a's data as well.
+                // The copy constructors copy the outer maps and share the inner HashSets with a;
+                // merging replaces a set rather than changing it, so a's data stays as it is.
                 mergedData.GroupContentsMap = new Dictionary<int, REChunk>(aData.GroupContentsMap);
                 mergedData.BackReferencesMap = new SortedDictionary<int, HashSet<int>>(aData.BackReferencesMap);
                 mergedData.NamedGroupContentsMap = new Dictionary<string, REChunk>(aData.NamedGroupContentsMap);
@@ -160,7 +158,8 @@ namespace talnelor.StyleCheck
 
         /// <summary>
         /// Cartesian product in order: [["a","b"],["c","d"]] gives ac, ad, bc, bd. An empty inner
-        /// list makes the whole result empty, and an empty outer list gives an empty list.
+        /// list makes the whole result empty, and an empty outer list (an empty sequence) gives
+        /// one empty chunk.
         /// </summary>
         public static List<REChunk> RECombine(List<List<REChunk>> array)
         {
@@ -187,7 +186,7 @@ namespace talnelor.StyleCheck
                 return result;
             }
 
-            return new List<REChunk>();
+            return new List<REChunk>() { new REChunk() };
         }
     }
 }

@@ -32,8 +32,7 @@ namespace talnelor.StyleCheck
             string[] ranges = range.Split(',');
             if (ranges.Length == 1)
             {
-                // Convert.ToInt32 throws on text that is not a number, so "{a}" or "{2,}" fails
-                // here.
+                // Convert.ToInt32 throws on text that is not a number, so "{a}" fails here.
                 int value = Convert.ToInt32(ranges[0]);
                 Min = value;
                 Max = value;
@@ -43,7 +42,8 @@ namespace talnelor.StyleCheck
                 int min = Convert.ToInt32(ranges[0]);
                 Min = min;
 
-                int max = Convert.ToInt32(ranges[1]);
+                // "{2,}" has no upper bound and is capped like '+' and '*'.
+                int max = ranges[1].Length > 0 ? Convert.ToInt32(ranges[1]) : RERepeaterMax;
                 Max = max;
             }
             else

@@ -43,11 +43,9 @@ namespace talnelor.StyleCheck {
                 // CustomRulesChanged can reload it in place.
                 customRules = new IALinguisticPatternStore(IALinguisticPatternLanguage.User, IALinguisticPatternCategory.Custom, null);
                 availablePatternList.Add(customRules);
-                // Rules are built here only if a detected language is already known. Otherwise a
-                // later OnLanguageChanged or PreferencesChanged call builds them.
-                if (lastKnownLanguage != IALinguisticPatternLanguage.None) {
-                    SetupForLanguageFromPreferences();
-                }
+                // Rules are built at once from the preferences (a forced language, or the custom
+                // rules alone until a language is detected); later events rebuild them.
+                SetupForLanguageFromPreferences();
             }));
         }
 
@@ -152,7 +150,7 @@ namespace talnelor.StyleCheck {
             }
         }
         /// <summary>
-        /// Detected codes are three-letter. Any code other than "fra" or "eng" resets to None.
+        /// Detected codes are three-letter. Any code other than "fra", "eng" or "deu" resets to None.
         /// </summary>
         public void OnLanguageChanged(LanguageChangedEventArgs e) {
             lastKnownLanguage = IALinguisticPatternLanguage.None;
@@ -163,13 +161,17 @@ namespace talnelor.StyleCheck {
                 case "eng":
                     this.lastKnownLanguage = IALinguisticPatternLanguage.English;
                     break;
+                case "deu":
+                    this.lastKnownLanguage = IALinguisticPatternLanguage.German;
+                    break;
             }
             SetupForLanguageFromPreferences();
         }
         /// <summary>
         /// Rebuilds both prefix tables and searcher needle sets from patternLists. Patterns sharing
         /// a prefix share one needle. Example: long patterns of 7 and 9 chars are both keyed by
-        /// their first 7 chars.
+        /// their first 7 chars. Patterns are keyed in lower case, as the text is searched, and a
+        /// pattern that expands to "" is left out.
         /// </summary>
         private void AddNeddles() {
             shortNeedlesToMatches.Clear();
@@ -185,14 +187,14 @@ namespace talnelor.StyleCheck {
                         // This threshold must equal the one in UpdateMinLen. Only then is the
                         // prefix length never longer than the pattern being cut.
                         if (mtch.String.Length > 5) {
-                            string str = mtch.String.Substring(0, (int)this.longPrefixLength);
+                            string str = mtch.String.ToLower().Substring(0, (int)this.longPrefixLength);
                             if (!longNeedlesToMatches.ContainsKey(str)) {
                                 longNeedlesToMatches[str] = new List<REMatch>();
                                 longNeedles.Add(str);
                             }
                             longNeedlesToMatches[str].Add(mtch);
-                        } else {
-                            string str = mtch.String.Substring(0, (int)this.shortPrefixLength);
+                        } else if (mtch.String.Length > 0) {
+                            string str = mtch.String.ToLower().Substring(0, (int)this.shortPrefixLength);
                             if (!shortNeedlesToMatches.ContainsKey(str)) {
                                 shortNeedlesToMatches[str] = new List<REMatch>();
                                 shortNeedles.Add(str);
@@ -211,7 +213,7 @@ namespace talnelor.StyleCheck {
         /// <summary>
         /// shortPrefixLength is the shortest pattern of 5 chars or fewer. longPrefixLength (held in
         /// maxLen) is the shortest pattern over 5 chars. Example: lengths 4, 5, 9 and 11 give 4 and
-        /// 9. A group with no patterns gets 1.
+        /// 9. A group with no patterns gets 1. Patterns that expand to "" are not counted.
         /// </summary>
         void UpdateMinLen() {
             uint minLen = uint.MaxValue;
@@ -223,7 +225,7 @@ namespace talnelor.StyleCheck {
                             if (mtch.String.Length < maxLen) {
                                 maxLen = (uint)mtch.String.Length;
                             }
-                        } else if (mtch.String.Length < minLen) {
+                        } else if (mtch.String.Length > 0 && mtch.String.Length < minLen) {
                             minLen = (uint)mtch.String.Length;
                         }
                     }
@@ -339,7 +341,7 @@ namespace talnelor.StyleCheck {
         
         /// <summary>
         /// The searcher reports positions where a needle prefix occurs. Each pattern under that
-        /// prefix is then located with IndexOf, which finds the first occurrence at or after idx.
+        /// prefix is then checked at idx itself, so each hit is reported once, at its own start.
         /// Anchors are checked at matchIdx plus the anchor's offset. Contiguous-match anchors are
         /// not checked.
         /// </summary>
@@ -352,8 +354,8 @@ namespace talnelor.StyleCheck {
                     string substr = str.Substring(idx, prefixLength);
                     foreach (var match in needlesToMatches[substr]) {
                       
-                        var matchIdx = str.IndexOf(match.String, idx);
-                        if (matchIdx >= 0) { // if found needle from string
+                        var matchIdx = str.IndexOf(match.String.ToLower(), idx);
+                        if (matchIdx == idx) { // if found needle from string
                                              // match anchors                            
                             if (match.Anchors.Count == 0) {
                                 results.AddRange(MatchRange(match, matchIdx));
@@ -382,7 +384,6 @@ namespace talnelor.StyleCheck {
             str = str.ToLower();
             List<Range<int>> foundEntries = new List<Range<int>>();
 
-            // Zero only when a zero-length short pattern exists. The short search is skipped then.
             if (shortPrefixLength > 0) {
                 SearchInternal(str, shortSearcher, (int)shortPrefixLength, shortNeedlesToMatches, foundEntries);
             }

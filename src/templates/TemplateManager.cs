@@ -68,10 +68,9 @@ namespace talnelor.templates
 		/// </summary>
 		public String HtmlCover()
 		{
-			String filePath = Path.Combine(basePath(), Title) + ".html";
-
 			try
 			{
+				String filePath = Path.Combine(basePath(), Title) + ".html";
 				if (File.Exists(filePath))
 				{
 					return File.ReadAllText(filePath);
@@ -88,10 +87,9 @@ namespace talnelor.templates
 
 		public String HtmlHeader()
 		{
-			string filePath = Path.Combine(basePath(), Header) + ".html";
-
 			try
 			{
+				string filePath = Path.Combine(basePath(), Header) + ".html";
 				if (File.Exists(filePath))
 				{
 					return File.ReadAllText(filePath);
@@ -107,10 +105,9 @@ namespace talnelor.templates
 
 		public String HtmlFooter()
 		{
-			String filePath = Path.Combine(basePath(), Footer) + ".html";
-
 			try
 			{
+				String filePath = Path.Combine(basePath(), Footer) + ".html";
 				if (File.Exists(filePath))
 				{
 					return File.ReadAllText(filePath);
@@ -588,6 +585,7 @@ namespace talnelor.templates
 			catch(Exception ex)
             {
 				MessageBox.Show(ex.ToString());
+				return;
 			}
 
 			//refresh templates

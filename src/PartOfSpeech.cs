@@ -1,0 +1,14 @@
+namespace talnelor
+{
+    /// <summary>
+    /// The word classes the editor can colour.
+    /// </summary>
+    public enum PartOfSpeech
+    {
+        Noun,
+        Verb,
+        Conjunction,
+        Adjective,
+        Adverb
+    }
+}

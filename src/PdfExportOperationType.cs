@@ -1,0 +1,13 @@
+namespace talnelor
+{
+    /// <summary>
+    /// Which part of the PDF an export operation prints.
+    /// </summary>
+    public enum PdfExportOperationType
+    {
+        Main,
+        Cover,
+        Header,
+        Footer
+    }
+}

@@ -1,0 +1,8 @@
+namespace talnelor
+{
+    public enum PreviewType
+    {
+        Html,
+        Pdf
+    }
+}

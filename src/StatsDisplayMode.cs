@@ -1,0 +1,10 @@
+namespace talnelor
+{
+    public enum StatsDisplayMode
+    {
+        Undefined = 0,
+        Full,
+        Compact,
+        Minimized
+    }
+}

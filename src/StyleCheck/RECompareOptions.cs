@@ -1,0 +1,9 @@
+namespace talnelor.StyleCheck
+{
+    public enum RECompareOptions
+    {
+        RECompareDefault = 0,
+        RECompareCaseInsetsitive,
+        RECompareDiacriticInsetsitive
+    }
+}

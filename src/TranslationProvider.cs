@@ -1,0 +1,108 @@
+using System.Collections.Generic;
+
+namespace talnelor
+{
+    /// <summary>
+    /// The user-visible strings, by key. English is the one language shipped; an unknown key reads
+    /// as itself.
+    /// </summary>
+    public static class TranslationProvider
+    {
+        private static readonly Dictionary<string, string> english = new Dictionary<string, string>
+        {
+            ["Edit-Copy-as-Html"] = "Copy as HTML",
+            ["File-Open"] = "Open",
+            ["Untitled"] = "Untitled",
+            ["View-Spellchecker-None"] = "None",
+            ["View-Spellchecker-auto"] = "Automatic",
+            ["about-build"] = "Build: ",
+            ["about-licensed-to"] = "Licensed to: ",
+            ["about-version"] = "Version ",
+            ["backups-for"] = "Backups for",
+            ["crash-close"] = "Close",
+            ["do-you-wish-to-continue"] = "Do you wish to continue?",
+            ["drop-add-to-library"] = "Add to Library",
+            ["drop-content-block"] = "Insert as content block",
+            ["drop-move-to-folder"] = "Move to folder",
+            ["drop-reorder-list"] = "Reorder",
+            ["editor-menu-add-to-dictionary"] = "Add to Dictionary",
+            ["editor-menu-copy"] = "Copy",
+            ["editor-menu-cut"] = "Cut",
+            ["editor-menu-delete"] = "Delete",
+            ["editor-menu-paste"] = "Paste",
+            ["editor-menu-paste-special"] = "Paste Special",
+            ["editor-menu-redo"] = "Redo",
+            ["editor-menu-select-all"] = "Select All",
+            ["editor-menu-table"] = "Table",
+            ["editor-menu-table-Align-Center"] = "Align Center",
+            ["editor-menu-table-Align-Left"] = "Align Left",
+            ["editor-menu-table-Align-Right"] = "Align Right",
+            ["editor-menu-table-Insert-column-on-the-left"] = "Insert Column on the Left",
+            ["editor-menu-table-Insert-column-on-the-right"] = "Insert Column on the Right",
+            ["editor-menu-table-Insert-row-above"] = "Insert Row Above",
+            ["editor-menu-table-Insert-row-below"] = "Insert Row Below",
+            ["editor-menu-table-Reformat"] = "Reformat",
+            ["editor-menu-table-Remove-Column"] = "Remove Column",
+            ["editor-menu-table-Remove-Row"] = "Remove Row",
+            ["editor-menu-undo"] = "Undo",
+            ["editor-new-document"] = "New Document",
+            ["editor-open-url"] = "Open URL",
+            ["error-opening-file"] = "Error opening the file",
+            ["export-done"] = "The export is done.",
+            ["export-error"] = "The export failed.",
+            ["from-beta-to-stable"] = "Switch from beta to stable versions?",
+            ["from-stable-to-beta"] = "Switch from stable to beta versions?",
+            ["html-export"] = "HTML Export",
+            ["library-sure-to-delete"] = "Are you sure you want to delete this item?",
+            ["library-unable-to-delete"] = "Unable to delete the item.",
+            ["markdown-export"] = "Markdown Export",
+            ["newest-on-top"] = "Newest on top",
+            ["non-empty-folder"] = "The folder is not empty.",
+            ["non-supported-file-format"] = "This file format is not supported.",
+            ["oldest-on-top"] = "Oldest on top",
+            ["paddle-buy-now"] = "Buy now",
+            ["paddle-remaining-days"] = "days remaining",
+            ["paddle-trial"] = "Trial",
+            ["pdf-export"] = "PDF Export",
+            ["pdf-export-error"] = "The PDF export failed.",
+            ["recursive-recursion"] = "includes itself: the transclusion is recursive.",
+            ["rename-already-exists"] = "An item with this name already exists.",
+            ["rename-invalid-chars"] = "The name contains invalid characters.",
+            ["snippets-abbreviation-already-exists"] = "This abbreviation already exists.",
+            ["snippets-abbreviation-empty"] = "The abbreviation is empty.",
+            ["snippets-spaces-forbidden"] = "Spaces are not allowed in an abbreviation.",
+            ["snippets-sure-to-delete"] = "Are you sure you want to delete this snippet?",
+            ["sort-a-z"] = "A to Z",
+            ["sort-by-date"] = "By date",
+            ["sort-by-name"] = "By name",
+            ["sort-z-a"] = "Z to A",
+            ["spellchecker-add-more-dico"] = "Add more dictionaries…",
+            ["stats-chars"] = "characters",
+            ["stats-chars-short"] = "chars",
+            ["stats-minutes"] = "minutes",
+            ["stats-minutes-short"] = "min",
+            ["stats-reading-time"] = "reading time",
+            ["stats-seconds"] = "seconds",
+            ["stats-seconds-short"] = "s",
+            ["stats-sentences"] = "sentences",
+            ["stats-sentences-short"] = "sent.",
+            ["stats-words"] = "words",
+            ["stats-words-short"] = "w.",
+            ["template-already-existing"] = "A template with this name already exists.",
+            ["template-install-error"] = "The template could not be installed.",
+            ["template-install-success"] = "The template is installed.",
+            ["unable-open-exported-file"] = "Unable to open the exported file.",
+            ["unable-to-remove-directory"] = "Unable to remove the directory ",
+            ["word-export"] = "Word Export",
+            ["word-export-error"] = "The Word export failed.",
+            ["xss-filter-all"] = "Preview and export",
+            ["xss-filter-none"] = "None",
+            ["xss-filter-preview"] = "Preview only",
+        };
+
+        public static string Translate(string key)
+        {
+            return key != null && english.TryGetValue(key, out var text) ? text : key;
+        }
+    }
+}

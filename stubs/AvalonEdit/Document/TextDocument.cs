@@ -1,0 +1,346 @@
+// Stand-in for AvalonEdit's document model, written for this build from the calls in src/ (not the
+// library's code). It keeps and edits the real text: lines, change events, undo/redo.
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.ComponentModel;
+using System.Text;
+
+namespace ICSharpCode.AvalonEdit.Document
+{
+    /// <summary>
+    /// The text of an editor, split into lines, with change events and an undo stack.
+    /// </summary>
+    public class TextDocument : INotifyPropertyChanged
+    {
+        readonly StringBuilder buffer = new StringBuilder();
+        string cachedText;
+        readonly List<DocumentLine> lines = new List<DocumentLine>();
+        readonly UndoStack undoStack;
+        int updateNesting;
+        bool textChangedInUpdate;
+
+        public TextDocument() : this(string.Empty)
+        {
+        }
+
+        public TextDocument(string initialText)
+        {
+            buffer.Append(initialText ?? string.Empty);
+            undoStack = new UndoStack(this);
+            UpdateLines(null);
+            lastReportedLineCount = lines.Count;
+        }
+
+        /// <summary>Raised before each change, with the text not yet changed.</summary>
+        public event EventHandler<DocumentChangeEventArgs> Changing;
+        /// <summary>Raised after each change.</summary>
+        public event EventHandler<DocumentChangeEventArgs> Changed;
+        /// <summary>Raised once the outermost update that changed the text has finished.</summary>
+        public event EventHandler TextChanged;
+        public event EventHandler UpdateStarted;
+        public event EventHandler UpdateFinished;
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        public string Text
+        {
+            get { return cachedText ?? (cachedText = buffer.ToString()); }
+            set { Replace(0, buffer.Length, value ?? string.Empty); }
+        }
+
+        public int TextLength
+        {
+            get { return buffer.Length; }
+        }
+
+        public int LineCount
+        {
+            get { return lines.Count; }
+        }
+
+        public IList<DocumentLine> Lines
+        {
+            get { return lines.AsReadOnly(); }
+        }
+
+        public UndoStack UndoStack
+        {
+            get { return undoStack; }
+        }
+
+        public bool IsInUpdate
+        {
+            get { return updateNesting > 0; }
+        }
+
+        public char GetCharAt(int offset)
+        {
+            if (offset < 0 || offset >= buffer.Length)
+                throw new ArgumentOutOfRangeException("offset", offset, "0 <= offset < " + buffer.Length);
+            return buffer[offset];
+        }
+
+        public string GetText(int offset, int length)
+        {
+            CheckRange(offset, length);
+            return Text.Substring(offset, length);
+        }
+
+        public string GetText(ISegment segment)
+        {
+            return GetText(segment.Offset, segment.Length);
+        }
+
+        public void Insert(int offset, string text)
+        {
+            Replace(offset, 0, text);
+        }
+
+        public void Remove(int offset, int length)
+        {
+            Replace(offset, length, string.Empty);
+        }
+
+        public void Replace(ISegment segment, string text)
+        {
+            Replace(segment.Offset, segment.Length, text);
+        }
+
+        public void Replace(int offset, int length, string text)
+        {
+            CheckRange(offset, length);
+            text = text ?? string.Empty;
+            if (length == 0 && text.Length == 0)
+                return;
+            var args = new DocumentChangeEventArgs(offset, GetText(offset, length), text);
+            BeginUpdate();
+            try {
+                if (Changing != null)
+                    Changing(this, args);
+                buffer.Remove(offset, length);
+                buffer.Insert(offset, text);
+                cachedText = null;
+                UpdateLines(args);
+                undoStack.Push(args);
+                textChangedInUpdate = true;
+                if (Changed != null)
+                    Changed(this, args);
+            }
+            finally {
+                EndUpdate();
+            }
+        }
+
+        /// <summary>
+        /// Groups the changes up to the matching EndUpdate into one undo step; TextChanged is
+        /// raised once, at the end.
+        /// </summary>
+        public void BeginUpdate()
+        {
+            if (updateNesting++ == 0) {
+                undoStack.StartGroup();
+                if (UpdateStarted != null)
+                    UpdateStarted(this, EventArgs.Empty);
+            }
+        }
+
+        public void EndUpdate()
+        {
+            if (updateNesting == 0)
+                throw new InvalidOperationException("EndUpdate without BeginUpdate");
+            if (--updateNesting == 0) {
+                int oldLineCount = lastReportedLineCount;
+                undoStack.EndGroup();
+                if (textChangedInUpdate) {
+                    textChangedInUpdate = false;
+                    if (TextChanged != null)
+                        TextChanged(this, EventArgs.Empty);
+                    OnPropertyChanged("Text");
+                    OnPropertyChanged("TextLength");
+                    if (lines.Count != oldLineCount) {
+                        lastReportedLineCount = lines.Count;
+                        OnPropertyChanged("LineCount");
+                    }
+                }
+                if (UpdateFinished != null)
+                    UpdateFinished(this, EventArgs.Empty);
+            }
+        }
+
+        int lastReportedLineCount;
+
+        void OnPropertyChanged(string name)
+        {
+            if (PropertyChanged != null)
+                PropertyChanged(this, new PropertyChangedEventArgs(name));
+        }
+
+        /// <summary>Line numbers start at 1.</summary>
+        public DocumentLine GetLineByNumber(int number)
+        {
+            if (number < 1 || number > lines.Count)
+                throw new ArgumentOutOfRangeException("number", number, "1 <= number <= " + lines.Count);
+            return lines[number - 1];
+        }
+
+        /// <summary>The line holding offset; the end of the text belongs to the last line.</summary>
+        public DocumentLine GetLineByOffset(int offset)
+        {
+            if (offset < 0 || offset > buffer.Length)
+                throw new ArgumentOutOfRangeException("offset", offset, "0 <= offset <= " + buffer.Length);
+            int lo = 0, hi = lines.Count - 1;
+            while (lo < hi) {
+                int mid = (lo + hi + 1) / 2;
+                if (lines[mid].Offset <= offset)
+                    lo = mid;
+                else
+                    hi = mid - 1;
+            }
+            return lines[lo];
+        }
+
+        /// <summary>Line and column start at 1; a column past the line end gives the line end.</summary>
+        public int GetOffset(int line, int column)
+        {
+            DocumentLine docLine = GetLineByNumber(line);
+            if (column <= 0)
+                return docLine.Offset;
+            if (column > docLine.Length)
+                return docLine.EndOffset;
+            return docLine.Offset + column - 1;
+        }
+
+        public int GetOffset(TextLocation location)
+        {
+            return GetOffset(location.Line, location.Column);
+        }
+
+        public TextLocation GetLocation(int offset)
+        {
+            DocumentLine line = GetLineByOffset(offset);
+            return new TextLocation(line.LineNumber, offset - line.Offset + 1);
+        }
+
+        void CheckRange(int offset, int length)
+        {
+            if (offset < 0 || offset > buffer.Length)
+                throw new ArgumentOutOfRangeException("offset", offset, "0 <= offset <= " + buffer.Length);
+            if (length < 0 || offset + length > buffer.Length)
+                throw new ArgumentOutOfRangeException("length", length, "0 <= length, offset+length <= " + buffer.Length);
+        }
+
+        /// <summary>
+        /// Splits the text into lines again. Lines that start at the same offset before the change,
+        /// and lines after the changed text, keep their DocumentLine objects; the others are
+        /// marked deleted.
+        /// </summary>
+        void UpdateLines(DocumentChangeEventArgs change)
+        {
+            string text = Text;
+            var spans = new List<int[]>();
+            int start = 0;
+            for (int i = 0; i < text.Length; i++) {
+                char c = text[i];
+                if (c == '\n' || c == '\r') {
+                    int delimiter = (c == '\r' && i + 1 < text.Length && text[i + 1] == '\n') ? 2 : 1;
+                    spans.Add(new[] { start, i - start, delimiter });
+                    i += delimiter - 1;
+                    start = i + 1;
+                }
+            }
+            spans.Add(new[] { start, text.Length - start, 0 });
+
+            var old = new List<DocumentLine>(lines);
+            var result = new DocumentLine[spans.Count];
+            var reused = new bool[old.Count];
+            if (change != null) {
+                int prefix = 0;
+                while (prefix < spans.Count && prefix < old.Count && old[prefix].Offset == spans[prefix][0] && spans[prefix][0] <= change.Offset) {
+                    result[prefix] = old[prefix];
+                    reused[prefix] = true;
+                    prefix++;
+                }
+                int delta = change.InsertionLength - change.RemovalLength;
+                int removalEnd = change.Offset + change.RemovalLength;
+                for (int n = spans.Count - 1, m = old.Count - 1; n >= prefix && m >= prefix; n--, m--) {
+                    DocumentLine line = old[m];
+                    if (line.Offset < removalEnd || line.Offset + delta != spans[n][0] || line.TotalLength != spans[n][1] + spans[n][2])
+                        break;
+                    result[n] = line;
+                    reused[m] = true;
+                }
+            }
+            for (int i = 0; i < old.Count; i++) {
+                if (!reused[i])
+                    old[i].IsDeleted = true;
+            }
+            lines.Clear();
+            for (int i = 0; i < spans.Count; i++) {
+                DocumentLine line = result[i] ?? new DocumentLine(this);
+                line.Offset = spans[i][0];
+                line.Length = spans[i][1];
+                line.DelimiterLength = spans[i][2];
+                line.LineNumber = i + 1;
+                lines.Add(line);
+            }
+        }
+
+        internal DocumentLine LineAt(int index)
+        {
+            return index >= 0 && index < lines.Count ? lines[index] : null;
+        }
+    }
+
+    /// <summary>
+    /// Describes one change: at Offset, RemovedText was replaced by InsertedText.
+    /// </summary>
+    public class DocumentChangeEventArgs : EventArgs
+    {
+        public DocumentChangeEventArgs(int offset, string removedText, string insertedText)
+        {
+            Offset = offset;
+            RemovedText = removedText ?? string.Empty;
+            InsertedText = insertedText ?? string.Empty;
+        }
+
+        public int Offset { get; private set; }
+        public string RemovedText { get; private set; }
+        public string InsertedText { get; private set; }
+
+        public int RemovalLength
+        {
+            get { return RemovedText.Length; }
+        }
+
+        public int InsertionLength
+        {
+            get { return InsertedText.Length; }
+        }
+
+        /// <summary>
+        /// Where an offset taken before the change lies after it. An offset inside the removed text
+        /// moves to the change offset; text inserted right at the offset goes after it only with
+        /// AfterInsertion.
+        /// </summary>
+        public int GetNewOffset(int offset, AnchorMovementType movementType = AnchorMovementType.Default)
+        {
+            int removalEnd = Offset + RemovalLength;
+            if (offset < Offset)
+                return offset;
+            if (offset > removalEnd)
+                return offset + InsertionLength - RemovalLength;
+            if (offset == removalEnd && RemovalLength > 0)
+                return Offset + InsertionLength;
+            return movementType == AnchorMovementType.AfterInsertion ? Offset + InsertionLength : Offset;
+        }
+    }
+
+    /// <summary>Where a position goes when text is inserted right at it.</summary>
+    public enum AnchorMovementType
+    {
+        /// <summary>Same as BeforeInsertion.</summary>
+        Default,
+        BeforeInsertion,
+        AfterInsertion
+    }
+}

@@ -1,0 +1,375 @@
+// Stand-in for AvalonEdit's TextView, written for this build from the calls in src/ (not the
+// library's code). Rendering is plain: one visual line per document line (folded sections join
+// lines), a fixed line height and character width, the background renderers, the selection, the
+// text in the editor's font and colour, and the caret. Line transformers are kept but not run.
+// It scrolls itself (IScrollInfo) inside the editor's ScrollViewer; VisualTop and the caret
+// rectangle are in document coordinates, the geometry builder's rectangles in view coordinates.
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.ComponentModel;
+using System.Globalization;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Documents;
+using System.Windows.Media;
+using ICSharpCode.AvalonEdit.Document;
+using ICSharpCode.AvalonEdit.Editing;
+using ICSharpCode.AvalonEdit.Folding;
+
+namespace ICSharpCode.AvalonEdit.Rendering
+{
+    /// <summary>The layers a background renderer can draw on, bottom to top.</summary>
+    public enum KnownLayer
+    {
+        Background,
+        Selection,
+        Text,
+        Caret
+    }
+
+    /// <summary>Draws behind or above the text of a TextView.</summary>
+    public interface IBackgroundRenderer
+    {
+        KnownLayer Layer { get; }
+
+        void Draw(TextView textView, DrawingContext drawingContext);
+    }
+
+    /// <summary>Changes the elements of a visual line before it is shown.</summary>
+    public interface IVisualLineTransformer
+    {
+        void Transform(ITextRunConstructionContext context, IList<VisualLineElement> elements);
+    }
+
+    /// <summary>Shows a TextDocument.</summary>
+    public class TextView : FrameworkElement, ITextEditorComponent, IScrollInfo
+    {
+        TextDocument document;
+        TextEditorOptions options;
+        ReadOnlyCollection<VisualLine> visualLines;
+
+        public TextView()
+        {
+            LineTransformers = new ObservableCollection<IVisualLineTransformer>();
+            BackgroundRenderers = new ObservableCollection<IBackgroundRenderer>();
+            ((ObservableCollection<IVisualLineTransformer>)LineTransformers).CollectionChanged += (s, e) => Redraw();
+            ((ObservableCollection<IBackgroundRenderer>)BackgroundRenderers).CollectionChanged += (s, e) => InvalidateVisual();
+            Options = new TextEditorOptions();
+            LinkTextForegroundBrush = Brushes.Blue;
+            ClipToBounds = true;
+        }
+
+        public event EventHandler DocumentChanged;
+        public event PropertyChangedEventHandler OptionChanged;
+        public event EventHandler VisualLinesChanged;
+        public event EventHandler ScrollOffsetChanged;
+
+        /// <summary>The parsed Markdown of the document, shared with the renderers.</summary>
+        public talnelor.Ast Ast { get; set; }
+
+        internal TextArea TextArea { get; set; }
+
+        internal List<FoldingManager> FoldingManagers = new List<FoldingManager>();
+
+        public TextDocument Document
+        {
+            get { return document; }
+            set {
+                if (document == value)
+                    return;
+                if (document != null)
+                    document.Changed -= OnDocumentChanged;
+                document = value;
+                if (document != null)
+                    document.Changed += OnDocumentChanged;
+                Redraw();
+                if (DocumentChanged != null)
+                    DocumentChanged(this, EventArgs.Empty);
+            }
+        }
+
+        public TextEditorOptions Options
+        {
+            get { return options; }
+            set {
+                if (options != null)
+                    options.PropertyChanged -= OnOptionChanged;
+                options = value;
+                if (options != null)
+                    options.PropertyChanged += OnOptionChanged;
+                Redraw();
+            }
+        }
+
+        void OnOptionChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (OptionChanged != null)
+                OptionChanged(this, e);
+            Redraw();
+        }
+
+        void OnDocumentChanged(object sender, DocumentChangeEventArgs e)
+        {
+            Redraw();
+        }
+
+        public IList<IVisualLineTransformer> LineTransformers { get; private set; }
+
+        public IList<IBackgroundRenderer> BackgroundRenderers { get; private set; }
+
+        public Brush LinkTextForegroundBrush { get; set; }
+
+        /// <summary>Height of one line, from the font family and size.</summary>
+        public double DefaultLineHeight
+        {
+            get {
+                FontFamily family = TextElement.GetFontFamily(this);
+                return Math.Ceiling(family.LineSpacing * TextElement.GetFontSize(this));
+            }
+        }
+
+        /// <summary>Width given to every character.</summary>
+        public double WideSpaceWidth
+        {
+            get { return Math.Ceiling(TextElement.GetFontSize(this) * 0.6); }
+        }
+
+        /// <summary>Redraws every line (the visual lines are built again).</summary>
+        public void Redraw()
+        {
+            visualLines = null;
+            InvalidateMeasure();
+            InvalidateVisual();
+            if (VisualLinesChanged != null)
+                VisualLinesChanged(this, EventArgs.Empty);
+        }
+
+        public void InvalidateLayer(KnownLayer knownLayer)
+        {
+            InvalidateVisual();
+        }
+
+        /// <summary>The lines shown, top to bottom.</summary>
+        public ReadOnlyCollection<VisualLine> VisualLines
+        {
+            get {
+                if (visualLines == null)
+                    visualLines = BuildVisualLines();
+                return visualLines;
+            }
+        }
+
+        ReadOnlyCollection<VisualLine> BuildVisualLines()
+        {
+            var result = new List<VisualLine>();
+            if (document == null)
+                return result.AsReadOnly();
+            double height = DefaultLineHeight;
+            double top = options != null ? options.TopOffset : 0;
+            DocumentLine line = document.GetLineByNumber(1);
+            while (line != null) {
+                DocumentLine last = line;
+                foreach (FoldingManager manager in FoldingManagers) {
+                    foreach (FoldingSection section in manager.AllFoldings) {
+                        if (section.IsFolded && section.StartOffset >= line.Offset && section.StartOffset <= line.EndOffset && section.EndOffset <= document.TextLength) {
+                            DocumentLine end = document.GetLineByOffset(section.EndOffset);
+                            if (end.LineNumber > last.LineNumber)
+                                last = end;
+                        }
+                    }
+                }
+                result.Add(new VisualLine(this, line, last, top, height));
+                top += height;
+                line = last.NextLine;
+            }
+            return result.AsReadOnly();
+        }
+
+        public double DocumentHeight
+        {
+            get {
+                ReadOnlyCollection<VisualLine> lines = VisualLines;
+                return lines.Count == 0 ? 0 : lines[lines.Count - 1].VisualTop + lines[lines.Count - 1].Height;
+            }
+        }
+
+        /// <summary>The first visual line that reaches below visualTop (the first or last line past either end).</summary>
+        public DocumentLine GetDocumentLineByVisualTop(double visualTop)
+        {
+            ReadOnlyCollection<VisualLine> lines = VisualLines;
+            if (lines.Count == 0)
+                return null;
+            VisualLine found = lines.FirstOrDefault(l => l.VisualTop + l.Height > visualTop) ?? lines[lines.Count - 1];
+            return found.FirstDocumentLine;
+        }
+
+        /// <summary>Top of the visual line that shows the document line of that number.</summary>
+        public double GetVisualTopByDocumentLine(int line)
+        {
+            VisualLine visualLine = GetOrConstructVisualLine(document.GetLineByNumber(line));
+            return visualLine != null ? visualLine.VisualTop : 0;
+        }
+
+        /// <summary>The visual line that shows a document line.</summary>
+        public VisualLine GetOrConstructVisualLine(DocumentLine documentLine)
+        {
+            return VisualLines.FirstOrDefault(l => l.FirstDocumentLine.LineNumber <= documentLine.LineNumber && documentLine.LineNumber <= l.LastDocumentLine.LineNumber);
+        }
+
+        internal VisualLine GetVisualLineByOffset(int offset)
+        {
+            return GetOrConstructVisualLine(document.GetLineByOffset(offset));
+        }
+
+        /// <summary>The rectangle of the character at offset, in this view's coordinates.</summary>
+        internal Rect GetCharacterRect(int offset)
+        {
+            if (document == null)
+                return new Rect(0, 0, 0, DefaultLineHeight);
+            VisualLine line = GetVisualLineByOffset(Math.Min(offset, document.TextLength));
+            return new Rect(line.GetX(offset), line.VisualTop, WideSpaceWidth, line.Height);
+        }
+
+        /// <summary>The line and column under a point of this view.</summary>
+        internal TextViewPosition? GetPosition(Point point)
+        {
+            if (document == null)
+                return null;
+            DocumentLine line = GetDocumentLineByVisualTop(point.Y + scrollOffset.Y);
+            int column = (int)Math.Round(point.X / WideSpaceWidth) + 1;
+            return new TextViewPosition(line.LineNumber, Math.Max(1, Math.Min(column, line.Length + 1)));
+        }
+
+        /// <summary>How far the view is scrolled.</summary>
+        public Vector ScrollOffset
+        {
+            get { return scrollOffset; }
+        }
+
+        /// <summary>Height of the visible part of the view.</summary>
+        public double ScrollViewportHeight
+        {
+            get { return viewport.Height; }
+        }
+
+        public void ScrollToTop()
+        {
+            ((IScrollInfo)this).SetVerticalOffset(0);
+        }
+
+        internal void ScrollToVerticalOffset(double offset)
+        {
+            ((IScrollInfo)this).SetVerticalOffset(offset);
+        }
+
+        Size extent, viewport;
+        Vector scrollOffset;
+
+        protected override Size MeasureOverride(Size availableSize)
+        {
+            double height = DocumentHeight;
+            if (options != null && options.AllowScrollBelowDocument && !double.IsInfinity(availableSize.Height))
+                height += availableSize.Height / 2;
+            double width = double.IsInfinity(availableSize.Width) ? 0 : availableSize.Width;
+            extent = new Size(width, height);
+            viewport = new Size(width, double.IsInfinity(availableSize.Height) ? height : availableSize.Height);
+            SetScrollOffset(scrollOffset.Y);
+            return new Size(width, Math.Min(height, viewport.Height));
+        }
+
+        protected override Size ArrangeOverride(Size finalSize)
+        {
+            viewport = finalSize;
+            SetScrollOffset(scrollOffset.Y);
+            return finalSize;
+        }
+
+        void SetScrollOffset(double offset)
+        {
+            offset = Math.Max(0, Math.Min(offset, extent.Height - viewport.Height));
+            if (offset != scrollOffset.Y) {
+                scrollOffset = new Vector(0, offset);
+                InvalidateVisual();
+                if (ScrollOffsetChanged != null)
+                    ScrollOffsetChanged(this, EventArgs.Empty);
+            }
+            if (scrollOwner != null)
+                scrollOwner.InvalidateScrollInfo();
+        }
+
+        ScrollViewer scrollOwner;
+
+        ScrollViewer IScrollInfo.ScrollOwner { get { return scrollOwner; } set { scrollOwner = value; } }
+        bool IScrollInfo.CanVerticallyScroll { get; set; }
+        bool IScrollInfo.CanHorizontallyScroll { get; set; }
+        double IScrollInfo.ExtentWidth { get { return extent.Width; } }
+        double IScrollInfo.ExtentHeight { get { return extent.Height; } }
+        double IScrollInfo.ViewportWidth { get { return viewport.Width; } }
+        double IScrollInfo.ViewportHeight { get { return viewport.Height; } }
+        double IScrollInfo.HorizontalOffset { get { return 0; } }
+        double IScrollInfo.VerticalOffset { get { return scrollOffset.Y; } }
+        void IScrollInfo.LineUp() { SetScrollOffset(scrollOffset.Y - DefaultLineHeight); }
+        void IScrollInfo.LineDown() { SetScrollOffset(scrollOffset.Y + DefaultLineHeight); }
+        void IScrollInfo.PageUp() { SetScrollOffset(scrollOffset.Y - viewport.Height); }
+        void IScrollInfo.PageDown() { SetScrollOffset(scrollOffset.Y + viewport.Height); }
+        void IScrollInfo.MouseWheelUp() { SetScrollOffset(scrollOffset.Y - SystemParameters.WheelScrollLines * DefaultLineHeight); }
+        void IScrollInfo.MouseWheelDown() { SetScrollOffset(scrollOffset.Y + SystemParameters.WheelScrollLines * DefaultLineHeight); }
+        void IScrollInfo.LineLeft() { }
+        void IScrollInfo.LineRight() { }
+        void IScrollInfo.PageLeft() { }
+        void IScrollInfo.PageRight() { }
+        void IScrollInfo.MouseWheelLeft() { }
+        void IScrollInfo.MouseWheelRight() { }
+        void IScrollInfo.SetHorizontalOffset(double offset) { }
+        void IScrollInfo.SetVerticalOffset(double offset) { SetScrollOffset(offset); }
+        Rect IScrollInfo.MakeVisible(Visual visual, Rect rectangle) { return rectangle; }
+
+        protected override void OnRender(DrawingContext drawingContext)
+        {
+            base.OnRender(drawingContext);
+            if (document == null)
+                return;
+            drawingContext.DrawRectangle(Brushes.Transparent, null, new Rect(RenderSize));
+            Draw(drawingContext, KnownLayer.Background);
+            if (TextArea != null && !TextArea.Selection.IsEmpty) {
+                var builder = new BackgroundGeometryBuilder();
+                builder.AddSegment(this, TextArea.Selection.SurroundingSegment);
+                Geometry selection = builder.CreateGeometry();
+                if (selection != null)
+                    drawingContext.DrawGeometry(TextArea.SelectionBrush, TextArea.SelectionBorder, selection);
+            }
+            Draw(drawingContext, KnownLayer.Selection);
+            var typeface = new Typeface(TextElement.GetFontFamily(this), TextElement.GetFontStyle(this), TextElement.GetFontWeight(this), TextElement.GetFontStretch(this));
+            Brush foreground = TextElement.GetForeground(this);
+            double pixelsPerDip = VisualTreeHelper.GetDpi(this).PixelsPerDip;
+            double top = scrollOffset.Y, bottom = top + viewport.Height;
+            foreach (VisualLine line in VisualLines) {
+                if (line.VisualTop + line.Height < top || line.VisualTop > bottom)
+                    continue;
+                string text = document.GetText(line.StartOffset, line.FirstDocumentLine.Length);
+                if (line.LastDocumentLine != line.FirstDocumentLine)
+                    text += " ...";
+                if (text.Length == 0)
+                    continue;
+                var formatted = new FormattedText(text, CultureInfo.CurrentCulture, FlowDirection.LeftToRight, typeface, TextElement.GetFontSize(this), foreground, pixelsPerDip);
+                drawingContext.DrawText(formatted, new Point(0, line.VisualTop - top));
+            }
+            Draw(drawingContext, KnownLayer.Text);
+            if (TextArea != null && TextArea.IsKeyboardFocused) {
+                Rect caret = TextArea.Caret.CalculateCaretRectangle();
+                caret.Offset(0, -top);
+                drawingContext.DrawRectangle(TextArea.Caret.CaretBrush ?? foreground, null, caret);
+            }
+            Draw(drawingContext, KnownLayer.Caret);
+        }
+
+        void Draw(DrawingContext drawingContext, KnownLayer layer)
+        {
+            foreach (IBackgroundRenderer renderer in BackgroundRenderers.Where(r => r.Layer == layer).ToList())
+                renderer.Draw(this, drawingContext);
+        }
+    }
+}
