@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.Windows;
 using System.Windows.Input;
+using System.Windows.Media;
+using MahApps.Metro;
 using AutoUpdaterDotNET;
 using talnelor.StyleCheck;
 using talnelor.templates;
@@ -39,16 +41,43 @@ namespace talnelor
             Directory.CreateDirectory(TempPath);
 
             var app = new App();
+            app.DispatcherUnhandledException += (s, e) =>
+            {
+                var crashReport = new CrashReport();
+                crashReport.setLogDetails(e.Exception.ToString());
+                crashReport.Show();
+                e.Handled = true;
+            };
             if (args.Length > 0)
             {
                 app.Properties["startupFileName"] = args[0];
             }
+            app.addResources();
+
+            var spellCheckProvider = new SpellCheckProvider();
+            var snippetManager = new SnippetManager();
+            var converter = new MarkDownConverter();
+            var mainWindow = new MainWindow(spellCheckProvider, snippetManager, converter);
+            app.MainWindow = mainWindow;
+            mainWindow.Show();
+            checkForUpdate();
+
             app.Exit += (s, e) =>
             {
                 SdApp.GetInstance().Dispose();
                 UserSettings.Save();
             };
             app.Run();
+        }
+
+        /// <summary>
+        /// The resources the windows look up by key.
+        /// </summary>
+        private void addResources()
+        {
+            Resources.Add("iACustomDialogStyle", new Style(typeof(CustomDialogContainer)));
+            Resources.Add("LibraryFileItemDateText", new SolidColorBrush(Colors.Gray));
+            ThemeManager.AddAppTheme("CustomDark", new Uri("pack://application:,,,/talnelor;component/Resources/CustomDark.xaml"));
         }
 
         /// <summary>

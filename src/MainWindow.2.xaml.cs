@@ -13,7 +13,6 @@ using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using System.Windows.Controls;
 using ICSharpCode.AvalonEdit;
-using ICSharpCode.AvalonEdit.CodeCompletion;
 using ICSharpCode.AvalonEdit.Document;
 using ICSharpCode.AvalonEdit.Folding;
 using ICSharpCode.AvalonEdit.Rendering;
@@ -397,9 +396,6 @@ namespace talnelor
             this.pdfGenerationProgressBar.Visibility = Visibility.Visible;
 
             this.webKitPdfExporter.converter = Converter;
-            // Handlers are added on every request and each removes itself when it fires, so
-            // repeated requests before completion leave extra subscriptions until their events
-            // fire.
             webKitPdfExporter.ExportDone += WebKitPdfExporter_TmpExportDone;
             webKitPdfExporter.ExportCanceled += WebKitPdfExporter_TmpExportCanceled;
             webKitPdfExporter.browserGridHost = this.printingBrowserHost;
@@ -457,6 +453,7 @@ namespace talnelor
         {
 
             webKitPdfExporter.ExportCanceled -= WebKitPdfExporter_TmpExportCanceled;
+            webKitPdfExporter.ExportDone -= WebKitPdfExporter_TmpExportDone;
             this.Invoke(() =>
             {
                 this.pdfGenerationProgressBar.Visibility = Visibility.Hidden;
@@ -469,6 +466,7 @@ namespace talnelor
         private void WebKitPdfExporter_TmpExportDone(object sender, EventArgs e)
         {
             webKitPdfExporter.ExportDone -= WebKitPdfExporter_TmpExportDone;
+            webKitPdfExporter.ExportCanceled -= WebKitPdfExporter_TmpExportCanceled;
             // Exporter events are marshalled to the UI thread with Invoke before touching
             // controls.
             this.Invoke(() =>
@@ -762,9 +760,7 @@ namespace talnelor
 
         void ExecuteDefaultFont(Object sender, ExecutedRoutedEventArgs ea)
         {
-            // Zero appears to mean no override and is set through the same relayout path as the
-            // step commands.
-            App.UserSettings.FontSizeOverride = 0;
+            App.UserSettings.FontSizeOverride = 16;
 
             LayoutEditor((int)avalonEditor.ActualWidth);
         }

@@ -22,7 +22,6 @@ using MahApps.Metro.Controls;
 using MahApps.Metro;
 using MahApps.Metro.Controls.Dialogs;
 using System.Windows.Threading;
-using SpellChecker;
 using Menu = System.Windows.Controls.Menu;
 using Image = System.Windows.Controls.Image;
 using ICSharpCode.AvalonEdit.Editing;
@@ -215,11 +214,11 @@ namespace talnelor
     {
       if (App.UserSettings.ShowStats)
       {
-        alwaysVisibleStatsBorder.Visibility = alwaysVisibleStatsBorder.Visibility = Visibility.Visible;
+        statsMenu.Visibility = alwaysVisibleStatsBorder.Visibility = Visibility.Visible;
       }
       else
       {
-        alwaysVisibleStatsBorder.Visibility = alwaysVisibleStatsBorder.Visibility = Visibility.Collapsed;
+        statsMenu.Visibility = alwaysVisibleStatsBorder.Visibility = Visibility.Collapsed;
       }
 
       stats.Update();
@@ -446,10 +445,8 @@ namespace talnelor
 
     void checkAndHideBanner()
     {
-      // Only the recursion label and the outside-library grid are checked here before the banner
-      // is closed.
-      if (recursionLabel.Visibility == Visibility.Collapsed && outsideLibraryGrid.Visibility == Visibility.Collapsed)
-      { // Both messages are hidden. Hide banner too
+      if (recursionLabel.Visibility == Visibility.Collapsed && outsideLibraryGrid.Visibility == Visibility.Collapsed && nonSupportedSyntaxControlLanguageGrid.Visibility == Visibility.Collapsed)
+      { // All messages are hidden. Hide banner too
         bottomFlyout.IsOpen = false;
         avalonEditor.Focus();
       }

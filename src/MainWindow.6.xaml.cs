@@ -157,6 +157,7 @@ namespace talnelor
             menuBarGrid.ColumnDefinitions.Add(previewMenuGridColumn);
 
             innerEditorMenuGrid = new Grid();
+            innerEditorMenuGrid.SizeChanged += InnerEditorMenuGrid_SizeChanged;
             Grid.SetColumn(innerEditorMenuGrid, 0);
             mainMenu = new Menu();
 
@@ -523,6 +524,7 @@ namespace talnelor
             editorContainerGrid = new Grid();
             Grid.SetColumn(editorContainerGrid, 2);
             avalonEditor = new MdEditor();
+            avalonEditor.SizeChanged += AvalonEditor_SizeChanged;
             avalonEditor.AddHandler(ScrollViewer.ScrollChangedEvent, new ScrollChangedEventHandler(AvalonEditor_ScrollChanged));
             editorContainerGrid.Children.Add(avalonEditor);
 

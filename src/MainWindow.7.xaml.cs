@@ -20,7 +20,6 @@ using talnelor.StyleCheck;
 using CefSharp;
 using CefSharp.Wpf;
 using System.Windows.Forms;
-using System.Runtime.Caching;
 
 using static talnelor.Settings;
 using HtmlAgilityPack;

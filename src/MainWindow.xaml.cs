@@ -129,6 +129,8 @@ namespace talnelor
                 new CommandBinding(
                     ToggleLibraryCommand,
                     this.ExecuteToggleLibrary));
+            this.CommandBindings.Add(new CommandBinding(ToggleSidebarCommand, this.ExecuteToggleLibrary));
+            this.CommandBindings.Add(new CommandBinding(CloseFileCommand, this.ExecuteCloseFile));
             this.InputBindings.Add(
                 new KeyBinding(
                     ToggleLibraryCommand,
@@ -207,12 +209,11 @@ namespace talnelor
                 new CommandBinding(MarkdownExportCommand, this.ExecuteMarkdownExport));
 
             this.CommandBindings.Add(
-              new CommandBinding(DocxExportCommand, this.ExecuteDocxExport));
+              new CommandBinding(DocxExportCommand, this.ExecuteDocxExport, this.CanExportWord));
 
             this.CommandBindings.Add(
               new CommandBinding(WordImportCommand,
-                  this.ExecuteWordImport,
-                  this.CanExportWord));
+                  this.ExecuteWordImport));
 
             this.CommandBindings.Add(
                 new CommandBinding(InstallTemplateCommand, this.ExecuteInstallTemplate));
@@ -274,6 +275,7 @@ namespace talnelor
 
             this.CommandBindings.Add(
                 new CommandBinding(FormatStrongEmphasisCommand, this.ExecuteStrongEmphasis));
+            this.CommandBindings.Add(new CommandBinding(ToggleStrongEmphasisCommand, this.ExecuteStrongEmphasis));
             this.CommandBindings.Add(
                 new CommandBinding(InsertSeparatorCommand, this.ExecuteInsertSeparator));
 

@@ -14,7 +14,6 @@ using SQLite;
 using System;
 using System.Net.Http;
 using System.Net.Http.Headers;
-using System.Runtime.Caching;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Effects;
@@ -48,7 +47,7 @@ namespace talnelor
         private bool cancelUseSyntaxChangedEvent;
         private bool cancelUseStyleCheckChangedEvent;
         private PdfExportParamsDialog pdfExportDialog;
-        private WordExporter wordExporter = new WordExporter();
+        private WordExporter wordExporter;
         private WordExportDialog wordExportDialog;
         private SnippetsDialog snippetsDialog;
         private PreferencesDialog preferencesDialog;

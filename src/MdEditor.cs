@@ -18,8 +18,6 @@ using System.Threading.Tasks;
 using ICSharpCode.AvalonEdit.Document;
 using ICSharpCode.AvalonEdit.Rendering;
 using ICSharpCode.AvalonEdit.Editing;
-using ICSharpCode.AvalonEdit.Search;
-using ICSharpCode.AvalonEdit.Indentation;
 using ICSharpCode.AvalonEdit;
 using ICSharpCode.AvalonEdit.Utils;
 using ICSharpCode.AvalonEdit.Snippets;
@@ -32,7 +30,6 @@ using System.Windows.Media.Effects;
 using System.Windows.Navigation;
 using Microsoft.Win32;
 using GongSolutions.Wpf.DragDrop;
-using GongSolutions.Wpf.DragDrop.Utilities;
 using talnelor.StyleCheck;
 using System.Windows.Markup;
 

@@ -21,6 +21,7 @@ namespace talnelor
 		{
 
 			this.InitializeComponent();
+			this.DataContext = App.UserSettings;
 		}
 
 		private void populateSpellCheckLanguages()

@@ -25,7 +25,7 @@ namespace talnelor.StyleCheck
         /// </summary>
         public uint Roll(uint hash, char prev, char next)
         {
-            return BasePrime * (hash - (uint)Math.Pow(BasePrime, WindowSize - 1) * prev) + (uint)Math.Pow(BasePrime, 0) * next;
+            return BasePrime * (hash - Power(BasePrime, WindowSize - 1) * prev) + Power(BasePrime, 0) * next;
         }
 
         public uint Initialize(IList<char> list)
@@ -36,8 +36,19 @@ namespace talnelor.StyleCheck
 
             uint ret = 0;
             for (int i = 0; i < list.Count; i++)
-                ret += (uint)Math.Pow(BasePrime, (WindowSize - i - 1)) * list[i];
+                ret += Power(BasePrime, (uint)(WindowSize - i - 1)) * list[i];
 
+            return ret;
+        }
+
+        /// <summary>
+        /// value to the power exponent, wrapping modulo 2^32 like the hash itself.
+        /// </summary>
+        static uint Power(uint value, uint exponent)
+        {
+            uint ret = 1;
+            for (uint i = 0; i < exponent; i++)
+                ret *= value;
             return ret;
         }
     }

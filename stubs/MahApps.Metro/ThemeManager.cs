@@ -8,7 +8,9 @@ namespace MahApps.Metro
     public class AppTheme
     {
         public AppTheme(string name) { Name = name; }
+        public AppTheme(string name, Uri resourceAddress) { Name = name; Resources = new ResourceDictionary { Source = resourceAddress }; }
         public string Name { get; }
+        public ResourceDictionary Resources { get; }
     }
 
     public class Accent
@@ -24,7 +26,13 @@ namespace MahApps.Metro
 
         public static Accent GetAccent(string accentName) => new Accent(accentName);
 
-        public static AppTheme GetAppTheme(string appThemeName) => new AppTheme(appThemeName);
+        private static readonly System.Collections.Generic.Dictionary<string, AppTheme> themes =
+            new System.Collections.Generic.Dictionary<string, AppTheme> { ["BaseLight"] = new AppTheme("BaseLight"), ["BaseDark"] = new AppTheme("BaseDark") };
+
+        public static void AddAppTheme(string name, Uri resourceAddress) => themes[name] = new AppTheme(name, resourceAddress);
+
+        /// <summary>The built-in or added theme of that name; null when there is none.</summary>
+        public static AppTheme GetAppTheme(string appThemeName) => themes.TryGetValue(appThemeName, out var theme) ? theme : null;
 
         public static Tuple<AppTheme, Accent> DetectAppStyle(Application app) => Tuple.Create(currentTheme, currentAccent);
 

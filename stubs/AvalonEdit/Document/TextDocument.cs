@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
-using System.Text;
 
 namespace ICSharpCode.AvalonEdit.Document
 {
@@ -13,8 +12,7 @@ namespace ICSharpCode.AvalonEdit.Document
     /// </summary>
     public class TextDocument : INotifyPropertyChanged
     {
-        readonly StringBuilder buffer = new StringBuilder();
-        string cachedText;
+        string text;
         readonly List<DocumentLine> lines = new List<DocumentLine>();
         readonly UndoStack undoStack;
         int updateNesting;
@@ -26,7 +24,7 @@ namespace ICSharpCode.AvalonEdit.Document
 
         public TextDocument(string initialText)
         {
-            buffer.Append(initialText ?? string.Empty);
+            text = initialText ?? string.Empty;
             undoStack = new UndoStack(this);
             UpdateLines(null);
             lastReportedLineCount = lines.Count;
@@ -44,13 +42,13 @@ namespace ICSharpCode.AvalonEdit.Document
 
         public string Text
         {
-            get { return cachedText ?? (cachedText = buffer.ToString()); }
-            set { Replace(0, buffer.Length, value ?? string.Empty); }
+            get { return text; }
+            set { Replace(0, text.Length, value ?? string.Empty); }
         }
 
         public int TextLength
         {
-            get { return buffer.Length; }
+            get { return text.Length; }
         }
 
         public int LineCount
@@ -75,15 +73,15 @@ namespace ICSharpCode.AvalonEdit.Document
 
         public char GetCharAt(int offset)
         {
-            if (offset < 0 || offset >= buffer.Length)
-                throw new ArgumentOutOfRangeException("offset", offset, "0 <= offset < " + buffer.Length);
-            return buffer[offset];
+            if (offset < 0 || offset >= text.Length)
+                throw new ArgumentOutOfRangeException("offset", offset, "0 <= offset < " + text.Length);
+            return text[offset];
         }
 
         public string GetText(int offset, int length)
         {
             CheckRange(offset, length);
-            return Text.Substring(offset, length);
+            return text.Substring(offset, length);
         }
 
         public string GetText(ISegment segment)
@@ -117,9 +115,7 @@ namespace ICSharpCode.AvalonEdit.Document
             try {
                 if (Changing != null)
                     Changing(this, args);
-                buffer.Remove(offset, length);
-                buffer.Insert(offset, text);
-                cachedText = null;
+                this.text = string.Concat(this.text.Substring(0, offset), text, this.text.Substring(offset + length));
                 UpdateLines(args);
                 undoStack.Push(args);
                 textChangedInUpdate = true;
@@ -186,17 +182,9 @@ namespace ICSharpCode.AvalonEdit.Document
         /// <summary>The line holding offset; the end of the text belongs to the last line.</summary>
         public DocumentLine GetLineByOffset(int offset)
         {
-            if (offset < 0 || offset > buffer.Length)
-                throw new ArgumentOutOfRangeException("offset", offset, "0 <= offset <= " + buffer.Length);
-            int lo = 0, hi = lines.Count - 1;
-            while (lo < hi) {
-                int mid = (lo + hi + 1) / 2;
-                if (lines[mid].Offset <= offset)
-                    lo = mid;
-                else
-                    hi = mid - 1;
-            }
-            return lines[lo];
+            if (offset < 0 || offset > text.Length)
+                throw new ArgumentOutOfRangeException("offset", offset, "0 <= offset <= " + text.Length);
+            return lines[IndexOfLine(offset)];
         }
 
         /// <summary>Line and column start at 1; a column past the line end gives the line end.</summary>
@@ -223,66 +211,102 @@ namespace ICSharpCode.AvalonEdit.Document
 
         void CheckRange(int offset, int length)
         {
-            if (offset < 0 || offset > buffer.Length)
-                throw new ArgumentOutOfRangeException("offset", offset, "0 <= offset <= " + buffer.Length);
-            if (length < 0 || offset + length > buffer.Length)
-                throw new ArgumentOutOfRangeException("length", length, "0 <= length, offset+length <= " + buffer.Length);
+            if (offset < 0 || offset > text.Length)
+                throw new ArgumentOutOfRangeException("offset", offset, "0 <= offset <= " + text.Length);
+            if (length < 0 || offset + length > text.Length)
+                throw new ArgumentOutOfRangeException("length", length, "0 <= length, offset+length <= " + text.Length);
         }
 
         /// <summary>
-        /// Splits the text into lines again. Lines that start at the same offset before the change,
-        /// and lines after the changed text, keep their DocumentLine objects; the others are
-        /// marked deleted.
+        /// Splits the changed part of the text into lines again; the lines after it only move.
+        /// Lines that start at the same offset before the change, and lines after the changed
+        /// text, keep their DocumentLine objects; the others are marked deleted.
         /// </summary>
         void UpdateLines(DocumentChangeEventArgs change)
         {
-            string text = Text;
-            var spans = new List<int[]>();
-            int start = 0;
-            for (int i = 0; i < text.Length; i++) {
-                char c = text[i];
-                if (c == '\n' || c == '\r') {
-                    int delimiter = (c == '\r' && i + 1 < text.Length && text[i + 1] == '\n') ? 2 : 1;
-                    spans.Add(new[] { start, i - start, delimiter });
-                    i += delimiter - 1;
-                    start = i + 1;
-                }
+            if (change == null) {
+                foreach (int[] span in Scan(0, text.Length, true))
+                    lines.Add(new DocumentLine(this) { Offset = span[0], Length = span[1], DelimiterLength = span[2], LineNumber = lines.Count + 1 });
+                return;
             }
-            spans.Add(new[] { start, text.Length - start, 0 });
+            int delta = change.InsertionLength - change.RemovalLength;
+            int removalEnd = change.Offset + change.RemovalLength;
+            // One line more on each side, since a delimiter next to the change may join or split.
+            int first = Math.Max(0, IndexOfLine(change.Offset) - 1);
+            int last = Math.Min(lines.Count - 1, IndexOfLine(removalEnd) + 1);
+            int regionEnd = lines[last].Offset + lines[last].TotalLength + delta;
+            List<int[]> spans = Scan(lines[first].Offset, regionEnd, last == lines.Count - 1);
 
-            var old = new List<DocumentLine>(lines);
+            var old = lines.GetRange(first, last - first + 1);
             var result = new DocumentLine[spans.Count];
             var reused = new bool[old.Count];
-            if (change != null) {
-                int prefix = 0;
-                while (prefix < spans.Count && prefix < old.Count && old[prefix].Offset == spans[prefix][0] && spans[prefix][0] <= change.Offset) {
-                    result[prefix] = old[prefix];
-                    reused[prefix] = true;
-                    prefix++;
-                }
-                int delta = change.InsertionLength - change.RemovalLength;
-                int removalEnd = change.Offset + change.RemovalLength;
-                for (int n = spans.Count - 1, m = old.Count - 1; n >= prefix && m >= prefix; n--, m--) {
-                    DocumentLine line = old[m];
-                    if (line.Offset < removalEnd || line.Offset + delta != spans[n][0] || line.TotalLength != spans[n][1] + spans[n][2])
-                        break;
-                    result[n] = line;
-                    reused[m] = true;
-                }
+            int prefix = 0;
+            while (prefix < spans.Count && prefix < old.Count && old[prefix].Offset == spans[prefix][0] && spans[prefix][0] <= change.Offset) {
+                result[prefix] = old[prefix];
+                reused[prefix] = true;
+                prefix++;
+            }
+            for (int n = spans.Count - 1, m = old.Count - 1; n >= prefix && m >= prefix; n--, m--) {
+                DocumentLine line = old[m];
+                if (line.Offset < removalEnd || line.Offset + delta != spans[n][0] || line.TotalLength != spans[n][1] + spans[n][2])
+                    break;
+                result[n] = line;
+                reused[m] = true;
             }
             for (int i = 0; i < old.Count; i++) {
                 if (!reused[i])
                     old[i].IsDeleted = true;
             }
-            lines.Clear();
             for (int i = 0; i < spans.Count; i++) {
-                DocumentLine line = result[i] ?? new DocumentLine(this);
+                DocumentLine line = result[i] ?? (result[i] = new DocumentLine(this));
                 line.Offset = spans[i][0];
                 line.Length = spans[i][1];
                 line.DelimiterLength = spans[i][2];
-                line.LineNumber = i + 1;
-                lines.Add(line);
             }
+            lines.RemoveRange(first, old.Count);
+            lines.InsertRange(first, result);
+            for (int i = first; i < lines.Count; i++) {
+                if (i >= first + result.Length)
+                    lines[i].Offset += delta;
+                lines[i].LineNumber = i + 1;
+            }
+        }
+
+        /// <summary>
+        /// The lines (offset, length, delimiter length) of text[start..end), where start begins a
+        /// line and end ends one: after its delimiter, or at the end of the text when
+        /// withLastLine (the last line has no delimiter).
+        /// </summary>
+        List<int[]> Scan(int start, int end, bool withLastLine)
+        {
+            var spans = new List<int[]>();
+            int lineStart = start;
+            for (int i = start; i < end; i++) {
+                char c = text[i];
+                if (c == '\n' || c == '\r') {
+                    int delimiter = (c == '\r' && i + 1 < text.Length && text[i + 1] == '\n') ? 2 : 1;
+                    spans.Add(new[] { lineStart, i - lineStart, delimiter });
+                    i += delimiter - 1;
+                    lineStart = i + 1;
+                }
+            }
+            if (withLastLine)
+                spans.Add(new[] { lineStart, text.Length - lineStart, 0 });
+            return spans;
+        }
+
+        /// <summary>Index in lines of the line holding offset.</summary>
+        int IndexOfLine(int offset)
+        {
+            int lo = 0, hi = lines.Count - 1;
+            while (lo < hi) {
+                int mid = (lo + hi + 1) / 2;
+                if (lines[mid].Offset <= offset)
+                    lo = mid;
+                else
+                    hi = mid - 1;
+            }
+            return lo;
         }
 
         internal DocumentLine LineAt(int index)

@@ -49,7 +49,9 @@ namespace ICSharpCode.AvalonEdit.Rendering
     {
         TextDocument document;
         TextEditorOptions options;
+        ReadOnlyCollection<VisualLine> allLines;
         ReadOnlyCollection<VisualLine> visualLines;
+        bool visualLinesChangePending;
 
         public TextView()
         {
@@ -140,11 +142,16 @@ namespace ICSharpCode.AvalonEdit.Rendering
         /// <summary>Redraws every line (the visual lines are built again).</summary>
         public void Redraw()
         {
+            allLines = null;
+            InvalidateVisualLines();
+        }
+
+        void InvalidateVisualLines()
+        {
             visualLines = null;
+            visualLinesChangePending = true;
             InvalidateMeasure();
             InvalidateVisual();
-            if (VisualLinesChanged != null)
-                VisualLinesChanged(this, EventArgs.Empty);
         }
 
         public void InvalidateLayer(KnownLayer knownLayer)
@@ -152,13 +159,25 @@ namespace ICSharpCode.AvalonEdit.Rendering
             InvalidateVisual();
         }
 
-        /// <summary>The lines shown, top to bottom.</summary>
+        /// <summary>The lines in the viewport, top to bottom.</summary>
         public ReadOnlyCollection<VisualLine> VisualLines
         {
             get {
-                if (visualLines == null)
-                    visualLines = BuildVisualLines();
+                if (visualLines == null) {
+                    double top = scrollOffset.Y, bottom = top + viewport.Height;
+                    visualLines = AllLines.Where(l => l.VisualTop + l.Height > top && l.VisualTop < bottom).ToList().AsReadOnly();
+                }
                 return visualLines;
+            }
+        }
+
+        /// <summary>The lines of the whole document.</summary>
+        ReadOnlyCollection<VisualLine> AllLines
+        {
+            get {
+                if (allLines == null)
+                    allLines = BuildVisualLines();
+                return allLines;
             }
         }
 
@@ -167,19 +186,21 @@ namespace ICSharpCode.AvalonEdit.Rendering
             var result = new List<VisualLine>();
             if (document == null)
                 return result.AsReadOnly();
+            List<FoldingSection> folded = FoldingManagers.SelectMany(m => m.AllFoldings)
+                .Where(f => f.IsFolded && f.EndOffset <= document.TextLength)
+                .OrderBy(f => f.StartOffset).ToList();
+            int next = 0;
             double height = DefaultLineHeight;
             double top = options != null ? options.TopOffset : 0;
             DocumentLine line = document.GetLineByNumber(1);
             while (line != null) {
                 DocumentLine last = line;
-                foreach (FoldingManager manager in FoldingManagers) {
-                    foreach (FoldingSection section in manager.AllFoldings) {
-                        if (section.IsFolded && section.StartOffset >= line.Offset && section.StartOffset <= line.EndOffset && section.EndOffset <= document.TextLength) {
-                            DocumentLine end = document.GetLineByOffset(section.EndOffset);
-                            if (end.LineNumber > last.LineNumber)
-                                last = end;
-                        }
-                    }
+                while (next < folded.Count && folded[next].StartOffset < line.Offset)
+                    next++;
+                for (int i = next; i < folded.Count && folded[i].StartOffset <= line.EndOffset; i++) {
+                    DocumentLine end = document.GetLineByOffset(folded[i].EndOffset);
+                    if (end.LineNumber > last.LineNumber)
+                        last = end;
                 }
                 result.Add(new VisualLine(this, line, last, top, height));
                 top += height;
@@ -191,7 +212,7 @@ namespace ICSharpCode.AvalonEdit.Rendering
         public double DocumentHeight
         {
             get {
-                ReadOnlyCollection<VisualLine> lines = VisualLines;
+                ReadOnlyCollection<VisualLine> lines = AllLines;
                 return lines.Count == 0 ? 0 : lines[lines.Count - 1].VisualTop + lines[lines.Count - 1].Height;
             }
         }
@@ -199,11 +220,10 @@ namespace ICSharpCode.AvalonEdit.Rendering
         /// <summary>The first visual line that reaches below visualTop (the first or last line past either end).</summary>
         public DocumentLine GetDocumentLineByVisualTop(double visualTop)
         {
-            ReadOnlyCollection<VisualLine> lines = VisualLines;
+            ReadOnlyCollection<VisualLine> lines = AllLines;
             if (lines.Count == 0)
                 return null;
-            VisualLine found = lines.FirstOrDefault(l => l.VisualTop + l.Height > visualTop) ?? lines[lines.Count - 1];
-            return found.FirstDocumentLine;
+            return lines[FindLine(lines, l => l.VisualTop + l.Height > visualTop)].FirstDocumentLine;
         }
 
         /// <summary>Top of the visual line that shows the document line of that number.</summary>
@@ -216,7 +236,25 @@ namespace ICSharpCode.AvalonEdit.Rendering
         /// <summary>The visual line that shows a document line.</summary>
         public VisualLine GetOrConstructVisualLine(DocumentLine documentLine)
         {
-            return VisualLines.FirstOrDefault(l => l.FirstDocumentLine.LineNumber <= documentLine.LineNumber && documentLine.LineNumber <= l.LastDocumentLine.LineNumber);
+            ReadOnlyCollection<VisualLine> lines = AllLines;
+            if (lines.Count == 0)
+                return null;
+            VisualLine found = lines[FindLine(lines, l => l.LastDocumentLine.LineNumber >= documentLine.LineNumber)];
+            return found.FirstDocumentLine.LineNumber <= documentLine.LineNumber && documentLine.LineNumber <= found.LastDocumentLine.LineNumber ? found : null;
+        }
+
+        /// <summary>Index of the first line that matches (the last line when none does); lines from there on all match.</summary>
+        static int FindLine(ReadOnlyCollection<VisualLine> lines, Func<VisualLine, bool> match)
+        {
+            int lo = 0, hi = lines.Count - 1;
+            while (lo < hi) {
+                int mid = (lo + hi) / 2;
+                if (match(lines[mid]))
+                    hi = mid;
+                else
+                    lo = mid + 1;
+            }
+            return lo;
         }
 
         internal VisualLine GetVisualLineByOffset(int offset)
@@ -277,11 +315,19 @@ namespace ICSharpCode.AvalonEdit.Rendering
             extent = new Size(width, height);
             viewport = new Size(width, double.IsInfinity(availableSize.Height) ? height : availableSize.Height);
             SetScrollOffset(scrollOffset.Y);
+            visualLines = null;
+            if (visualLinesChangePending) {
+                visualLinesChangePending = false;
+                if (VisualLinesChanged != null)
+                    VisualLinesChanged(this, EventArgs.Empty);
+            }
             return new Size(width, Math.Min(height, viewport.Height));
         }
 
         protected override Size ArrangeOverride(Size finalSize)
         {
+            if (viewport != finalSize)
+                visualLines = null;
             viewport = finalSize;
             SetScrollOffset(scrollOffset.Y);
             return finalSize;
@@ -292,7 +338,7 @@ namespace ICSharpCode.AvalonEdit.Rendering
             offset = Math.Max(0, Math.Min(offset, extent.Height - viewport.Height));
             if (offset != scrollOffset.Y) {
                 scrollOffset = new Vector(0, offset);
-                InvalidateVisual();
+                InvalidateVisualLines();
                 if (ScrollOffsetChanged != null)
                     ScrollOffsetChanged(this, EventArgs.Empty);
             }
