@@ -32,8 +32,8 @@ namespace talnelor
 
         private MdEditor editor;
         // rows[0] is the header; the alignment row is kept in alignments.
-        private List<List<string>> rows = new List<List<string>>();
-        private List<Alignment> alignments = new List<Alignment>();
+        private List<List<string>> rows;
+        private List<Alignment> alignments;
         private int tableOffset;
         private int tableLength;
         private string newLine;
@@ -110,8 +110,8 @@ namespace talnelor
         /// </summary>
         internal void Parse(IList<string> lines, int caretLineIndex, int caretColumnInLine)
         {
-            rows.Clear();
-            alignments.Clear();
+            rows = new List<List<string>>();
+            alignments = new List<Alignment>();
             caretOnSeparator = caretLineIndex == 1;
             caretRow = caretLineIndex <= 1 ? 0 : caretLineIndex - 1;
             for (int i = 0; i < lines.Count; i++) {

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.IO;
 using System.Runtime.CompilerServices;
@@ -62,7 +61,7 @@ namespace talnelor
         private bool autoHideTitleBar;
         private bool syncPreviewScroll = true;
         private WINDOWPLACEMENT placement;
-        private ObservableCollection<FileItem> favorites = new ObservableCollection<FileItem>();
+        private ObservableFileItemsCollection favorites = new ObservableFileItemsCollection();
         private string lastOpenFile = "";
         private bool showExtensionsInLibrary;
         private string librarySortProperty = "date";
@@ -125,7 +124,7 @@ namespace talnelor
         public bool AutoHideTitleBar { get => autoHideTitleBar; set => Set(ref autoHideTitleBar, value); }
         public bool SyncPreviewScroll { get => syncPreviewScroll; set => Set(ref syncPreviewScroll, value); }
         public WINDOWPLACEMENT Placement { get => placement; set => Set(ref placement, value); }
-        public ObservableCollection<FileItem> Favorites
+        public ObservableFileItemsCollection Favorites
         {
             get => favorites;
             set
@@ -194,7 +193,7 @@ namespace talnelor
                 }
                 catch (JsonException) { }
             }
-            settings.Favorites = settings.favorites ?? new ObservableCollection<FileItem>();
+            settings.Favorites = settings.favorites ?? new ObservableFileItemsCollection();
             settings.loading = false;
             return settings;
         }
