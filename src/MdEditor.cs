@@ -308,6 +308,11 @@ namespace talnelor
             this.CommandBindings.Add(new CommandBinding(ItalicCommand, ExecuteItalic, CanExecute));
             this.InputBindings.Add(new KeyBinding(ItalicCommand, new KeyGesture(Key.I, ModifierKeys.Control)));
 
+            this.CommandBindings.Add(new CommandBinding(CodeCommand, ExecuteCode, CanExecute));
+
+            this.CommandBindings.Add(new CommandBinding(PasteSpecialCommand, (s, e) => PasteSpecial(), CanExecute));
+            this.InputBindings.Add(new KeyBinding(PasteSpecialCommand, new KeyGesture(Key.V, ModifierKeys.Control | ModifierKeys.Shift)));
+
             this.CommandBindings.Add(new CommandBinding(CorrectSpellingErrorCommand, ExecuteSpellCheckReplace, CanExecute));
             this.CommandBindings.Add(new CommandBinding(IgnoreSpellingErrorCommand, ExecuteAddToDictionary, CanExecute));
 

@@ -110,6 +110,8 @@ public class EditorTests
         Markdig.Markdown.Parse(slow);
         var parseTime = watch.Elapsed;
 
+        // Both parses must run at once: the pool gets threads for them without delay.
+        ThreadPool.SetMinThreads(32, 32);
         var ast = new Ast();
         ast.UpdateAbstractSyntaxTree(slow);
         ast.UpdateAbstractSyntaxTree("# new");

@@ -11,7 +11,8 @@ public class SnippetsSpellTests
     {
         // The settings folder (under XDG_CONFIG_HOME here) starts empty but for the en_US
         // dictionary of Debian's hunspell-en-us.
-        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), "talnelor-snippets-" + Guid.NewGuid().ToString("N")));
+        string configHome = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "talnelor-snippets-" + Guid.NewGuid().ToString("N"))).FullName;
+        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", configHome);
         Settings.UserSettings = new PreferencesDataModel();
         string dictionaries = Path.Combine(Settings.UserSettings.SettingsFolder(), "dictionaries");
         Directory.CreateDirectory(dictionaries);

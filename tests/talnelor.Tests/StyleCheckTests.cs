@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using Markdig.Helpers;
 using talnelor;
 using talnelor.StyleCheck;
@@ -12,6 +13,53 @@ public class StyleCheckTests
 
     static object Call(object target, string method, params object[] args) =>
         (target as System.Type ?? target.GetType()).GetMethod(method, Private).Invoke(target is System.Type ? null : target, args);
+
+    static void Set(object target, string field, object value) => target.GetType().GetField(field, Private).SetValue(target, value);
+
+    /// <summary>
+    /// A custom rule store parsed and expanded by its own code, matched by a StyleCheckManager whose
+    /// tables are built by its own UpdateMinLen and AddNeddles (the constructor and SetupForLanguage
+    /// read App, which cannot load here; the two searchers are made as SetupForLanguage makes them).
+    /// </summary>
+    static string Check(string text, params string[] rules)
+    {
+        var store = new IALinguisticPatternStore(IALinguisticPatternLanguage.User, IALinguisticPatternCategory.Cliches);
+        Call(store, "ParseRules", string.Join("\n", rules));
+        Call(store, "ExpandPatterns");
+
+        var manager = (StyleCheckManager)RuntimeHelpers.GetUninitializedObject(typeof(StyleCheckManager));
+        Set(manager, "patternLists", new List<IALinguisticPatternStore> { store });
+        Set(manager, "shortNeedlesToMatches", new Dictionary<string, List<REMatch>>());
+        Set(manager, "longNeedlesToMatches", new Dictionary<string, List<REMatch>>());
+        Call(manager, "UpdateMinLen");
+        foreach (var size in new[] { "short", "long" })
+        {
+            var length = (uint)manager.GetType().GetField(size + "PrefixLength", Private).GetValue(manager);
+            Set(manager, size + "Searcher", new RabinKarpSearcher<char>(length, new ASCIIHashFunction(101, length)));
+        }
+        Call(manager, "AddNeddles");
+
+        return string.Join(",", manager.StyleCheck(text).Select(r => r.Minimum + "-" + r.Maximum).OrderBy(r => r, System.StringComparer.Ordinal));
+    }
+
+    [Fact]
+    public void CustomRulesStrikeTheirSpansInASentence()
+    {
+        string[] rules = { "# my rules", "~~very~~ unique", @"\bjust\b", "in order to" };
+
+        Assert.Equal("26-30,8-12", Check("It is a Very unique idea, just so.", rules));
+        Assert.Equal("", Check("Adjust it.", rules));
+    }
+
+    [Theory]
+    [InlineData("so sort", "0-2,3-5,3-7", "so", "sort")]          // overlapping rules: each hit once
+    [InlineData("a very unique idea", "2-13", "Very unique")]      // uppercase rule, 6+ chars past index 0
+    [InlineData("adjust just", "7-11", "()", @"\bjust\b")]         // a rule expanding to "" disables nothing
+    [InlineData("word-like wordy", "", @"\bword\b")]               // a hyphen joins words
+    public void ManagerMatching(string text, string expected, params string[] rules)
+    {
+        Assert.Equal(expected, Check(text, rules));
+    }
 
     static string Expand(string pattern)
     {
@@ -78,5 +126,11 @@ public class StyleCheckTests
             rolled = hash.Roll(rolled, text[i - 1], text[i + (int)window - 1]);
             Assert.Equal(hash.Initialize(text.Skip(i).Take((int)window).ToList()), rolled);
         }
+    }
+
+    [Fact]
+    public void CustomRulesManagerWithoutRulesCompares()
+    {
+        Assert.Equal(new CustomStyleCheckRulesManager(), new CustomStyleCheckRulesManager());
     }
 }
