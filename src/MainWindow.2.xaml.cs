@@ -501,8 +501,7 @@ namespace talnelor
             }
 
             pdfExportDialog.DialogStep = ExportDialogStep.GettingUserInfos;
-            // The handler is added each time the dialog opens and removes itself only when an
-            // export starts, so opening and closing without exporting adds another subscription.
+            pdfExportDialog.ExportStarted -= PdfExportDialog_ExportStarted;
             pdfExportDialog.ExportStarted += PdfExportDialog_ExportStarted;
 
             pdfExportDialog.ShowDialog();

@@ -46,7 +46,7 @@ var Template = {
     },
 
     // Typesets the math the converter marks with class "math": \(...\) inline, \[...\] as a
-    // block. output is KaTeX's: "html" (default) or "mathml".
+    // block. output is KaTeX's ("mathml" for Word); none gives KaTeX's default.
     updateMath: function (output) {
         if (typeof katex === 'undefined')
             return true;
@@ -54,7 +54,7 @@ var Template = {
             var tex = element.textContent.trim().replace(/^\\[\(\[]/, '').replace(/\\[\)\]]$/, '');
             katex.render(tex, element, {
                 displayMode: element.tagName === 'DIV',
-                output: output || 'html',
+                output: output,
                 throwOnError: false
             });
         });
