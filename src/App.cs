@@ -41,6 +41,8 @@ namespace talnelor
             Directory.CreateDirectory(TempPath);
 
             var app = new App();
+            // The crash report is hidden, not closed, so it must not keep the program running.
+            app.ShutdownMode = ShutdownMode.OnMainWindowClose;
             app.DispatcherUnhandledException += (s, e) =>
             {
                 var crashReport = new CrashReport();

@@ -561,6 +561,8 @@ namespace talnelor
                 if (Path.GetDirectoryName(destinationPath) == CurrentLocation)
                 {
                     item.FilePath = destinationPath;
+                    // FilePath fills the name in the background, too late for the sort below.
+                    item.FileName = Path.GetFileName(destinationPath);
                 }
                 else
                 {
@@ -571,6 +573,8 @@ namespace talnelor
             {
                 favorite.FilePath = destinationPath;
             }
+            // A path changed inside the favourites raises no collection change, so they are saved here.
+            App.UserSettings.Save();
 
             if (current != null && (current == sourcePath || current.StartsWith(sourcePath + Path.DirectorySeparatorChar)))
             {

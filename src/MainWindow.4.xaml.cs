@@ -962,6 +962,7 @@ namespace talnelor
         public void ExecuteToggleStatsVisibility(object sender, ExecutedRoutedEventArgs ea)
         {
             App.UserSettings.ShowStats = !App.UserSettings.ShowStats;
+            updateStats();
         }
 
         public void ExecuteStatsOff(object sender, ExecutedRoutedEventArgs ea)

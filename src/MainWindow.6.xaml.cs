@@ -1,5 +1,8 @@
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
+using System.Windows.Input;
+using talnelor.templates;
 using System.Windows.Shapes;
 using MahApps.Metro.Controls;
 
@@ -67,10 +70,10 @@ namespace talnelor
 
             // Window rows
             var rootGrid = new Grid();
-            titleBarRow = new RowDefinition();
-            menuBarRow = new RowDefinition();
-            searchBarRow = new RowDefinition();
-            menuSeparatorRow = new RowDefinition();
+            titleBarRow = new RowDefinition { Height = GridLength.Auto };
+            menuBarRow = new RowDefinition { Height = GridLength.Auto };
+            searchBarRow = new RowDefinition { Height = new GridLength(0) };
+            menuSeparatorRow = new RowDefinition { Height = GridLength.Auto };
             rootGrid.RowDefinitions.Add(titleBarRow);
             rootGrid.RowDefinitions.Add(menuBarRow);
             rootGrid.RowDefinitions.Add(searchBarRow);
@@ -199,19 +202,19 @@ namespace talnelor
 
             // Edit menu
             editMenuItem = new MenuItem { Header = "_Edit" };
-            editUndoMenuItem = new MenuItem { Header = "_Undo" };
+            editUndoMenuItem = new MenuItem { Header = "_Undo", Command = ApplicationCommands.Undo };
             editMenuItem.Items.Add(editUndoMenuItem);
-            editRedoMenuItem = new MenuItem { Header = "_Redo" };
+            editRedoMenuItem = new MenuItem { Header = "_Redo", Command = ApplicationCommands.Redo };
             editMenuItem.Items.Add(editRedoMenuItem);
-            editCutMenuItem = new MenuItem { Header = "Cu_t" };
+            editCutMenuItem = new MenuItem { Header = "Cu_t", Command = ApplicationCommands.Cut };
             editMenuItem.Items.Add(editCutMenuItem);
-            editCopyMenuItem = new MenuItem { Header = "_Copy" };
+            editCopyMenuItem = new MenuItem { Header = "_Copy", Command = ApplicationCommands.Copy };
             editMenuItem.Items.Add(editCopyMenuItem);
             editCopyAsHtmlMenuItem = new MenuItem { Header = "Copy as HTML" };
             editMenuItem.Items.Add(editCopyAsHtmlMenuItem);
-            editPasteMenuItem = new MenuItem { Header = "_Paste" };
+            editPasteMenuItem = new MenuItem { Header = "_Paste", Command = ApplicationCommands.Paste };
             editMenuItem.Items.Add(editPasteMenuItem);
-            editDeleteMenuItem = new MenuItem { Header = "_Delete" };
+            editDeleteMenuItem = new MenuItem { Header = "_Delete", Command = ApplicationCommands.Delete };
             editMenuItem.Items.Add(editDeleteMenuItem);
             editSelectAllMenuItem = new MenuItem { Header = "Select _All" };
             editMenuItem.Items.Add(editSelectAllMenuItem);
@@ -382,12 +385,14 @@ namespace talnelor
             viewMenuItem.Items.Add(toolsShowHidenCharsMenuItem);
             viewLineLengthMenuItem = new MenuItem();
             lineLenghtNumericUpDown = new NumericUpDown();
+            lineLenghtNumericUpDown.SetBinding(NumericUpDown.ValueProperty, new Binding(nameof(PreferencesDataModel.LineLengthLimit)) { Source = App.UserSettings });
             viewLineLengthMenuItem.Header = lineLenghtNumericUpDown;
             viewMenuItem.Items.Add(viewLineLengthMenuItem);
             viewTextSizeMenuItem = new MenuItem();
             var textSizePanel = new StackPanel { Orientation = Orientation.Horizontal };
             decreaseTextSizeButton = new Button { Content = "-" };
             textSizeNumericUpDown = new NumericUpDown();
+            textSizeNumericUpDown.SetBinding(NumericUpDown.ValueProperty, new Binding(nameof(PreferencesDataModel.FontSizeOverride)) { Source = App.UserSettings });
             textSizeNumericUpDown.ValueChanged += TextSizeNumericUpDown_ValueChanged;
             increaseTextSizeButton = new Button { Content = "+" };
             textSizePanel.Children.Add(textSizeNumericUpDown);
@@ -401,7 +406,8 @@ namespace talnelor
             viewMenuItem.Items.Add(viewShowStatsMenuItem);
             viewTogglePreviewMenuItem = new MenuItem { Header = "Preview" };
             viewMenuItem.Items.Add(viewTogglePreviewMenuItem);
-            templatesMenuItem = new MenuItem { Header = "Templates" };
+            templatesMenuItem = new MenuItem { Header = "Templates", DisplayMemberPath = "Name" };
+            templatesMenuItem.SetBinding(ItemsControl.ItemsSourceProperty, nameof(TemplatesManager.Templates));
             templatesMenuItem.Click += templateMenuItem_Click;
             viewMenuItem.Items.Add(templatesMenuItem);
             viewToggleLibraryMenuItem = new MenuItem { Header = "Library" };
@@ -474,7 +480,8 @@ namespace talnelor
             var previewMenuPanel = new StackPanel { Orientation = Orientation.Horizontal };
             Grid.SetColumn(previewMenuPanel, 1);
             templateSelectorMenu = new Menu();
-            templatesStandaloneMenuItem = new MenuItem { Header = "Templates" };
+            templatesStandaloneMenuItem = new MenuItem { Header = "Templates", DisplayMemberPath = "Name" };
+            templatesStandaloneMenuItem.SetBinding(ItemsControl.ItemsSourceProperty, nameof(TemplatesManager.Templates));
             templatesStandaloneMenuItem.Click += templateMenuItem_Click;
             templateSelectorMenu.Items.Add(templatesStandaloneMenuItem);
             previewMenuPanel.Children.Add(templateSelectorMenu);
@@ -487,11 +494,11 @@ namespace talnelor
             // Main area
             mainGrid = new Grid();
             Grid.SetRow(mainGrid, 4);
-            sidebarColumn = new ColumnDefinition();
+            sidebarColumn = new ColumnDefinition { Width = new GridLength(0) };
             sidebarSeparatorColumn = new ColumnDefinition { Width = GridLength.Auto };
             editorColumn = new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) };
             previewSeparatorColumn = new ColumnDefinition { Width = GridLength.Auto };
-            previewColumn = new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) };
+            previewColumn = new ColumnDefinition { Width = new GridLength(0) };
             mainGrid.ColumnDefinitions.Add(sidebarColumn);
             mainGrid.ColumnDefinitions.Add(sidebarSeparatorColumn);
             mainGrid.ColumnDefinitions.Add(editorColumn);
@@ -533,7 +540,7 @@ namespace talnelor
             editorOverlayGrid.RowDefinitions.Add(toolbarPaddingGridRow);
             editorOverlayGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
 
-            undoRedoToolbar = new Border { HorizontalAlignment = HorizontalAlignment.Left };
+            undoRedoToolbar = new Border { HorizontalAlignment = HorizontalAlignment.Left, Visibility = Visibility.Collapsed };
             Grid.SetRow(undoRedoToolbar, 1);
             var undoRedoPanel = new StackPanel { Orientation = Orientation.Horizontal };
             undoButton = new Button { Content = "Undo" };

@@ -183,6 +183,8 @@ namespace talnelor
         public static PreferencesDataModel Load()
         {
             var settings = new PreferencesDataModel { loading = true };
+            // The other settings files (custom style-check rules, snippets) are read from this folder.
+            Directory.CreateDirectory(settings.SettingsFolder());
             var path = Path.Combine(settings.SettingsFolder(), SettingsFileName);
             if (File.Exists(path))
             {

@@ -59,8 +59,7 @@ namespace ICSharpCode.AvalonEdit.Document
             Apply(() => {
                 for (int i = step.Count - 1; i >= 0; i--)
                     document.Replace(step[i].Offset, step[i].InsertionLength, step[i].RemovedText);
-            });
-            Notify(() => position--);
+            }, () => position--);
         }
 
         public void Redo()
@@ -71,8 +70,7 @@ namespace ICSharpCode.AvalonEdit.Document
             Apply(() => {
                 foreach (DocumentChangeEventArgs change in step)
                     document.Replace(change.Offset, change.RemovalLength, change.InsertedText);
-            });
-            Notify(() => position++);
+            }, () => position++);
         }
 
         /// <summary>Forgets all steps; the current text counts as the original one.</summary>
@@ -85,7 +83,11 @@ namespace ICSharpCode.AvalonEdit.Document
             });
         }
 
-        void Apply(Action action)
+        /// <summary>
+        /// Replays a step unrecorded and moves the position before the update ends, so edits that
+        /// TextChanged handlers make in answer are recorded as a new step.
+        /// </summary>
+        void Apply(Action action, Action move)
         {
             applying = true;
             document.BeginUpdate();
@@ -93,8 +95,9 @@ namespace ICSharpCode.AvalonEdit.Document
                 action();
             }
             finally {
-                document.EndUpdate();
                 applying = false;
+                Notify(move);
+                document.EndUpdate();
             }
         }
 

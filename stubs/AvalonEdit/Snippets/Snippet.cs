@@ -262,7 +262,8 @@ namespace ICSharpCode.AvalonEdit.Snippets
 
     /// <summary>
     /// A range that follows the document's edits: text inserted at its start stays outside,
-    /// text inserted at its end goes inside.
+    /// text inserted at its end goes inside. It moves on Changing, so it is up to date when the
+    /// caret, moved on Changed, reports its new position.
     /// </summary>
     sealed class TrackedRange : ISegment
     {
@@ -273,7 +274,7 @@ namespace ICSharpCode.AvalonEdit.Snippets
             this.document = document;
             Start = start;
             End = end;
-            document.Changed += OnChanged;
+            document.Changing += OnChanged;
         }
 
         public int Start { get; private set; }
@@ -287,7 +288,7 @@ namespace ICSharpCode.AvalonEdit.Snippets
 
         public void Detach()
         {
-            document.Changed -= OnChanged;
+            document.Changing -= OnChanged;
         }
 
         int ISegment.Offset

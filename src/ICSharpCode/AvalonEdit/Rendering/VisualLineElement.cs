@@ -39,8 +39,10 @@ namespace ICSharpCode.AvalonEdit.Rendering
             {
                 // The relative offset is added to the line start to get a document offset, e.g.
                 // line start 120 plus 3 gives 123.
-                FoldingSection foldingSection = this.foldingManager.GetNextFolding(this.ParentVisualLine.StartOffset + RelativeTextOffset);
-                if (foldingSection != null)
+                int offset = this.ParentVisualLine.StartOffset + RelativeTextOffset;
+                FoldingSection foldingSection = this.foldingManager.GetNextFolding(offset);
+                // Only a folding that starts on the header's own line is its section.
+                if (foldingSection != null && foldingSection.StartOffset <= this.ParentVisualLine.Document.GetLineByOffset(offset).EndOffset)
                 {
                     // Flipping IsFolded collapses an open section and expands a folded one.
                     foldingSection.IsFolded = !foldingSection.IsFolded;
