@@ -259,7 +259,10 @@ namespace talnelor
         {
             if (loadFileAndPopulate(path, library, false))
             {
+                // SaveState turns wrapping on; the Wrap setting, applied before, is kept.
+                bool wordWrap = MdEditor.WordWrap;
                 CurrentItem.SaveState(MdEditor);
+                MdEditor.WordWrap = wordWrap;
             }
         }
 
