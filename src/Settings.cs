@@ -129,8 +129,9 @@ namespace talnelor
             get => favorites;
             set
             {
+                favorites.CollectionChanged -= Favorites_CollectionChanged;
                 Set(ref favorites, value);
-                favorites.CollectionChanged += (s, e) => Save();
+                favorites.CollectionChanged += Favorites_CollectionChanged;
             }
         }
         public string LastOpenFile { get => lastOpenFile; set => Set(ref lastOpenFile, value); }
@@ -152,6 +153,11 @@ namespace talnelor
         public bool IndentParagraphs { get => indentParagraphs; set => Set(ref indentParagraphs, value); }
         public bool NumberHeadings { get => numberHeadings; set => Set(ref numberHeadings, value); }
         public bool HideHashtags { get => hideHashtags; set => Set(ref hideHashtags, value); }
+
+        private void Favorites_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
+        {
+            Save();
+        }
 
         /// <summary>
         /// True when any part of speech is to be highlighted.
@@ -188,12 +194,8 @@ namespace talnelor
             var path = Path.Combine(settings.SettingsFolder(), SettingsFileName);
             if (File.Exists(path))
             {
-                try
-                {
-                    JsonConvert.PopulateObject(File.ReadAllText(path), settings,
-                        new JsonSerializerSettings { ObjectCreationHandling = ObjectCreationHandling.Replace });
-                }
-                catch (JsonException) { }
+                JsonConvert.PopulateObject(File.ReadAllText(path), settings,
+                    new JsonSerializerSettings { ObjectCreationHandling = ObjectCreationHandling.Replace });
             }
             settings.Favorites = settings.favorites ?? new ObservableFileItemsCollection();
             settings.loading = false;
