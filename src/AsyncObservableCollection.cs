@@ -1,4 +1,4 @@
-using System.Collections.Generic;
+using System;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.ComponentModel;
@@ -14,35 +14,25 @@ namespace talnelor
     {
         private readonly SynchronizationContext synchronizationContext = SynchronizationContext.Current;
 
-        public AsyncObservableCollection()
-        {
-        }
-
-        public AsyncObservableCollection(IEnumerable<T> list) : base(list)
-        {
-        }
-
         protected override void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
         {
-            if (synchronizationContext == null || SynchronizationContext.Current == synchronizationContext)
-            {
-                base.OnCollectionChanged(e);
-            }
-            else
-            {
-                synchronizationContext.Send(state => base.OnCollectionChanged(e), null);
-            }
+            RaiseOnContext(() => base.OnCollectionChanged(e));
         }
 
         protected override void OnPropertyChanged(PropertyChangedEventArgs e)
         {
+            RaiseOnContext(() => base.OnPropertyChanged(e));
+        }
+
+        private void RaiseOnContext(Action raise)
+        {
             if (synchronizationContext == null || SynchronizationContext.Current == synchronizationContext)
             {
-                base.OnPropertyChanged(e);
+                raise();
             }
             else
             {
-                synchronizationContext.Send(state => base.OnPropertyChanged(e), null);
+                synchronizationContext.Send(state => raise(), null);
             }
         }
     }

@@ -1,5 +1,4 @@
 using System.Globalization;
-using System.IO;
 using System.Windows.Controls;
 
 namespace talnelor
@@ -12,7 +11,7 @@ namespace talnelor
         public override ValidationResult Validate(object value, CultureInfo cultureInfo)
         {
             var path = value as string;
-            if (File.Exists(path) || Directory.Exists(path))
+            if (Library.FileOrDirectoryExists(path))
             {
                 return new ValidationResult(false, TranslationProvider.Translate("rename-already-exists"));
             }

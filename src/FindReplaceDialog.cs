@@ -8,13 +8,10 @@ namespace talnelor
     /// </summary>
     public class FindReplaceDialog : Window
     {
-        private FindReplaceSettings settings;
-
         public MdEditor Editor { get; set; }
 
         public FindReplaceDialog(FindReplaceSettings settings)
         {
-            this.settings = settings;
             DataContext = settings;
         }
     }

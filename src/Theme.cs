@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Runtime.Serialization;
 
 namespace talnelor
 {
@@ -11,16 +10,5 @@ namespace talnelor
         public string Name { get; set; }
         public string Description { get; set; }
         public List<ThemeItem> Definitions { get; set; } = new List<ThemeItem>();
-
-        /// <summary>
-        /// OwnerTheme is not serialized, so items read from JSON get it back here.
-        /// </summary>
-        [OnDeserialized]
-        internal void OnDeserialized(StreamingContext context)
-        {
-            foreach (ThemeItem item in Definitions) {
-                item.OwnerTheme = this;
-            }
-        }
     }
 }

@@ -11,7 +11,7 @@ namespace talnelor.StyleCheck
     /// </summary>
     public class IAStyleCheckRule
     {
-        public StyleCheckLanguage Language { get; set; }
-        public StyleCheckCategory Category { get; set; }
+        public IALinguisticPatternLanguage Language { get; set; }
+        public IALinguisticPatternCategory Category { get; set; }
     }
 }

@@ -17,10 +17,6 @@ namespace ICSharpCode.AvalonEdit
     /// <summary>A part of the editor that shows a document with options.</summary>
     public interface ITextEditorComponent
     {
-        TextDocument Document { get; }
-
-        TextEditorOptions Options { get; }
-
         event EventHandler DocumentChanged;
 
         event PropertyChangedEventHandler OptionChanged;
@@ -43,11 +39,6 @@ namespace ICSharpCode.AvalonEdit
 
         public int Line { get; set; }
         public int Column { get; set; }
-
-        public TextLocation Location
-        {
-            get { return new TextLocation(Line, Column); }
-        }
     }
 
     /// <summary>The text editor control: a TextArea in a ScrollViewer.</summary>
@@ -258,16 +249,6 @@ namespace ICSharpCode.AvalonEdit
             Select(0, Document.TextLength);
         }
 
-        public void BeginChange()
-        {
-            Document.BeginUpdate();
-        }
-
-        public void EndChange()
-        {
-            Document.EndUpdate();
-        }
-
         public bool CanUndo
         {
             get { return Document.UndoStack.CanUndo; }
@@ -292,16 +273,6 @@ namespace ICSharpCode.AvalonEdit
                 return false;
             Document.UndoStack.Redo();
             return true;
-        }
-
-        public void Copy()
-        {
-            ApplicationCommands.Copy.Execute(null, textArea);
-        }
-
-        public void Cut()
-        {
-            ApplicationCommands.Cut.Execute(null, textArea);
         }
 
         /// <summary>Pastes through the text area's Paste command (DataObject.Pasting handlers run).</summary>

@@ -9,7 +9,7 @@ using CefSharp;
 
 namespace CefSharp.Wpf
 {
-    public class ChromiumWebBrowser : ContentControl, IWebBrowser, IDisposable
+    public class ChromiumWebBrowser : ContentControl, IWebBrowser
     {
         public ChromiumWebBrowser()
         {
@@ -25,7 +25,6 @@ namespace CefSharp.Wpf
 
         public bool IsBrowserInitialized { get; private set; }
         public bool IsDisposed { get; private set; }
-        public string Address { get; private set; }
         public IBrowserSettings BrowserSettings { get; set; }
         public IRequestHandler RequestHandler { get; set; }
         public ILifeSpanHandler LifeSpanHandler { get; set; }
@@ -34,19 +33,13 @@ namespace CefSharp.Wpf
 
         public void Load(string url)
         {
-            Address = url;
             Dispatcher.BeginInvoke(new Action(() =>
             {
                 LoadingStateChanged?.Invoke(this, new LoadingStateChangedEventArgs(true));
-                FrameLoadStart?.Invoke(this, new FrameLoadStartEventArgs(url));
+                FrameLoadStart?.Invoke(this, new FrameLoadStartEventArgs());
                 FrameLoadEnd?.Invoke(this, new FrameLoadEndEventArgs(url));
                 LoadingStateChanged?.Invoke(this, new LoadingStateChangedEventArgs(false));
             }));
-        }
-
-        public void Dispose()
-        {
-            IsDisposed = true;
         }
 
         private void OnLoaded(object sender, RoutedEventArgs e)

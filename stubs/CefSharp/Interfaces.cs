@@ -8,9 +8,6 @@ namespace CefSharp
     public interface IWebBrowser
     {
         event EventHandler<LoadingStateChangedEventArgs> LoadingStateChanged;
-        event EventHandler<FrameLoadStartEventArgs> FrameLoadStart;
-        event EventHandler<FrameLoadEndEventArgs> FrameLoadEnd;
-        bool IsBrowserInitialized { get; }
         void Load(string url);
     }
 
@@ -77,39 +74,27 @@ namespace CefSharp
 
     public enum CefState
     {
-        Default,
-        Enabled,
-        Disabled
+        Enabled
     }
 
     public enum WindowOpenDisposition
     {
-        Unknown,
-        CurrentTab,
-        SingletonTab,
         NewForegroundTab,
-        NewBackgroundTab,
-        NewPopup,
-        NewWindow
+        NewBackgroundTab
     }
 
     public enum CefMenuCommand
     {
-        NotFound = -1
     }
 
     [Flags]
     public enum CefEventFlags
     {
-        None = 0
     }
 
     public enum CefPdfPrintMarginType
     {
-        Default,
-        None,
-        Minimum,
-        Custom
+        None
     }
 
     public class PdfPrintSettings
@@ -137,8 +122,6 @@ namespace CefSharp
 
     public class FrameLoadStartEventArgs : EventArgs
     {
-        public FrameLoadStartEventArgs(string url) { Url = url; }
-        public string Url { get; }
     }
 
     public class FrameLoadEndEventArgs : EventArgs

@@ -35,8 +35,7 @@ namespace GongSolutions.Wpf.DragDrop
     {
         None = 0,
         BeforeTargetItem = 1,
-        AfterTargetItem = 2,
-        TargetItemCenter = 4
+        AfterTargetItem = 2
     }
 
     public static class DropTargetAdorners
@@ -63,8 +62,6 @@ namespace GongSolutions.Wpf.DragDrop
         public static IDropTarget GetDropHandler(UIElement element) => (IDropTarget)element.GetValue(DropHandlerProperty);
 
         public static void SetIsDropTarget(UIElement element, bool value) => element.SetValue(IsDropTargetProperty, value);
-
-        public static bool GetIsDropTarget(UIElement element) => (bool)element.GetValue(IsDropTargetProperty);
 
         private static void IsDropTargetChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {

@@ -11,9 +11,7 @@ namespace MahApps.Metro.Controls.Dialogs
 {
     public enum MetroDialogColorScheme
     {
-        Theme,
-        Accented,
-        Inverted
+        Accented
     }
 
     public class MetroDialogSettings

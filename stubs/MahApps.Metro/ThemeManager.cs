@@ -7,29 +7,23 @@ namespace MahApps.Metro
 {
     public class AppTheme
     {
-        public AppTheme(string name) { Name = name; }
-        public AppTheme(string name, Uri resourceAddress) { Name = name; Resources = new ResourceDictionary { Source = resourceAddress }; }
-        public string Name { get; }
-        public ResourceDictionary Resources { get; }
     }
 
     public class Accent
     {
-        public Accent(string name) { Name = name; }
-        public string Name { get; }
     }
 
     public static class ThemeManager
     {
-        private static AppTheme currentTheme = new AppTheme("BaseLight");
-        private static Accent currentAccent = new Accent("Blue");
+        private static AppTheme currentTheme = new AppTheme();
+        private static Accent currentAccent = new Accent();
 
-        public static Accent GetAccent(string accentName) => new Accent(accentName);
+        public static Accent GetAccent(string accentName) => new Accent();
 
         private static readonly System.Collections.Generic.Dictionary<string, AppTheme> themes =
-            new System.Collections.Generic.Dictionary<string, AppTheme> { ["BaseLight"] = new AppTheme("BaseLight"), ["BaseDark"] = new AppTheme("BaseDark") };
+            new System.Collections.Generic.Dictionary<string, AppTheme> { ["BaseLight"] = new AppTheme(), ["BaseDark"] = new AppTheme() };
 
-        public static void AddAppTheme(string name, Uri resourceAddress) => themes[name] = new AppTheme(name, resourceAddress);
+        public static void AddAppTheme(string name, Uri resourceAddress) => themes[name] = new AppTheme();
 
         /// <summary>The built-in or added theme of that name; null when there is none.</summary>
         public static AppTheme GetAppTheme(string appThemeName) => themes.TryGetValue(appThemeName, out var theme) ? theme : null;

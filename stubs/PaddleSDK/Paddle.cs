@@ -31,9 +31,7 @@ namespace PaddleSDK.Licensing
     public enum VerificationState
     {
         Verified,
-        Unverified,
-        NoActivation,
-        UnableToVerify
+        Unverified
     }
 }
 
@@ -41,14 +39,11 @@ namespace PaddleSDK.Product
 {
     public class PaddleProduct
     {
-        private PaddleProduct(string productId)
+        private PaddleProduct()
         {
-            ProductId = productId;
         }
 
-        public static PaddleProduct CreateProduct(string productId) => new PaddleProduct(productId);
-
-        public string ProductId { get; }
+        public static PaddleProduct CreateProduct(string productId) => new PaddleProduct();
 
         public bool Activated { get; }
 

@@ -67,13 +67,9 @@ namespace ICSharpCode.AvalonEdit.Document
     /// segment's start or end stays outside it, and a segment whose text is removed shrinks to
     /// empty.
     /// </summary>
-    public sealed class TextSegmentCollection<T> : ICollection<T> where T : TextSegment
+    public sealed class TextSegmentCollection<T> : IEnumerable<T> where T : TextSegment
     {
         readonly List<T> segments = new List<T>();
-
-        public TextSegmentCollection()
-        {
-        }
 
         public TextSegmentCollection(TextDocument textDocument)
         {
@@ -111,42 +107,10 @@ namespace ICSharpCode.AvalonEdit.Document
             return segments.Remove(item);
         }
 
-        public void Clear()
-        {
-            segments.Clear();
-        }
-
-        public bool Contains(T item)
-        {
-            return segments.Contains(item);
-        }
-
-        public void CopyTo(T[] array, int arrayIndex)
-        {
-            segments.CopyTo(array, arrayIndex);
-        }
-
-        public int Count
-        {
-            get { return segments.Count; }
-        }
-
-        public bool IsReadOnly
-        {
-            get { return false; }
-        }
-
         /// <summary>Segments with StartOffset &lt;= offset &lt;= EndOffset.</summary>
         public ReadOnlyCollection<T> FindSegmentsContaining(int offset)
         {
             return segments.Where(s => s.StartOffset <= offset && offset <= s.EndOffset).ToList().AsReadOnly();
-        }
-
-        /// <summary>Segments that touch or overlap the range offset..offset+length.</summary>
-        public ReadOnlyCollection<T> FindOverlappingSegments(int offset, int length)
-        {
-            int end = offset + length;
-            return segments.Where(s => s.StartOffset <= end && s.EndOffset >= offset).ToList().AsReadOnly();
         }
 
         /// <summary>The first segment with StartOffset &gt;= startOffset, or null.</summary>

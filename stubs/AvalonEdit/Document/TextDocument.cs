@@ -27,7 +27,6 @@ namespace ICSharpCode.AvalonEdit.Document
             text = initialText ?? string.Empty;
             undoStack = new UndoStack(this);
             UpdateLines(null);
-            lastReportedLineCount = lines.Count;
         }
 
         /// <summary>Raised before each change, with the text not yet changed.</summary>
@@ -36,8 +35,6 @@ namespace ICSharpCode.AvalonEdit.Document
         public event EventHandler<DocumentChangeEventArgs> Changed;
         /// <summary>Raised once the outermost update that changed the text has finished.</summary>
         public event EventHandler TextChanged;
-        public event EventHandler UpdateStarted;
-        public event EventHandler UpdateFinished;
         public event PropertyChangedEventHandler PropertyChanged;
 
         public string Text
@@ -51,11 +48,6 @@ namespace ICSharpCode.AvalonEdit.Document
             get { return text.Length; }
         }
 
-        public int LineCount
-        {
-            get { return lines.Count; }
-        }
-
         public IList<DocumentLine> Lines
         {
             get { return lines.AsReadOnly(); }
@@ -64,11 +56,6 @@ namespace ICSharpCode.AvalonEdit.Document
         public UndoStack UndoStack
         {
             get { return undoStack; }
-        }
-
-        public bool IsInUpdate
-        {
-            get { return updateNesting > 0; }
         }
 
         public char GetCharAt(int offset)
@@ -133,11 +120,8 @@ namespace ICSharpCode.AvalonEdit.Document
         /// </summary>
         public void BeginUpdate()
         {
-            if (updateNesting++ == 0) {
+            if (updateNesting++ == 0)
                 undoStack.StartGroup();
-                if (UpdateStarted != null)
-                    UpdateStarted(this, EventArgs.Empty);
-            }
         }
 
         public void EndUpdate()
@@ -145,7 +129,6 @@ namespace ICSharpCode.AvalonEdit.Document
             if (updateNesting == 0)
                 throw new InvalidOperationException("EndUpdate without BeginUpdate");
             if (--updateNesting == 0) {
-                int oldLineCount = lastReportedLineCount;
                 undoStack.EndGroup();
                 if (textChangedInUpdate) {
                     textChangedInUpdate = false;
@@ -153,17 +136,9 @@ namespace ICSharpCode.AvalonEdit.Document
                         TextChanged(this, EventArgs.Empty);
                     OnPropertyChanged("Text");
                     OnPropertyChanged("TextLength");
-                    if (lines.Count != oldLineCount) {
-                        lastReportedLineCount = lines.Count;
-                        OnPropertyChanged("LineCount");
-                    }
                 }
-                if (UpdateFinished != null)
-                    UpdateFinished(this, EventArgs.Empty);
             }
         }
-
-        int lastReportedLineCount;
 
         void OnPropertyChanged(string name)
         {
@@ -196,11 +171,6 @@ namespace ICSharpCode.AvalonEdit.Document
             if (column > docLine.Length)
                 return docLine.EndOffset;
             return docLine.Offset + column - 1;
-        }
-
-        public int GetOffset(TextLocation location)
-        {
-            return GetOffset(location.Line, location.Column);
         }
 
         public TextLocation GetLocation(int offset)
@@ -346,7 +316,7 @@ namespace ICSharpCode.AvalonEdit.Document
         /// moves to the change offset; text inserted right at the offset goes after it only with
         /// AfterInsertion.
         /// </summary>
-        public int GetNewOffset(int offset, AnchorMovementType movementType = AnchorMovementType.Default)
+        public int GetNewOffset(int offset, AnchorMovementType movementType)
         {
             int removalEnd = Offset + RemovalLength;
             if (offset < Offset)
@@ -362,8 +332,6 @@ namespace ICSharpCode.AvalonEdit.Document
     /// <summary>Where a position goes when text is inserted right at it.</summary>
     public enum AnchorMovementType
     {
-        /// <summary>Same as BeforeInsertion.</summary>
-        Default,
         BeforeInsertion,
         AfterInsertion
     }

@@ -44,22 +44,14 @@ namespace ICSharpCode.AvalonEdit.Editing
             }
         }
 
-        public int Line
-        {
-            get { return Location.Line; }
-            set { Offset = textArea.Document.GetOffset(value, Column); }
-        }
-
         public int Column
         {
             get { return Location.Column; }
-            set { Offset = textArea.Document.GetOffset(Line, value); }
         }
 
         public TextLocation Location
         {
             get { return textArea.Document != null ? textArea.Document.GetLocation(offset) : new TextLocation(1, 1); }
-            set { Offset = textArea.Document.GetOffset(value); }
         }
 
         internal void Reset()

@@ -49,7 +49,6 @@ namespace ICSharpCode.AvalonEdit.Editing
         public event EventHandler SelectionChanged;
         /// <summary>Raised before typed text goes in; a handler may mark it handled.</summary>
         public event TextCompositionEventHandler TextEntering;
-        public event TextCompositionEventHandler TextEntered;
 
         public TextDocument Document
         {
@@ -247,8 +246,6 @@ namespace ICSharpCode.AvalonEdit.Editing
             if (e.Handled)
                 return;
             ReplaceSelectionWithText(e.Text);
-            if (TextEntered != null)
-                TextEntered(this, e);
             e.Handled = true;
         }
 

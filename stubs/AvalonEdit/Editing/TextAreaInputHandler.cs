@@ -18,12 +18,9 @@ namespace ICSharpCode.AvalonEdit.Editing
     {
         internal TextAreaDefaultInputHandler(TextArea textArea)
         {
-            TextArea = textArea;
             Editing = new TextAreaInputHandler(textArea);
             EditingCommandHandler.AddBindings(Editing);
         }
-
-        public TextArea TextArea { get; private set; }
 
         /// <summary>Enter, Shift+Enter, Tab, Shift+Tab, Backspace, Delete and the clipboard/undo commands.</summary>
         public TextAreaInputHandler Editing { get; private set; }

@@ -21,11 +21,8 @@ namespace ICSharpCode.AvalonEdit.Folding
         {
             if (document == null)
                 throw new ArgumentNullException("document");
-            Document = document;
             foldings = new TextSegmentCollection<FoldingSection>(document);
         }
-
-        public TextDocument Document { get; private set; }
 
         /// <summary>Creates a manager for the text area's document and shows its foldings there.</summary>
         public static FoldingManager Install(TextArea textArea)
@@ -38,15 +35,6 @@ namespace ICSharpCode.AvalonEdit.Folding
             return manager;
         }
 
-        public static void Uninstall(FoldingManager manager)
-        {
-            foreach (TextView textView in manager.textViews) {
-                textView.FoldingManagers.Remove(manager);
-                textView.Redraw();
-            }
-            manager.textViews.Clear();
-        }
-
         internal void Redraw()
         {
             foreach (TextView textView in textViews)
@@ -57,28 +45,6 @@ namespace ICSharpCode.AvalonEdit.Folding
         public IEnumerable<FoldingSection> AllFoldings
         {
             get { return foldings; }
-        }
-
-        public FoldingSection CreateFolding(int startOffset, int endOffset)
-        {
-            if (startOffset > endOffset)
-                throw new ArgumentException("startOffset must be <= endOffset");
-            var section = new FoldingSection(this, startOffset, endOffset);
-            foldings.Add(section);
-            Redraw();
-            return section;
-        }
-
-        public void RemoveFolding(FoldingSection folding)
-        {
-            if (foldings.Remove(folding))
-                Redraw();
-        }
-
-        public void Clear()
-        {
-            foldings.Clear();
-            Redraw();
         }
 
         /// <summary>The foldings with StartOffset &lt;= offset &lt;= EndOffset.</summary>
@@ -101,7 +67,7 @@ namespace ICSharpCode.AvalonEdit.Folding
 
         /// <summary>
         /// Replaces the foldings by newFoldings. A folding with the same start and end as an old
-        /// one keeps the old one's folded state; a new one starts folded when DefaultClosed. Old
+        /// one keeps the old one's folded state; a new one starts unfolded. Old
         /// foldings that start at or after firstErrorOffset (when it is not -1) are kept.
         /// </summary>
         public void UpdateFoldings(IEnumerable<NewFolding> newFoldings, int firstErrorOffset)
@@ -114,10 +80,8 @@ namespace ICSharpCode.AvalonEdit.Folding
                 FoldingSection section = oldFoldings.FirstOrDefault(f => !kept.Contains(f) && f.StartOffset == newFolding.StartOffset && f.EndOffset == newFolding.EndOffset);
                 if (section == null) {
                     section = new FoldingSection(this, newFolding.StartOffset, newFolding.EndOffset);
-                    section.IsFoldedWithoutRedraw = newFolding.DefaultClosed;
                     foldings.Add(section);
                 }
-                section.Title = newFolding.Name;
                 kept.Add(section);
             }
             foreach (FoldingSection old in oldFoldings) {
@@ -152,24 +116,11 @@ namespace ICSharpCode.AvalonEdit.Folding
                 }
             }
         }
-
-        internal bool IsFoldedWithoutRedraw
-        {
-            set { isFolded = value; }
-        }
-
-        public string Title { get; set; }
-
-        public object Tag { get; set; }
     }
 
     /// <summary>A folding computed by a folding strategy, for FoldingManager.UpdateFoldings.</summary>
     public class NewFolding
     {
-        public NewFolding()
-        {
-        }
-
         public NewFolding(int start, int end)
         {
             StartOffset = start;
@@ -178,7 +129,5 @@ namespace ICSharpCode.AvalonEdit.Folding
 
         public int StartOffset { get; set; }
         public int EndOffset { get; set; }
-        public string Name { get; set; }
-        public bool DefaultClosed { get; set; }
     }
 }

@@ -13,40 +13,26 @@ namespace ICSharpCode.AvalonEdit.Highlighting
     /// <summary>A syntax highlighting: its name and its named colours.</summary>
     public interface IHighlightingDefinition
     {
-        string Name { get; }
-
         IEnumerable<HighlightingColor> NamedHighlightingColors { get; }
-
-        /// <summary>The colour of that name, or null.</summary>
-        HighlightingColor GetNamedColor(string name);
     }
 
     /// <summary>Finds highlighting definitions by name.</summary>
     public interface IHighlightingDefinitionReferenceResolver
     {
-        IHighlightingDefinition GetDefinition(string name);
     }
 
     sealed class HighlightingDefinition : IHighlightingDefinition
     {
         readonly List<HighlightingColor> colors;
 
-        public HighlightingDefinition(string name, List<HighlightingColor> colors)
+        public HighlightingDefinition(List<HighlightingColor> colors)
         {
-            Name = name;
             this.colors = colors;
         }
-
-        public string Name { get; private set; }
 
         public IEnumerable<HighlightingColor> NamedHighlightingColors
         {
             get { return colors; }
-        }
-
-        public HighlightingColor GetNamedColor(string name)
-        {
-            return colors.FirstOrDefault(c => c.Name == name);
         }
     }
 
@@ -102,7 +88,6 @@ namespace ICSharpCode.AvalonEdit.Highlighting
     public class HighlightingManager : IHighlightingDefinitionReferenceResolver
     {
         static readonly HighlightingManager instance = new HighlightingManager();
-        readonly Dictionary<string, IHighlightingDefinition> byName = new Dictionary<string, IHighlightingDefinition>();
         readonly Dictionary<string, IHighlightingDefinition> byExtension = new Dictionary<string, IHighlightingDefinition>(StringComparer.OrdinalIgnoreCase);
 
         public static HighlightingManager Instance
@@ -116,20 +101,10 @@ namespace ICSharpCode.AvalonEdit.Highlighting
             if (highlighting == null)
                 throw new ArgumentNullException("highlighting");
             lock (this) {
-                if (name != null)
-                    byName[name] = highlighting;
                 if (extensions != null) {
                     foreach (string extension in extensions)
                         byExtension[extension] = highlighting;
                 }
-            }
-        }
-
-        public IHighlightingDefinition GetDefinition(string name)
-        {
-            lock (this) {
-                IHighlightingDefinition definition;
-                return byName.TryGetValue(name, out definition) ? definition : null;
             }
         }
 
@@ -152,10 +127,7 @@ namespace ICSharpCode.AvalonEdit.Highlighting
         {
             if (definition == null)
                 throw new ArgumentNullException("definition");
-            Definition = definition;
         }
-
-        internal IHighlightingDefinition Definition { get; private set; }
 
         protected override void ColorizeLine(DocumentLine line)
         {

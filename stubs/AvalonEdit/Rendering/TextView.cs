@@ -45,7 +45,7 @@ namespace ICSharpCode.AvalonEdit.Rendering
     }
 
     /// <summary>Shows a TextDocument.</summary>
-    public class TextView : FrameworkElement, ITextEditorComponent, IScrollInfo
+    public class TextView : FrameworkElement, IScrollInfo
     {
         TextDocument document;
         TextEditorOptions options;
@@ -65,7 +65,6 @@ namespace ICSharpCode.AvalonEdit.Rendering
         }
 
         public event EventHandler DocumentChanged;
-        public event PropertyChangedEventHandler OptionChanged;
         public event EventHandler VisualLinesChanged;
         public event EventHandler ScrollOffsetChanged;
 
@@ -108,8 +107,6 @@ namespace ICSharpCode.AvalonEdit.Rendering
 
         void OnOptionChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (OptionChanged != null)
-                OptionChanged(this, e);
             Redraw();
         }
 

@@ -68,9 +68,7 @@ namespace ICSharpCode.AvalonEdit.Rendering
     public interface ITextRunConstructionContext
     {
         TextDocument Document { get; }
-        TextView TextView { get; }
         VisualLine VisualLine { get; }
-        TextRunProperties GlobalTextRunProperties { get; }
     }
 
     /// <summary>A piece of a visual line with its own text run properties.</summary>
@@ -78,12 +76,9 @@ namespace ICSharpCode.AvalonEdit.Rendering
     {
         protected VisualLineElement(int visualLength, int documentLength)
         {
-            VisualLength = visualLength;
             DocumentLength = documentLength;
             TextRunProperties = new VisualLineElementTextRunProperties();
         }
-
-        public int VisualLength { get; private set; }
 
         public int DocumentLength { get; private set; }
 
@@ -188,11 +183,6 @@ namespace ICSharpCode.AvalonEdit.Rendering
         public void SetForegroundBrush(Brush value)
         {
             foregroundBrush = value;
-        }
-
-        public void SetBackgroundBrush(Brush value)
-        {
-            backgroundBrush = value;
         }
 
         public void SetTextDecorations(TextDecorationCollection value)

@@ -148,15 +148,11 @@ namespace ICSharpCode.AvalonEdit.Snippets
             Document = textArea.Document;
             StartPosition = insertionPosition;
             InsertionPosition = insertionPosition;
-            SelectedText = selectedText ?? string.Empty;
         }
 
         public TextArea TextArea { get; private set; }
 
         public TextDocument Document { get; private set; }
-
-        /// <summary>The text the snippet replaced.</summary>
-        public string SelectedText { get; private set; }
 
         public int StartPosition { get; private set; }
 
@@ -182,11 +178,6 @@ namespace ICSharpCode.AvalonEdit.Snippets
         {
             IActiveElement element;
             return elementMap.TryGetValue(owner, out element) ? element : null;
-        }
-
-        public IEnumerable<IActiveElement> ActiveElements
-        {
-            get { return registeredElements; }
         }
 
         internal void RaiseInsertionCompleted()

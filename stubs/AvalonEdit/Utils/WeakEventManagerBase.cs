@@ -11,28 +11,6 @@ namespace ICSharpCode.AvalonEdit.Utils
         where TManager : WeakEventManagerBase<TManager, TEventSource>, new()
         where TEventSource : class
     {
-        public static void AddListener(TEventSource source, IWeakEventListener listener)
-        {
-            CurrentManager.ProtectedAddListener(source, listener);
-        }
-
-        public static void RemoveListener(TEventSource source, IWeakEventListener listener)
-        {
-            CurrentManager.ProtectedRemoveListener(source, listener);
-        }
-
-        protected static TManager CurrentManager
-        {
-            get {
-                TManager manager = (TManager)GetCurrentManager(typeof(TManager));
-                if (manager == null) {
-                    manager = new TManager();
-                    SetCurrentManager(typeof(TManager), manager);
-                }
-                return manager;
-            }
-        }
-
         protected sealed override void StartListening(object source)
         {
             StartListening((TEventSource)source);

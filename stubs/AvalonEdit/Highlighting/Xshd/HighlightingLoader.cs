@@ -33,7 +33,7 @@ namespace ICSharpCode.AvalonEdit.Highlighting.Xshd
                 if (color.Name != null && !colors.Any(c => c.Name == color.Name))
                     colors.Add(color);
             }
-            return new HighlightingDefinition((string)root.Attribute("name"), colors);
+            return new HighlightingDefinition(colors);
         }
 
         static HighlightingBrush Brush(string value)
