@@ -31,12 +31,12 @@ namespace talnelor
             var bottomFlyoutPanel = new StackPanel();
             bottomFlyout.Content = bottomFlyoutPanel;
 
-            recursionLabel = new Label();
+            recursionLabel = new Label { Visibility = Visibility.Collapsed };
             bottomFlyoutPanel.Children.Add(recursionLabel);
 
-            nonSupportedSyntaxControlLanguageGrid = new Grid();
+            nonSupportedSyntaxControlLanguageGrid = new Grid { Visibility = Visibility.Collapsed };
             nonsupportedLanguageStackPanel = new StackPanel { Orientation = Orientation.Horizontal };
-            nonSupportedLanguageLabel = new Label();
+            nonSupportedLanguageLabel = new Label { Content = "Syntax control is not available for this language." };
             nonsupportedLanguageStackPanel.Children.Add(nonSupportedLanguageLabel);
             var nonSupportedLanguageMenu = new Menu();
             nonSupportedLanguageCloseOnceMenuItem = new MenuItem { Header = "Close" };
@@ -47,7 +47,7 @@ namespace talnelor
             nonSupportedSyntaxControlLanguageGrid.Children.Add(nonsupportedLanguageStackPanel);
             bottomFlyoutPanel.Children.Add(nonSupportedSyntaxControlLanguageGrid);
 
-            outsideLibraryGrid = new Grid();
+            outsideLibraryGrid = new Grid { Visibility = Visibility.Collapsed };
             outsideLibraryStackPanel = new StackPanel { Orientation = Orientation.Horizontal };
             var outsideLibraryMenu = new Menu();
             addFileToLibraryMenuItem = new MenuItem { Header = "Add file to library" };

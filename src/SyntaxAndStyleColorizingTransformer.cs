@@ -80,8 +80,8 @@ namespace talnelor
 
         bool IsOffsetInCodeOrMath(int offset)
         {
-            // The check tests the character just before the offset, so an offset at the end of a
-            // token tests that token's last character.
+            // The check tests the character just before the offset, so for a token start inside
+            // inline code or math it tests the opening backtick or dollar sign.
             offset--;
 
             // Without a parsed document nothing counts as code or math, so everything stays
@@ -225,7 +225,7 @@ namespace talnelor
                         internalOffset = preProcessor.TranslateOffset(actualOffset);
                         actualOffset += tokens[i].Length; // Make sure the counter is increased, so Offsets are different 
 
-                        if (ShouldColorizeOffset(line.Offset, actualOffset, text))
+                        if (ShouldColorizeOffset(line.Offset, internalOffset, text))
                         {
                             // Hashtag tokens and blockquote markers are never coloured, whatever
                             // their tag.
