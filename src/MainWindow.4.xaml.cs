@@ -230,6 +230,18 @@ namespace talnelor
             avalonEditor.insertSnippet("\n{{TOC}}\n");
         }
 
+        private void ExecuteCopyHtmlWithTemplate(object sender, ExecutedRoutedEventArgs ea)
+        {
+            string text = string.IsNullOrEmpty(avalonEditor.SelectedText) ? avalonEditor.Text : avalonEditor.SelectedText;
+            try
+            {
+                Clipboard.SetText(Converter.GetFilledDocument(text));
+            }
+            catch (Exception)
+            {
+            }
+        }
+
         public void InsertLink(object sender, ExecutedRoutedEventArgs ea)
         {
             // Clipboard access can throw, for example while another process holds it. Any failure

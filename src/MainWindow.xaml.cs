@@ -373,6 +373,8 @@ namespace talnelor
                 new CommandBinding(SetBlockQuoteCommand, this.ExecuteBlockQuote));
             // This key binding is attached to CopyHtmlWithTemplateCommand, with Ctrl+Shift+M as
             // the gesture.
+            this.CommandBindings.Add(
+                new CommandBinding(CopyHtmlWithTemplateCommand, this.ExecuteCopyHtmlWithTemplate));
             this.InputBindings.Add(
                    new KeyBinding(
                        CopyHtmlWithTemplateCommand,
