@@ -1259,10 +1259,6 @@ namespace talnelor
         private int highLightCurrentSpineItemForIndex(int offset) {
             System.Windows.ResourceDictionary resources = Application.Current.Resources;
             List<OutlineItem> linearizedCollection = new List<OutlineItem>();
-            // Called on every caret move and scroll, so this also pins the file list's vertical
-            // scroll bar to Disabled each time; anything that re-enables it is undone by the next
-            // editor movement.
-            ListBox_Files.SetValue(ScrollViewer.VerticalScrollBarVisibilityProperty, ScrollBarVisibility.Disabled);    // no more scrolling !                
             FileItem itm = SdApp.GetInstance().FileMngr.CurrentItem;
             if (itm != null) {
                 linearizeItemCollection(itm.Outline, linearizedCollection);
