@@ -432,10 +432,10 @@ namespace talnelor
 
     void checkAndShowBanner()
     {
-      // A left margin of 402 matches the 401-wide library column plus one unit. This keeps the
-      // banner from sliding under an open sidebar.
+      // A left margin of the library column's width plus one unit keeps the banner from sliding
+      // under an open sidebar.
       if (sidebarColumn.Width.Value > 0)
-        bottomFlyout.Margin = new Thickness(402, 0, 0, 0);
+        bottomFlyout.Margin = new Thickness(sidebarColumn.Width.Value + 1, 0, 0, 0);
       else
         bottomFlyout.Margin = new Thickness(0);
 
@@ -511,8 +511,10 @@ namespace talnelor
 
     void hideLibrary()
     {
-      // The current sidebar width is stored before the column is zeroed.
-      sideBarWidth = sidebarColumn.Width.Value;
+      // The current sidebar width is stored before the column is zeroed; an already hidden
+      // sidebar keeps the width stored before.
+      if (sidebarColumn.Width.Value > 0)
+        sideBarWidth = sidebarColumn.Width.Value;
       sidebarColumn.Width = new GridLength(0);
       App.UserSettings.IsLibrarySideBarVisible = false;
       sidebarSeparatorColumn.Width = new GridLength(0);
@@ -523,12 +525,13 @@ namespace talnelor
 
     void showLibrary()
     {
-      // The library always reopens at a fixed width of 401, and the flyouts are offset by 402 to
-      // clear it.
-      sidebarColumn.Width = new GridLength(401);
+      // The library reopens at the width stored when it was hidden, and the flyouts are offset
+      // by one more to clear it.
+      sidebarColumn.Width = new GridLength(sideBarWidth);
       App.UserSettings.IsLibrarySideBarVisible = true;
-      topFlyout.Margin = new Thickness(402, 0, 0, 0);
-      bottomFlyout.Margin = new Thickness(402, 0, 0, 0);
+      sidebarSeparatorColumn.Width = GridLength.Auto;
+      topFlyout.Margin = new Thickness(sideBarWidth + 1, 0, 0, 0);
+      bottomFlyout.Margin = new Thickness(sideBarWidth + 1, 0, 0, 0);
       setToggleLibraryButtonPath(false);
     }
 
