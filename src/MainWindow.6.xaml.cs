@@ -70,6 +70,7 @@ namespace talnelor
 
             // Window rows
             var rootGrid = new Grid();
+            rootGrid.SetResourceReference(Panel.BackgroundProperty, "TitleBarBackgroundBrush");
             titleBarRow = new RowDefinition { Height = GridLength.Auto };
             menuBarRow = new RowDefinition { Height = GridLength.Auto };
             searchBarRow = new RowDefinition { Height = new GridLength(0) };
@@ -152,6 +153,7 @@ namespace talnelor
 
             // Menu bar
             menuBarGrid = new Grid();
+            menuBarGrid.SetResourceReference(Panel.BackgroundProperty, "MenuBarBackgroundBrush");
             Grid.SetRow(menuBarGrid, 1);
             menuBarGrid.MouseEnter += MenuBarGrid_MouseEnter;
             editorMenuGridColumn = new ColumnDefinition();
@@ -506,6 +508,7 @@ namespace talnelor
             mainGrid.ColumnDefinitions.Add(previewColumn);
 
             fileLibrary = new Library();
+            fileLibrary.SetResourceReference(BackgroundProperty, "LibraryBackgroundBrush");
             Grid.SetColumn(fileLibrary, 0);
             mainGrid.Children.Add(fileLibrary);
 
@@ -531,6 +534,7 @@ namespace talnelor
             editorContainerGrid = new Grid();
             Grid.SetColumn(editorContainerGrid, 2);
             avalonEditor = new MdEditor();
+            avalonEditor.SetResourceReference(BackgroundProperty, "EditorBackgroundBrush");
             avalonEditor.SizeChanged += AvalonEditor_SizeChanged;
             avalonEditor.AddHandler(ScrollViewer.ScrollChangedEvent, new ScrollChangedEventHandler(AvalonEditor_ScrollChanged));
             editorContainerGrid.Children.Add(avalonEditor);
