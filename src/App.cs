@@ -79,6 +79,7 @@ namespace talnelor
         {
             Resources.Add("iACustomDialogStyle", new Style(typeof(CustomDialogContainer)));
             Resources.Add("LibraryFileItemDateText", new SolidColorBrush(Colors.Gray));
+            Resources.Add("iAContextMenu", new Style(typeof(System.Windows.Controls.ContextMenu)));
             ThemeManager.AddAppTheme("CustomDark", new Uri("pack://application:,,,/talnelor;component/Resources/CustomDark.xaml"));
         }
 

@@ -1,5 +1,5 @@
 // Stand-in for MahApps.Metro's ThemeManager, AppTheme and Accent, written for this build: it keeps
-// the chosen theme and accent by name and swaps no resources.
+// the chosen theme and accent by name and swaps no resources; it supplies the accent brush only.
 using System;
 using System.Windows;
 
@@ -34,6 +34,7 @@ namespace MahApps.Metro
         {
             currentAccent = newAccent;
             currentTheme = newTheme;
+            app.Resources["AccentColorBrush"] = System.Windows.Media.Brushes.SteelBlue;
         }
     }
 }
