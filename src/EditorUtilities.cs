@@ -167,8 +167,9 @@ namespace talnelor
         private static string[] SelectedLines(MdEditor editor)
         {
             TextDocument document = editor.Document;
-            int first = document.GetLineByOffset(editor.SelectionStart).LineNumber;
-            int last = document.GetLineByOffset(editor.SelectionStart + editor.SelectionLength).LineNumber;
+            DocumentLine firstLine, lastLine;
+            SelectedLineRange(editor, out firstLine, out lastLine);
+            int first = firstLine.LineNumber, last = lastLine.LineNumber;
             return Enumerable.Range(first, last - first + 1)
                 .Select(n => document.GetText(document.GetLineByNumber(n).Offset, document.GetLineByNumber(n).Length))
                 .ToArray();
@@ -180,8 +181,9 @@ namespace talnelor
         private static void TransformSelectedLines(MdEditor editor, Func<string, string> transform)
         {
             TextDocument document = editor.Document;
-            int first = document.GetLineByOffset(editor.SelectionStart).LineNumber;
-            int last = document.GetLineByOffset(editor.SelectionStart + editor.SelectionLength).LineNumber;
+            DocumentLine firstLine, lastLine;
+            SelectedLineRange(editor, out firstLine, out lastLine);
+            int first = firstLine.LineNumber, last = lastLine.LineNumber;
             document.BeginUpdate();
             for (int n = first; n <= last; n++) {
                 DocumentLine line = document.GetLineByNumber(n);

@@ -18,14 +18,14 @@ namespace talnelor
         }
 
         /// <summary>
-        /// What the next line starts with: null when the line is no list item or quote, "" when
-        /// it holds only the marker.
+        /// What the next line starts with: null when the line is no list item or quote or the
+        /// caret (at caretColumn) is not past its marker, "" when it holds only the marker.
         /// </summary>
-        public static string LineContinuation(string lineText)
+        public static string LineContinuation(string lineText, int caretColumn = int.MaxValue)
         {
             Match item = ListItemRegex.Match(lineText);
             Match match = item.Success ? item : QuoteRegex.Match(lineText);
-            if (!match.Success)
+            if (!match.Success || caretColumn < match.Length)
             {
                 return null;
             }
@@ -47,7 +47,7 @@ namespace talnelor
 
         public override void Execute(object parameter)
         {
-            string continuation = editor.SelectionLength == 0 ? LineContinuation(CaretLineText()) : null;
+            string continuation = editor.SelectionLength == 0 ? LineContinuation(CaretLineText(), editor.CaretOffset - CaretLine().Offset) : null;
             if (continuation == null)
             {
                 ExecuteBaseCommand(parameter);

@@ -103,6 +103,12 @@ public class EditorTests
     }
 
     [Fact]
+    public void EnterInsideAListMarkerDoesNotContinueTheList()
+    {
+        Assert.Null(LineContinuationEnterCommand.LineContinuation("- item", 1));
+    }
+
+    [Fact]
     public void AnOlderParseFinishingLastDoesNotReplaceTheNewerTree()
     {
         string slow = string.Concat(Enumerable.Repeat("para *x* [l](u)\n\n", 30000));
