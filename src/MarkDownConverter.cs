@@ -349,6 +349,7 @@ namespace talnelor
         public void updateStats() {
             if (html == null || html.Length == 0) {
                 words = 0;
+                scrubbed = null;
                 return;
             }
             
@@ -405,6 +406,7 @@ namespace talnelor
                     parser.TextFieldType = Microsoft.VisualBasic.FileIO.FieldType.Delimited;
                     parser.SetDelimiters(",");
                     var first = true;
+                    sb.Append("\n");
 
                     while (!parser.EndOfData)
                     {
@@ -560,16 +562,12 @@ namespace talnelor
                 {
                     if (SdApp.GetInstance().FileMngr.CurrentItem != null)
                     {
-                        // The search continues past the previous match so that repeated identical
-                        // lines map to successive occurrences.
-                        currentOffset = input.IndexOf(line, currentOffset);
                         OffsetMapping mapping = new OffsetMapping();
                         mapping.Offset = currentOffset;
                         // The original length includes the line ending. Without it, the mapped
                         // span would fall short by one or two characters on every substituted
                         // line.
                         mapping.OriginalLength = result.HasValue ? result.Value.ToStringWithLineEnding().Length : line.Length;
-                        currentOffset += mapping.OriginalLength;
 
                         // parse transclusion definition
                         var transclusionDefinition = parseTransclusionDefinition(line);
@@ -649,10 +647,12 @@ namespace talnelor
                                             mapping.SubstitutionLength = l;
                                             mappings.Add(mapping);
                                         }
-                                        // The original block line is kept after the code listing,
-                                        // and also when the file is neither source code nor any
-                                        // known type.
-                                        sb.Append(result?.ToStringWithLineEnding());
+                                        else
+                                        {
+                                            // The original block line is kept when the file is
+                                            // neither source code nor any known type.
+                                            sb.Append(result?.ToStringWithLineEnding());
+                                        }
                                     }
                                 } else
                                 {
@@ -684,6 +684,8 @@ namespace talnelor
                 // nothing harmful, because the null-conditional produces null, before the loop
                 // exits.
                 if (!result.HasValue) break;
+                // currentOffset is where the next line starts in input.
+                currentOffset += result.Value.ToStringWithLineEnding().Length;
             }
 
             return sb.ToString();

@@ -64,7 +64,7 @@ namespace Markdig.Extensions
         {
             if (!isMetaDataLine(processor.Line.ToString()))
             {
-                return BlockState.Break;
+                return BlockState.None;
             }
             block.UpdateSpanEnd(processor.Line.End);
             return BlockState.ContinueDiscard;

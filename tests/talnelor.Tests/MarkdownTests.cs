@@ -1,8 +1,12 @@
 using System;
 using System.Collections.ObjectModel;
 using System.Globalization;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Runtime.CompilerServices;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Markdig;
 using Markdig.Extensions;
@@ -100,6 +104,7 @@ public class MarkdownTests
     [InlineData("Title: A\nKey: B\n\nBody", "<p>Body</p>")]
     [InlineData("Body text\n\nTitle: A", "<p>Body text</p>\n<p>Title: A</p>")]
     [InlineData("# Title: A\nKey: B", "<h1 id=\"title-a\">Title: A</h1>\n<p>Key: B</p>")]
+    [InlineData("Title: A\nline two", "<p>line two</p>")]
     public void OnlyTheKeyValueLinesAtTheTopAreMetaData(string md, string expected)
     {
         Assert.Equal(expected, Markdown.ToHtml(md, HtmlConversionOptions.None, Pipeline()).Trim());
@@ -140,12 +145,85 @@ public class MarkdownTests
     }
 
     [Fact]
+    public void StatsOfAnEmptyTextAreZero()
+    {
+        var converter = Converter();
+        var html = typeof(MarkDownConverter).GetField("html", BindingFlags.NonPublic | BindingFlags.Instance);
+        html.SetValue(converter, "<p>One two. Three.</p>");
+        converter.updateStats();
+        Assert.Equal((3, 15, 2), (converter.Words, converter.Chars, converter.Sentences));
+
+        html.SetValue(converter, "");
+        converter.updateStats();
+        Assert.Equal((0, 0, 0), (converter.Words, converter.Chars, converter.Sentences));
+    }
+
+    [Fact]
     public void StatsCountNbspAsASpaceAndSentencesBySeparators()
     {
         Assert.Equal("one two", MarkDownConverter.scrubHtml("<p>one&nbsp;two</p>"));
         Assert.Equal(3, Converter().countSentences("One. Two?! Three"));
         Assert.Equal("2 minutes, 40 seconds reading time", MarkdownStats.LocalizedReadingTime(400, StatsDisplayMode.Full));
         Assert.Equal("0 min, 24 s", MarkdownStats.LocalizedReadingTime(60, StatsDisplayMode.Compact));
+    }
+
+    // PreProcess reads the current file from SdApp, whose FileManager opens the backups database
+    // (with a WPF MessageBox) and cannot be made here, nor can a FileItem (its outline collection
+    // is WPF): the singleton holds a FileManager with only the current item's path and the source
+    // languages. The converter gets the fields its constructor
+    // sets (the constructor reads App.UserSettings).
+    static MarkDownConverter Transcluding(string folder)
+    {
+        var current = RuntimeHelpers.GetUninitializedObject(typeof(FileItem));
+        Set(current, "_filePath", Path.Combine(folder, "doc.md"));
+        var files = (FileManager)RuntimeHelpers.GetUninitializedObject(typeof(FileManager));
+        typeof(FileManager).GetProperty("CurrentItem").SetValue(files, current);
+        Set(files, "sourceLanguages", new Dictionary<string, string> { ["cs"] = "csharp" });
+        var app = RuntimeHelpers.GetUninitializedObject(typeof(SdApp));
+        Set(app, "fileMngr", files);
+        typeof(SdApp).GetField("oSingleton", Private).SetValue(null, app);
+
+        var converter = Converter();
+        Set(converter, "contentBlockPathRegex", new Regex("^([\\t\\ \\ ]*)((\\.{0,2}/.*?\\.([a-zA-Z0-9]+)(?=\\s|$)))"));
+        Set(converter, "transcludedFiles", new Dictionary<string, bool>());
+        Set(converter, "languagesMapping", new Dictionary<string, string> { ["cs"] = "csharp" });
+        return converter;
+    }
+
+    const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
+
+    static void Set(object target, string field, object value) => target.GetType().GetField(field, Private).SetValue(target, value);
+
+    // The leading '/' of a block line is dropped and the path made relative to the current file.
+    [Fact]
+    public void TranscludedCsvAndSourceFilesReplaceTheirLines()
+    {
+        var folder = TempFolder();
+        Directory.CreateDirectory(folder);
+        File.WriteAllText(Path.Combine(folder, "table.csv"), "a,b\n1,2\n");
+        File.WriteAllText(Path.Combine(folder, "hello.cs"), "class A {}");
+
+        var md = Transcluding(folder).PreProcess("para\n/table.csv\n/hello.cs\n", false, new List<OffsetMapping>());
+        var html = Markdown.ToHtml(md, HtmlConversionOptions.None, Pipeline());
+
+        Assert.DoesNotContain("hello.cs", md);
+        Assert.StartsWith("<p>para</p>\n<table>", html);
+        Assert.Contains("<pre><code class=\"language-csharp\">class A {}", html);
+        Directory.Delete(folder, true);
+    }
+
+    [Fact]
+    public void RepeatedBlockLinesMapToTheirOwnLines()
+    {
+        var folder = TempFolder();
+        Directory.CreateDirectory(folder);
+        File.WriteAllText(Path.Combine(folder, "c.md"), "C\n");
+        var mappings = new List<OffsetMapping>();
+
+        Transcluding(folder).PreProcess("see /c.md\n/c.md\n/c.md\n", false, mappings);
+
+        Assert.Equal(new[] { 10, 16 }, mappings.Select(m => m.Offset));
+        Directory.Delete(folder, true);
     }
 
     [Theory]
