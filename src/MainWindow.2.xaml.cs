@@ -95,14 +95,18 @@ namespace talnelor
 
         private void Converter_HasRecursionChanged(object sender, EventArgs e)
         {
-            if (Converter.HasRecursion)
+            // The preview converts on a background thread.
+            this.Invoke(() =>
             {
-                showRecursionMessage();
-            }
-            else
-            {
-                hideRecursionMessage();
-            }
+                if (Converter.HasRecursion)
+                {
+                    showRecursionMessage();
+                }
+                else
+                {
+                    hideRecursionMessage();
+                }
+            });
         }
 
         double getDpi()
@@ -519,7 +523,9 @@ namespace talnelor
             {
                 this.webKitPdfExporter.converter = Converter;
 
+                webKitPdfExporter.ExportDone -= WebKitPdfExporter_ExportDone;
                 webKitPdfExporter.ExportDone += WebKitPdfExporter_ExportDone;
+                webKitPdfExporter.ExportCanceled -= WebKitPdfExporter_ExportCanceled;
                 webKitPdfExporter.ExportCanceled += WebKitPdfExporter_ExportCanceled;
                 webKitPdfExporter.browserGridHost = this.printingBrowserHost;
                 webKitPdfExporter.ExportAsync(text, ExportFormat.Pdf);
@@ -532,6 +538,7 @@ namespace talnelor
         private void WebKitPdfExporter_ExportCanceled(object sender, EventArgs e)
         {
             webKitPdfExporter.ExportCanceled -= WebKitPdfExporter_ExportCanceled;
+            webKitPdfExporter.ExportDone -= WebKitPdfExporter_ExportDone;
             this.Invoke(() =>
             {
                 // On cancel the dialog is closed; on success it stays open on the finished step
@@ -543,6 +550,7 @@ namespace talnelor
         private void WebKitPdfExporter_ExportDone(object sender, FileEventArgs e)
         {
             webKitPdfExporter.ExportDone -= WebKitPdfExporter_ExportDone;
+            webKitPdfExporter.ExportCanceled -= WebKitPdfExporter_ExportCanceled;
             this.Invoke(() =>
             {
                 pdfExportDialog.ExportPath = e.Path;
@@ -869,6 +877,7 @@ namespace talnelor
                 {
                     wordExportDialog = new WordExportDialog();
                 }
+                wordExportDialog.DialogStep = ExportDialogStep.InProgress;
                 wordExportDialog.ShowDialog();
                 // The export runs only after the modal dialog returns, and the exporter is created
                 // once, so its handlers are subscribed a single time.

@@ -146,6 +146,11 @@ namespace talnelor
 											browser.LoadingStateChanged -= Browser_LoadingStateChanged;
 											NotifyExportDone();
 										}
+										else
+										{
+											browser.LoadingStateChanged -= Browser_LoadingStateChanged;
+											NotifyExportCanceled();
+										}
 
 									
 								}
@@ -156,6 +161,12 @@ namespace talnelor
 
 
 
+				}
+				else
+				{
+					// The script failed (the browser stand-in runs none): the export stops.
+					browser.LoadingStateChanged -= Browser_LoadingStateChanged;
+					NotifyExportCanceled();
 				}
 
 			});
