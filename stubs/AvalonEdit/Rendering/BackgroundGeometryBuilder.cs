@@ -1,7 +1,8 @@
 // Stand-in for AvalonEdit's BackgroundGeometryBuilder, written for this build from the calls in
-// src/ (not the library's code). Rectangles come from the TextView's plain layout.
+// src/ (not the library's code). Rectangles come from the drawn text of the TextView's lines.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows;
 using System.Windows.Media;
 using ICSharpCode.AvalonEdit.Document;
@@ -41,7 +42,7 @@ namespace ICSharpCode.AvalonEdit.Rendering
             return group;
         }
 
-        /// <summary>One rectangle per visual line that the segment covers, in view coordinates.</summary>
+        /// <summary>One rectangle per row of each visual line that the segment covers, in view coordinates.</summary>
         public static IEnumerable<Rect> GetRectsForSegment(TextView textView, ISegment segment, bool extendToFullWidthAtLineEnd = false)
         {
             var result = new List<Rect>();
@@ -52,19 +53,18 @@ namespace ICSharpCode.AvalonEdit.Rendering
                 int lineEnd = line.LastDocumentLine.EndOffset;
                 if (lineEnd < start || line.StartOffset > end)
                     continue;
-                double left = line.GetX(Math.Max(start, line.StartOffset));
-                double right = end > lineEnd && extendToFullWidthAtLineEnd ? Math.Max(textView.ActualWidth, left) : line.GetX(Math.Min(end, lineEnd));
-                result.Add(new Rect(left, line.VisualTop - textView.ScrollOffset.Y, Math.Max(0, right - left), line.Height));
+                foreach (Rect rect in line.GetRects(Math.Max(start, line.StartOffset) - line.StartOffset, Math.Min(end, lineEnd) - line.StartOffset)) {
+                    double right = end > lineEnd && extendToFullWidthAtLineEnd ? Math.Max(textView.ActualWidth, rect.Left) : rect.Right;
+                    result.Add(new Rect(rect.Left, line.VisualTop - textView.ScrollOffset.Y + rect.Top, right - rect.Left, rect.Height));
+                }
             }
             return result;
         }
 
-        /// <summary>The rectangle of the columns startVC..endVC of a visual line, in view coordinates.</summary>
+        /// <summary>One rectangle per row of the columns startVC..endVC of a visual line, in view coordinates.</summary>
         public static IEnumerable<Rect> GetRectsFromVisualSegment(TextView textView, VisualLine line, int startVC, int endVC)
         {
-            double left = line.GetXByColumn(startVC);
-            double right = line.GetXByColumn(endVC);
-            return new[] { new Rect(left, line.VisualTop - textView.ScrollOffset.Y, Math.Max(0, right - left), line.Height) };
+            return line.GetRects(startVC, endVC).Select(rect => new Rect(rect.Left, line.VisualTop - textView.ScrollOffset.Y + rect.Top, rect.Width, rect.Height));
         }
     }
 }

@@ -1,7 +1,9 @@
 // Stand-in for AvalonEdit's TextView, written for this build from the calls in src/ (not the
 // library's code). Rendering is plain: one visual line per document line (folded sections join
-// lines), a fixed line height and character width, the background renderers, the selection, the
-// text in the editor's font and colour, and the caret. Line transformers are kept but not run.
+// lines), the background renderers, the selection, the text in the editor's font and colour as the
+// line transformers change it (one element per character), and the caret. A line is one row high,
+// or as high as its wrapped text with WordWrap; caret, selection and hit testing measure the drawn
+// text. A click on a header's '#' run or on a task box goes to the project's element for it.
 // It scrolls itself (IScrollInfo) inside the editor's ScrollViewer; VisualTop and the caret
 // rectangle are in document coordinates, the geometry builder's rectangles in view coordinates.
 using System;
@@ -10,10 +12,12 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Globalization;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Documents;
+using System.Windows.Input;
 using System.Windows.Media;
 using ICSharpCode.AvalonEdit.Document;
 using ICSharpCode.AvalonEdit.Editing;
@@ -52,6 +56,7 @@ namespace ICSharpCode.AvalonEdit.Rendering
         ReadOnlyCollection<VisualLine> allLines;
         ReadOnlyCollection<VisualLine> visualLines;
         bool visualLinesChangePending;
+        bool wordWrap;
 
         public TextView()
         {
@@ -81,11 +86,16 @@ namespace ICSharpCode.AvalonEdit.Rendering
             set {
                 if (document == value)
                     return;
-                if (document != null)
+                if (document != null) {
+                    document.Changing -= OnDocumentChanged;
                     document.Changed -= OnDocumentChanged;
+                }
                 document = value;
-                if (document != null)
+                if (document != null) {
+                    // Lines built before a change are dropped before anyone (the caret) measures it.
+                    document.Changing += OnDocumentChanged;
                     document.Changed += OnDocumentChanged;
+                }
                 Redraw();
                 if (DocumentChanged != null)
                     DocumentChanged(this, EventArgs.Empty);
@@ -121,6 +131,24 @@ namespace ICSharpCode.AvalonEdit.Rendering
 
         public Brush LinkTextForegroundBrush { get; set; }
 
+        /// <summary>Lines wrap at the viewport's width (the editor's WordWrap).</summary>
+        internal bool WordWrap
+        {
+            get { return wordWrap; }
+            set {
+                wordWrap = value;
+                Redraw();
+            }
+        }
+
+        protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
+        {
+            base.OnPropertyChanged(e);
+            // The lines are built in the font and colour.
+            if (e.Property.OwnerType == typeof(TextElement))
+                Redraw();
+        }
+
         /// <summary>Height of one line, from the font family and size.</summary>
         public double DefaultLineHeight
         {
@@ -128,12 +156,6 @@ namespace ICSharpCode.AvalonEdit.Rendering
                 FontFamily family = TextElement.GetFontFamily(this);
                 return Math.Ceiling(family.LineSpacing * TextElement.GetFontSize(this));
             }
-        }
-
-        /// <summary>Width given to every character.</summary>
-        public double WideSpaceWidth
-        {
-            get { return Math.Ceiling(TextElement.GetFontSize(this) * 0.6); }
         }
 
         /// <summary>Redraws every line (the visual lines are built again).</summary>
@@ -199,8 +221,9 @@ namespace ICSharpCode.AvalonEdit.Rendering
                     if (end.LineNumber > last.LineNumber)
                         last = end;
                 }
-                result.Add(new VisualLine(this, line, last, top, height));
-                top += height;
+                var visualLine = new VisualLine(this, line, last, top, height);
+                result.Add(visualLine);
+                top += visualLine.Height;
                 line = last.NextLine;
             }
             return result.AsReadOnly();
@@ -243,10 +266,15 @@ namespace ICSharpCode.AvalonEdit.Rendering
         /// <summary>Index of the first line that matches (the last line when none does); lines from there on all match.</summary>
         static int FindLine(ReadOnlyCollection<VisualLine> lines, Func<VisualLine, bool> match)
         {
-            int lo = 0, hi = lines.Count - 1;
+            return Find(0, lines.Count - 1, i => match(lines[i]));
+        }
+
+        /// <summary>The first index from lo up to hi that matches (hi when none before it does); indexes from there on all match.</summary>
+        internal static int Find(int lo, int hi, Func<int, bool> match)
+        {
             while (lo < hi) {
                 int mid = (lo + hi) / 2;
-                if (match(lines[mid]))
+                if (match(mid))
                     hi = mid;
                 else
                     lo = mid + 1;
@@ -265,7 +293,9 @@ namespace ICSharpCode.AvalonEdit.Rendering
             if (document == null)
                 return new Rect(0, 0, 0, DefaultLineHeight);
             VisualLine line = GetVisualLineByOffset(Math.Min(offset, document.TextLength));
-            return new Rect(line.GetX(offset), line.VisualTop, WideSpaceWidth, line.Height);
+            Rect rect = line.GetCharacterRect(offset - line.StartOffset);
+            rect.Offset(0, line.VisualTop);
+            return rect;
         }
 
         /// <summary>The line and column under a point of this view.</summary>
@@ -273,9 +303,47 @@ namespace ICSharpCode.AvalonEdit.Rendering
         {
             if (document == null)
                 return null;
-            DocumentLine line = GetDocumentLineByVisualTop(point.Y + scrollOffset.Y);
-            int column = (int)Math.Round(point.X / WideSpaceWidth) + 1;
-            return new TextViewPosition(line.LineNumber, Math.Max(1, Math.Min(column, line.Length + 1)));
+            VisualLine line = GetOrConstructVisualLine(GetDocumentLineByVisualTop(point.Y + scrollOffset.Y));
+            int column = line.GetColumn(new Point(point.X, point.Y + scrollOffset.Y - line.VisualTop), 0.5) + 1;
+            return new TextViewPosition(line.FirstDocumentLine.LineNumber, column);
+        }
+
+        static readonly Regex clickableRegex = new Regex(@"^(#{1,6})[ \t]|^\s*[-*+] \[([ xX])\]");
+
+        /// <summary>
+        /// Where a point of this view shows a header's '#' run or a task box, the project's element
+        /// for it (it folds the header's section, or ticks the box); null elsewhere.
+        /// </summary>
+        VisualLineElement GetClickableElement(Point point)
+        {
+            if (document == null)
+                return null;
+            VisualLine line = GetOrConstructVisualLine(GetDocumentLineByVisualTop(point.Y + scrollOffset.Y));
+            Match match = clickableRegex.Match(document.GetText(line.StartOffset, line.VisualLength));
+            if (!match.Success)
+                return null;
+            int column = line.GetColumn(new Point(point.X, point.Y + scrollOffset.Y - line.VisualTop), 1);
+            if (match.Groups[1].Success && column < match.Groups[1].Length)
+                return new VisualLineFoldingHeader(line, match.Groups[1].Length) { foldingManager = FoldingManagers.FirstOrDefault() };
+            if (match.Groups[2].Success && column == match.Groups[2].Index)
+                return new VisualLineTask(line, 1) { VisualColumn = column, RelativeTextOffset = column };
+            return null;
+        }
+
+        protected override void OnQueryCursor(QueryCursorEventArgs e)
+        {
+            base.OnQueryCursor(e);
+            VisualLineElement element = GetClickableElement(e.GetPosition(this));
+            if (element != null)
+                element.OnQueryCursor(e);
+        }
+
+        protected override void OnMouseDown(MouseButtonEventArgs e)
+        {
+            base.OnMouseDown(e);
+            VisualLineElement element = GetClickableElement(e.GetPosition(this));
+            if (element != null)
+                element.OnMouseDown(e);
         }
 
         /// <summary>How far the view is scrolled.</summary>
@@ -305,10 +373,14 @@ namespace ICSharpCode.AvalonEdit.Rendering
 
         protected override Size MeasureOverride(Size availableSize)
         {
+            double width = double.IsInfinity(availableSize.Width) ? 0 : availableSize.Width;
+            if (wordWrap && width != viewport.Width) {
+                viewport.Width = width;
+                allLines = null;
+            }
             double height = DocumentHeight;
             if (options != null && options.AllowScrollBelowDocument && !double.IsInfinity(availableSize.Height))
                 height += availableSize.Height / 2;
-            double width = double.IsInfinity(availableSize.Width) ? 0 : availableSize.Width;
             extent = new Size(width, height);
             viewport = new Size(width, double.IsInfinity(availableSize.Height) ? height : availableSize.Height);
             SetScrollOffset(scrollOffset.Y);
@@ -330,9 +402,10 @@ namespace ICSharpCode.AvalonEdit.Rendering
             return finalSize;
         }
 
+        /// <summary>Scrolls to offset, kept inside the extent; in typewriter mode up to half a viewport above it.</summary>
         void SetScrollOffset(double offset)
         {
-            offset = Math.Max(0, Math.Min(offset, extent.Height - viewport.Height));
+            offset = Math.Max(options != null && options.TypeWriterMode ? -viewport.Height / 2 : 0, Math.Min(offset, extent.Height - viewport.Height));
             if (offset != scrollOffset.Y) {
                 scrollOffset = new Vector(0, offset);
                 InvalidateVisualLines();
@@ -385,20 +458,16 @@ namespace ICSharpCode.AvalonEdit.Rendering
                     drawingContext.DrawGeometry(TextArea.SelectionBrush, TextArea.SelectionBorder, selection);
             }
             Draw(drawingContext, KnownLayer.Selection);
-            var typeface = new Typeface(TextElement.GetFontFamily(this), TextElement.GetFontStyle(this), TextElement.GetFontWeight(this), TextElement.GetFontStretch(this));
             Brush foreground = TextElement.GetForeground(this);
-            double pixelsPerDip = VisualTreeHelper.GetDpi(this).PixelsPerDip;
             double top = scrollOffset.Y, bottom = top + viewport.Height;
             foreach (VisualLine line in VisualLines) {
                 if (line.VisualTop + line.Height < top || line.VisualTop > bottom)
                     continue;
-                string text = document.GetText(line.StartOffset, line.FirstDocumentLine.Length);
-                if (line.LastDocumentLine != line.FirstDocumentLine)
-                    text += " ...";
-                if (text.Length == 0)
-                    continue;
-                var formatted = new FormattedText(text, CultureInfo.CurrentCulture, FlowDirection.LeftToRight, typeface, TextElement.GetFontSize(this), foreground, pixelsPerDip);
-                drawingContext.DrawText(formatted, new Point(0, line.VisualTop - top));
+                FormattedText text = line.Text;
+                var origin = new Point(0, line.VisualTop - top);
+                foreach (VisualLineElement element in line.Elements.Where(e => e.BackgroundBrush != null))
+                    drawingContext.DrawGeometry(element.BackgroundBrush, null, text.BuildHighlightGeometry(origin, element.RelativeTextOffset, element.DocumentLength));
+                drawingContext.DrawText(text, origin);
             }
             Draw(drawingContext, KnownLayer.Text);
             if (TextArea != null && TextArea.IsKeyboardFocused) {
@@ -407,6 +476,47 @@ namespace ICSharpCode.AvalonEdit.Rendering
                 drawingContext.DrawRectangle(TextArea.Caret.CaretBrush ?? foreground, null, caret);
             }
             Draw(drawingContext, KnownLayer.Caret);
+        }
+
+        /// <summary>
+        /// The text of a visual line in the view's font and colour, with what the line transformers
+        /// changed in its elements (one per character), wrapped at the viewport's width with WordWrap.
+        /// </summary>
+        internal FormattedText FormatLine(VisualLine line)
+        {
+            var typeface = new Typeface(TextElement.GetFontFamily(this), TextElement.GetFontStyle(this), TextElement.GetFontWeight(this), TextElement.GetFontStretch(this));
+            Brush foreground = TextElement.GetForeground(this);
+            double fontSize = TextElement.GetFontSize(this);
+            string text = document.GetText(line.StartOffset, line.FirstDocumentLine.Length);
+            if (line.LastDocumentLine != line.FirstDocumentLine)
+                text += " ...";
+            var formatted = new FormattedText(text, CultureInfo.CurrentCulture, FlowDirection.LeftToRight, typeface, fontSize, foreground, VisualTreeHelper.GetDpi(this).PixelsPerDip);
+            if (wordWrap && viewport.Width > 0)
+                formatted.MaxTextWidth = viewport.Width;
+            var elements = new List<VisualLineElement>();
+            for (int column = 0; column < line.VisualLength; column++) {
+                var element = new VisualLineText(line, 1) { VisualColumn = column, RelativeTextOffset = column };
+                element.TextRunProperties.SetTypeface(typeface);
+                element.TextRunProperties.SetFontRenderingEmSize(fontSize);
+                element.TextRunProperties.SetForegroundBrush(foreground);
+                elements.Add(element);
+            }
+            var context = new TextRunConstructionContext { Document = document, VisualLine = line };
+            foreach (IVisualLineTransformer transformer in LineTransformers.ToList())
+                transformer.Transform(context, elements);
+            foreach (VisualLineElement element in elements) {
+                VisualLineElementTextRunProperties properties = element.TextRunProperties;
+                if (properties.ForegroundBrush != foreground)
+                    formatted.SetForegroundBrush(properties.ForegroundBrush, element.RelativeTextOffset, 1);
+                if (properties.Typeface != typeface)
+                    formatted.SetFontTypeface(properties.Typeface, element.RelativeTextOffset, 1);
+                if (properties.FontRenderingEmSize != fontSize)
+                    formatted.SetFontSize(properties.FontRenderingEmSize, element.RelativeTextOffset, 1);
+                if (properties.TextDecorations != null)
+                    formatted.SetTextDecorations(properties.TextDecorations, element.RelativeTextOffset, 1);
+            }
+            line.Elements = elements;
+            return formatted;
         }
 
         void Draw(DrawingContext drawingContext, KnownLayer layer)

@@ -24,7 +24,7 @@ namespace ICSharpCode.AvalonEdit.Rendering
             FirstDocumentLine = firstDocumentLine;
             LastDocumentLine = lastDocumentLine;
             VisualTop = visualTop;
-            Height = height;
+            Height = textView.WordWrap ? Math.Max(height, Text.Height) : height;
         }
 
         public TextDocument Document
@@ -52,16 +52,71 @@ namespace ICSharpCode.AvalonEdit.Rendering
             get { return FirstDocumentLine.Length; }
         }
 
-        internal double GetX(int offset)
+        FormattedText text;
+
+        /// <summary>The line as drawn, built by the view through its line transformers.</summary>
+        internal FormattedText Text
         {
-            int column = Math.Max(0, Math.Min(offset - StartOffset, VisualLength));
-            return column * textView.WideSpaceWidth;
+            get { return text ?? (text = textView.FormatLine(this)); }
         }
 
-        internal double GetXByColumn(int visualColumn)
+        /// <summary>The elements the line transformers got, one per column.</summary>
+        internal IList<VisualLineElement> Elements { get; set; }
+
+        /// <summary>
+        /// The drawn rectangle of the character at a column, relative to the line's top left; past
+        /// the last character, an empty one after it.
+        /// </summary>
+        internal Rect GetCharacterRect(int column)
         {
-            return Math.Max(0, Math.Min(visualColumn, VisualLength)) * textView.WideSpaceWidth;
+            column = Math.Max(0, Math.Min(column, VisualLength));
+            Geometry geometry = column < VisualLength ? Text.BuildHighlightGeometry(new Point(0, 0), column, 1) : null;
+            if (geometry != null)
+                return geometry.Bounds;
+            if (column == 0)
+                return new Rect(0, 0, 0, Height);
+            Rect previous = GetCharacterRect(column - 1);
+            return new Rect(previous.Right, previous.Top, 0, previous.Height);
         }
+
+        /// <summary>
+        /// The first column whose character comes after a point relative to the line's top left
+        /// (VisualLength when none does): on a lower row, or on the point's row with the point left
+        /// of share of its width. 0.5 gives the nearest caret column, 1 the character under the point.
+        /// </summary>
+        internal int GetColumn(Point point, double share)
+        {
+            Rect end = GetCharacterRect(VisualLength);
+            double y = Math.Min(point.Y, end.Top + end.Height / 2);
+            return TextView.Find(0, VisualLength, column => {
+                Rect rect = GetCharacterRect(column);
+                return y < rect.Top || (y < rect.Bottom && point.X < rect.Left + rect.Width * share);
+            });
+        }
+
+        /// <summary>One rectangle per row of the columns startColumn..endColumn, relative to the line's top left.</summary>
+        internal List<Rect> GetRects(int startColumn, int endColumn)
+        {
+            var rects = new List<Rect>();
+            int column = Math.Max(0, Math.Min(startColumn, VisualLength));
+            int end = Math.Max(column, Math.Min(endColumn, VisualLength));
+            while (true) {
+                Rect first = GetCharacterRect(column);
+                int next = column == end ? end : TextView.Find(column + 1, end, c => GetCharacterRect(c).Top > first.Top);
+                double right = next > column ? GetCharacterRect(next - 1).Right : first.Left;
+                rects.Add(new Rect(first.Left, first.Top, Math.Max(0, right - first.Left), first.Height));
+                if (next == end)
+                    return rects;
+                column = next;
+            }
+        }
+    }
+
+    /// <summary>What a TextView hands its line transformers.</summary>
+    sealed class TextRunConstructionContext : ITextRunConstructionContext
+    {
+        public TextDocument Document { get; set; }
+        public VisualLine VisualLine { get; set; }
     }
 
     /// <summary>What a transformer or element sees of the line being built.</summary>
