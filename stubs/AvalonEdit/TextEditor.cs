@@ -59,7 +59,7 @@ namespace ICSharpCode.AvalonEdit
             scrollViewer.SetBinding(ContentControl.ContentProperty, new Binding("TextArea") { RelativeSource = RelativeSource.TemplatedParent });
             border.AppendChild(scrollViewer);
             TemplateProperty.OverrideMetadata(typeof(TextEditor), new FrameworkPropertyMetadata(new ControlTemplate(typeof(TextEditor)) { VisualTree = border }));
-            FocusableProperty.OverrideMetadata(typeof(TextEditor), new FrameworkPropertyMetadata(false));
+            FocusableProperty.OverrideMetadata(typeof(TextEditor), new FrameworkPropertyMetadata(true));
         }
 
         public static readonly DependencyProperty IsModifiedProperty =
@@ -200,7 +200,12 @@ namespace ICSharpCode.AvalonEdit
             set { SetValue(IsModifiedProperty, value); }
         }
 
-        public bool WordWrap { get; set; }
+        /// <summary>Long lines wrap at the width of the view.</summary>
+        public bool WordWrap
+        {
+            get { return textArea.TextView.WordWrap; }
+            set { textArea.TextView.WordWrap = value; }
+        }
 
         public int CaretOffset
         {
@@ -279,6 +284,16 @@ namespace ICSharpCode.AvalonEdit
         public void Paste()
         {
             ApplicationCommands.Paste.Execute(null, textArea);
+        }
+
+        /// <summary>The focus given to the editor goes on to its text area.</summary>
+        protected override void OnGotKeyboardFocus(KeyboardFocusChangedEventArgs e)
+        {
+            base.OnGotKeyboardFocus(e);
+            if (e.NewFocus == this) {
+                Keyboard.Focus(textArea);
+                e.Handled = true;
+            }
         }
 
         public override void OnApplyTemplate()

@@ -69,11 +69,17 @@ namespace ICSharpCode.AvalonEdit.Editing
             }
         }
 
+        /// <summary>
+        /// Raises PositionChanged; then, in typewriter mode, centres the caret's line (after the
+        /// handlers, which update what the line transformers read).
+        /// </summary>
         void RaisePositionChanged()
         {
             textArea.TextView.InvalidateLayer(KnownLayer.Caret);
             if (PositionChanged != null)
                 PositionChanged(this, EventArgs.Empty);
+            if (textArea.Options.TypeWriterMode)
+                CenterCaret();
         }
 
         /// <summary>The caret's rectangle in document coordinates of the TextView.</summary>

@@ -1,6 +1,7 @@
 // Stand-in for AvalonEdit's TextArea, written for this build from the calls in src/ (not the
 // library's code). Input is plain: typed text, Enter, Tab, Backspace/Delete, the arrow keys and
-// the clipboard/undo commands edit the document.
+// the clipboard/undo commands edit the document; the mouse places the caret, press-drag selects
+// and Shift+click extends the selection.
 using System;
 using System.ComponentModel;
 using System.Linq;
@@ -26,6 +27,7 @@ namespace ICSharpCode.AvalonEdit.Editing
         TextDocument document;
         TextEditorOptions options;
         Selection selection;
+        int mouseAnchor;
 
         public TextArea()
         {
@@ -126,12 +128,15 @@ namespace ICSharpCode.AvalonEdit.Editing
         public double SelectionCornerRadius { get; set; }
 
         /// <summary>
-        /// Moves the caret to the document position under a point of this text area, while
-        /// something is dragged over it.
+        /// Moves the caret to the document position under a point of the editor (the drop target),
+        /// while something is dragged over it.
         /// </summary>
         public void UpdateCaretPositionWhileDragOver(Point dropPosition)
         {
-            TextViewPosition? position = textView.GetPosition(TranslatePoint(dropPosition, textView));
+            DependencyObject editor = this;
+            while (!(editor is TextEditor))
+                editor = VisualTreeHelper.GetParent(editor);
+            TextViewPosition? position = textView.GetPosition(((TextEditor)editor).TranslatePoint(dropPosition, textView));
             if (position != null && document != null)
                 caret.Offset = document.GetOffset(position.Value.Line, position.Value.Column);
         }
@@ -224,16 +229,48 @@ namespace ICSharpCode.AvalonEdit.Editing
             return arrangeBounds;
         }
 
+        /// <summary>The end of the selection away from the caret (the caret when nothing is selected).</summary>
+        int SelectionAnchor
+        {
+            get { return selection.IsEmpty ? caret.Offset : (selection.SurroundingSegment.Offset == caret.Offset ? selection.SurroundingSegment.EndOffset : selection.SurroundingSegment.Offset); }
+        }
+
+        /// <summary>The document offset under the mouse, or null without a document.</summary>
+        int? GetOffset(MouseEventArgs e)
+        {
+            TextViewPosition? position = textView.GetPosition(e.GetPosition(textView));
+            return position != null && document != null ? document.GetOffset(position.Value.Line, position.Value.Column) : (int?)null;
+        }
+
         protected override void OnMouseLeftButtonDown(MouseButtonEventArgs e)
         {
             base.OnMouseLeftButtonDown(e);
             Focus();
-            TextViewPosition? position = textView.GetPosition(e.GetPosition(textView));
-            if (position != null && document != null) {
-                Selection = new Selection(this, 0, 0);
-                caret.Offset = document.GetOffset(position.Value.Line, position.Value.Column);
+            int? offset = GetOffset(e);
+            if (offset != null) {
+                mouseAnchor = (Keyboard.Modifiers & ModifierKeys.Shift) != 0 ? SelectionAnchor : offset.Value;
+                Selection = Selection.Create(this, mouseAnchor, offset.Value);
+                caret.Offset = offset.Value;
+                CaptureMouse();
             }
             e.Handled = true;
+        }
+
+        /// <summary>While the left button is held, selects from where it was pressed to the mouse.</summary>
+        protected override void OnMouseMove(MouseEventArgs e)
+        {
+            base.OnMouseMove(e);
+            int? offset = IsMouseCaptured ? GetOffset(e) : null;
+            if (offset != null) {
+                Selection = Selection.Create(this, mouseAnchor, offset.Value);
+                caret.Offset = offset.Value;
+            }
+        }
+
+        protected override void OnMouseLeftButtonUp(MouseButtonEventArgs e)
+        {
+            base.OnMouseLeftButtonUp(e);
+            ReleaseMouseCapture();
         }
 
         protected override void OnTextInput(TextCompositionEventArgs e)
@@ -279,8 +316,7 @@ namespace ICSharpCode.AvalonEdit.Editing
                     return;
             }
             if ((Keyboard.Modifiers & ModifierKeys.Shift) != 0) {
-                int anchor = selection.IsEmpty ? caret.Offset : (selection.SurroundingSegment.Offset == caret.Offset ? selection.SurroundingSegment.EndOffset : selection.SurroundingSegment.Offset);
-                Selection = Selection.Create(this, anchor, target);
+                Selection = Selection.Create(this, SelectionAnchor, target);
             }
             else {
                 Selection = new Selection(this, 0, 0);

@@ -71,7 +71,7 @@ namespace ICSharpCode.AvalonEdit.Editing
             TextArea textArea = handler.TextArea;
             Key(handler, EditingCommands.EnterParagraphBreak, System.Windows.Input.Key.Return, ModifierKeys.None, () => textArea.ReplaceSelectionWithText(NewLine(textArea.Document)));
             Key(handler, EditingCommands.EnterLineBreak, System.Windows.Input.Key.Return, ModifierKeys.Shift, () => textArea.ReplaceSelectionWithText(NewLine(textArea.Document)));
-            Key(handler, EditingCommands.TabForward, System.Windows.Input.Key.Tab, ModifierKeys.None, () => textArea.ReplaceSelectionWithText(textArea.Options.IndentationString));
+            Key(handler, EditingCommands.TabForward, System.Windows.Input.Key.Tab, ModifierKeys.None, () => Tab(textArea));
             Key(handler, EditingCommands.TabBackward, System.Windows.Input.Key.Tab, ModifierKeys.Shift, () => Unindent(textArea));
             Key(handler, EditingCommands.Backspace, System.Windows.Input.Key.Back, ModifierKeys.None, () => DeleteCharacter(textArea, false));
             Key(handler, EditingCommands.Delete, System.Windows.Input.Key.Delete, ModifierKeys.None, () => DeleteCharacter(textArea, true));
@@ -160,6 +160,17 @@ namespace ICSharpCode.AvalonEdit.Editing
             string text = pasting.DataObject.GetData(DataFormats.UnicodeText, true) as string;
             if (!string.IsNullOrEmpty(text))
                 textArea.ReplaceSelectionWithText(text);
+        }
+
+        /// <summary>Indents the selected lines when the selection spans several, else types an indentation.</summary>
+        static void Tab(TextArea textArea)
+        {
+            ISegment segment = textArea.Selection.SurroundingSegment;
+            TextDocument document = textArea.Document;
+            if (segment != null && document.GetLineByOffset(segment.Offset) != document.GetLineByOffset(segment.EndOffset))
+                IndentSelection(textArea);
+            else
+                textArea.ReplaceSelectionWithText(textArea.Options.IndentationString);
         }
 
         static void Unindent(TextArea textArea)
