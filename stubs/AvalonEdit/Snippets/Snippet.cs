@@ -1,9 +1,9 @@
 // Stand-in for AvalonEdit's snippets, written for this build from the calls in src/ (not the
 // library's code). Inserting a snippet puts its elements' text into the document. While it has
 // replaceable fields the snippet stays active: the first field is selected, Tab moves to the next
-// one, bound elements repeat what is typed in their field, and Enter, Escape or moving the caret
-// out of the snippet ends it; the caret then goes to the caret element and InsertionCompleted is
-// raised.
+// one, bound elements repeat what is typed in their field, and Enter, Escape, moving the caret
+// out of the snippet or an edit that removes the text around a field's start or end ends it; the
+// caret then goes to the caret element and InsertionCompleted is raised.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -61,11 +61,12 @@ namespace ICSharpCode.AvalonEdit.Snippets
                     document.Remove(selection.Offset, selection.Length);
                 }
                 Insert(context);
+                // The fields follow their text from here on, through what the update's end sets off.
+                context.RaiseInsertionCompleted();
             }
             finally {
                 document.EndUpdate();
             }
-            context.RaiseInsertionCompleted();
         }
     }
 
@@ -253,7 +254,8 @@ namespace ICSharpCode.AvalonEdit.Snippets
 
     /// <summary>
     /// A range that follows the document's edits: text inserted at its start stays outside,
-    /// text inserted at its end goes inside. It moves on Changing, so it is up to date when the
+    /// text inserted at its end goes inside; it counts as deleted once a removal took the text on
+    /// either side of its start or end. It moves on Changing, so it is up to date when the
     /// caret, moved on Changed, reports its new position.
     /// </summary>
     sealed class TrackedRange : ISegment
@@ -270,9 +272,12 @@ namespace ICSharpCode.AvalonEdit.Snippets
 
         public int Start { get; private set; }
         public int End { get; private set; }
+        public bool IsDeleted { get; private set; }
 
         void OnChanged(object sender, DocumentChangeEventArgs e)
         {
+            int removalEnd = e.Offset + e.RemovalLength;
+            IsDeleted |= (e.Offset < Start && Start < removalEnd) || (e.Offset < End && End < removalEnd);
             Start = e.GetNewOffset(Start, AnchorMovementType.BeforeInsertion);
             End = Math.Max(Start, e.GetNewOffset(End, AnchorMovementType.AfterInsertion));
         }
@@ -329,6 +334,11 @@ namespace ICSharpCode.AvalonEdit.Snippets
 
         void Document_TextChanged(object sender, EventArgs e)
         {
+            // As the library's anchors: a field whose text was replaced around it ends the snippet.
+            if (range.IsDeleted) {
+                context.Deactivate();
+                return;
+            }
             string newText = context.Document.GetText(range);
             if (newText != text) {
                 text = newText;
