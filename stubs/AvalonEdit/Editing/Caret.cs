@@ -3,6 +3,7 @@
 using System;
 using System.Windows;
 using System.Windows.Media;
+using System.Windows.Threading;
 using ICSharpCode.AvalonEdit.Document;
 using ICSharpCode.AvalonEdit.Rendering;
 
@@ -70,16 +71,17 @@ namespace ICSharpCode.AvalonEdit.Editing
         }
 
         /// <summary>
-        /// Raises PositionChanged; then, in typewriter mode, centres the caret's line (after the
-        /// handlers, which update what the line transformers read).
+        /// Raises PositionChanged; then, in typewriter mode and while the mouse is not selecting,
+        /// centres the caret's line once the view is laid out again (after the handlers, which update
+        /// what the line transformers read, and with the document's new height).
         /// </summary>
         void RaisePositionChanged()
         {
             textArea.TextView.InvalidateLayer(KnownLayer.Caret);
             if (PositionChanged != null)
                 PositionChanged(this, EventArgs.Empty);
-            if (textArea.Options.TypeWriterMode)
-                CenterCaret();
+            if (textArea.Options.TypeWriterMode && !textArea.IsMouseCaptured)
+                textArea.Dispatcher.BeginInvoke(DispatcherPriority.Loaded, new Action(CenterCaret));
         }
 
         /// <summary>The caret's rectangle in document coordinates of the TextView.</summary>

@@ -249,9 +249,9 @@ namespace ICSharpCode.AvalonEdit.Editing
             int? offset = GetOffset(e);
             if (offset != null) {
                 mouseAnchor = (Keyboard.Modifiers & ModifierKeys.Shift) != 0 ? SelectionAnchor : offset.Value;
+                CaptureMouse();
                 Selection = Selection.Create(this, mouseAnchor, offset.Value);
                 caret.Offset = offset.Value;
-                CaptureMouse();
             }
             e.Handled = true;
         }
@@ -271,6 +271,14 @@ namespace ICSharpCode.AvalonEdit.Editing
         {
             base.OnMouseLeftButtonUp(e);
             ReleaseMouseCapture();
+            if (Options.TypeWriterMode)
+                caret.CenterCaret();
+        }
+
+        protected override void OnIsKeyboardFocusedChanged(DependencyPropertyChangedEventArgs e)
+        {
+            base.OnIsKeyboardFocusedChanged(e);
+            textView.InvalidateLayer(KnownLayer.Caret);
         }
 
         protected override void OnTextInput(TextCompositionEventArgs e)

@@ -198,6 +198,9 @@ namespace ICSharpCode.AvalonEdit.Editing
             ISegment segment = textArea.Selection.SurroundingSegment ?? new SimpleSegment(textArea.Caret.Offset, 0);
             int first = document.GetLineByOffset(segment.Offset).LineNumber;
             int last = document.GetLineByOffset(segment.EndOffset).LineNumber;
+            // A selection that ends at a line's start leaves that line out.
+            if (last > first && document.GetLineByNumber(last).Offset == segment.EndOffset)
+                last--;
             document.BeginUpdate();
             try {
                 for (int number = first; number <= last; number++)

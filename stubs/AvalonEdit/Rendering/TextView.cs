@@ -57,6 +57,9 @@ namespace ICSharpCode.AvalonEdit.Rendering
         ReadOnlyCollection<VisualLine> visualLines;
         bool visualLinesChangePending;
         bool wordWrap;
+        // Wrapped heights by line text, kept from one build of the lines to the next while the
+        // width and the font stay, so that an edit formats only the lines it changed.
+        Dictionary<string, double> wrappedHeights = new Dictionary<string, double>(), builtHeights;
 
         public TextView()
         {
@@ -137,6 +140,7 @@ namespace ICSharpCode.AvalonEdit.Rendering
             get { return wordWrap; }
             set {
                 wordWrap = value;
+                wrappedHeights.Clear();
                 Redraw();
             }
         }
@@ -145,8 +149,10 @@ namespace ICSharpCode.AvalonEdit.Rendering
         {
             base.OnPropertyChanged(e);
             // The lines are built in the font and colour.
-            if (e.Property.OwnerType == typeof(TextElement))
+            if (e.Property.OwnerType == typeof(TextElement)) {
+                wrappedHeights.Clear();
                 Redraw();
+            }
         }
 
         /// <summary>Height of one line, from the font family and size.</summary>
@@ -205,6 +211,7 @@ namespace ICSharpCode.AvalonEdit.Rendering
             var result = new List<VisualLine>();
             if (document == null)
                 return result.AsReadOnly();
+            builtHeights = new Dictionary<string, double>();
             List<FoldingSection> folded = FoldingManagers.SelectMany(m => m.AllFoldings)
                 .Where(f => f.IsFolded && f.EndOffset <= document.TextLength)
                 .OrderBy(f => f.StartOffset).ToList();
@@ -226,7 +233,19 @@ namespace ICSharpCode.AvalonEdit.Rendering
                 top += visualLine.Height;
                 line = last.NextLine;
             }
+            wrappedHeights = builtHeights;
             return result.AsReadOnly();
+        }
+
+        /// <summary>The height of a line's wrapped text, formatted only when no line of the same text was.</summary>
+        internal double WrappedHeight(VisualLine line)
+        {
+            string key = (line.LastDocumentLine != line.FirstDocumentLine ? "\n" : "") + document.GetText(line.StartOffset, line.FirstDocumentLine.Length);
+            double height;
+            if (!wrappedHeights.TryGetValue(key, out height))
+                height = line.Text.Height;
+            builtHeights[key] = height;
+            return height;
         }
 
         public double DocumentHeight
@@ -376,6 +395,7 @@ namespace ICSharpCode.AvalonEdit.Rendering
             double width = double.IsInfinity(availableSize.Width) ? 0 : availableSize.Width;
             if (wordWrap && width != viewport.Width) {
                 viewport.Width = width;
+                wrappedHeights.Clear();
                 allLines = null;
             }
             double height = DocumentHeight;
@@ -491,8 +511,10 @@ namespace ICSharpCode.AvalonEdit.Rendering
             if (line.LastDocumentLine != line.FirstDocumentLine)
                 text += " ...";
             var formatted = new FormattedText(text, CultureInfo.CurrentCulture, FlowDirection.LeftToRight, typeface, fontSize, foreground, VisualTreeHelper.GetDpi(this).PixelsPerDip);
-            if (wordWrap && viewport.Width > 0)
+            if (wordWrap && viewport.Width > 0) {
                 formatted.MaxTextWidth = viewport.Width;
+                formatted.Trimming = TextTrimming.None;
+            }
             var elements = new List<VisualLineElement>();
             for (int column = 0; column < line.VisualLength; column++) {
                 var element = new VisualLineText(line, 1) { VisualColumn = column, RelativeTextOffset = column };

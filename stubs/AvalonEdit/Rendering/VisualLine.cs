@@ -24,7 +24,7 @@ namespace ICSharpCode.AvalonEdit.Rendering
             FirstDocumentLine = firstDocumentLine;
             LastDocumentLine = lastDocumentLine;
             VisualTop = visualTop;
-            Height = textView.WordWrap ? Math.Max(height, Text.Height) : height;
+            Height = textView.WordWrap ? Math.Max(height, textView.WrappedHeight(this)) : height;
         }
 
         public TextDocument Document

@@ -230,8 +230,8 @@ namespace ICSharpCode.AvalonEdit.Snippets
             }
         }
 
-        /// <summary>True when the snippet ended because the caret left it.</summary>
-        internal bool CaretLeft { get; private set; }
+        /// <summary>True when the snippet ended because the caret left it or a field's text was removed: the caret stays.</summary>
+        internal bool CaretLeft { get; set; }
 
         /// <summary>Ends the snippet; unless the caret left it, the caret goes to the caret element, if any.</summary>
         public void Deactivate()
@@ -336,6 +336,7 @@ namespace ICSharpCode.AvalonEdit.Snippets
         {
             // As the library's anchors: a field whose text was replaced around it ends the snippet.
             if (range.IsDeleted) {
+                context.CaretLeft = true;
                 context.Deactivate();
                 return;
             }
