@@ -237,10 +237,17 @@ namespace ICSharpCode.AvalonEdit.Rendering
             return result.AsReadOnly();
         }
 
+        /// <summary>The text a visual line shows: its first document line, and " ..." when it ends in a folded section.</summary>
+        string LineText(VisualLine line)
+        {
+            string text = document.GetText(line.StartOffset, line.FirstDocumentLine.Length);
+            return line.LastDocumentLine != line.FirstDocumentLine ? text + " ..." : text;
+        }
+
         /// <summary>The height of a line's wrapped text, formatted only when no line of the same text was.</summary>
         internal double WrappedHeight(VisualLine line)
         {
-            string key = (line.LastDocumentLine != line.FirstDocumentLine ? "\n" : "") + document.GetText(line.StartOffset, line.FirstDocumentLine.Length);
+            string key = LineText(line);
             double height;
             if (!wrappedHeights.TryGetValue(key, out height))
                 height = line.Text.Height;
@@ -507,10 +514,7 @@ namespace ICSharpCode.AvalonEdit.Rendering
             var typeface = new Typeface(TextElement.GetFontFamily(this), TextElement.GetFontStyle(this), TextElement.GetFontWeight(this), TextElement.GetFontStretch(this));
             Brush foreground = TextElement.GetForeground(this);
             double fontSize = TextElement.GetFontSize(this);
-            string text = document.GetText(line.StartOffset, line.FirstDocumentLine.Length);
-            if (line.LastDocumentLine != line.FirstDocumentLine)
-                text += " ...";
-            var formatted = new FormattedText(text, CultureInfo.CurrentCulture, FlowDirection.LeftToRight, typeface, fontSize, foreground, VisualTreeHelper.GetDpi(this).PixelsPerDip);
+            var formatted = new FormattedText(LineText(line), CultureInfo.CurrentCulture, FlowDirection.LeftToRight, typeface, fontSize, foreground, VisualTreeHelper.GetDpi(this).PixelsPerDip);
             if (wordWrap && viewport.Width > 0) {
                 formatted.MaxTextWidth = viewport.Width;
                 formatted.Trimming = TextTrimming.None;
