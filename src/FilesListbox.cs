@@ -284,7 +284,7 @@ namespace talnelor
                         // App.UserSettings.Favorites, so both lists must hold the items in the
                         // same positions.
                         int sourceIndex = items.IndexOf(sourceItem);
-                        if((sourceIndex > -1) && dropInfo.InsertIndex > -1 && dropInfo.InsertIndex < items.Count)
+                        if((sourceIndex > -1) && dropInfo.InsertIndex > -1 && dropInfo.InsertIndex <= items.Count)
                         {
                             App.UserSettings.Favorites.Move(sourceIndex, sourceIndex < dropInfo.InsertIndex ? dropInfo.InsertIndex - 1 : dropInfo.InsertIndex);                        
                         }
