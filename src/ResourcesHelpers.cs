@@ -39,7 +39,7 @@ namespace talnelor
         public Uri createMemoryResourceUri(byte[] inMemoryResource, int size)
         {
             var package = Package.Open(new MemoryStream(), FileMode.Create, FileAccess.ReadWrite);
-            var packageUri = new Uri("anythingBeforeColon:");
+            var packageUri = new Uri("anythingBeforeColon" + Guid.NewGuid().ToString("N") + ":");
             PackageStore.AddPackage(packageUri, package);
 
             var partUri = new Uri("/anythingAfterSlash", UriKind.Relative);
