@@ -148,7 +148,7 @@ namespace talnelor {
 		}
 
 		public override int GetHashCode() {
-			return 7 ^ Identifier.GetHashCode () ^ Date.GetHashCode () ^ Path.GetHashCode () ^ Body.GetHashCode () ^ LocationDisplayName.GetHashCode () ^ LocationIdentifier.GetHashCode () ^ LocationRelativePath.GetHashCode ();
+			return 7 ^ Identifier.GetHashCode () ^ Date.GetHashCode () ^ Path.GetHashCode ();
 		}
 	}
 }

@@ -147,12 +147,12 @@ namespace talnelor
                 if (b != null)
                 {
                     // The dialog closes only after RestoreFile returns. If it throws, the dialog
-                    // stays open with no message.
+                    // stays open and shows the error.
                     SdApp.GetInstance().FileMngr.RestoreFile(b.Path, b.Body);
                     CloseDialog();
                 }
             }
-            catch (Exception ex) { }
+            catch (Exception ex) { MessageBox.Show(ex.Message); }
         }
 
         private void LoadBackupsForLocation()
