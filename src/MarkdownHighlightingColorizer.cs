@@ -21,7 +21,7 @@ namespace talnelor
 
       var overridenItems = new[] { "link", "image", "footnote" };
 
-      overridenItems.Contains(color.Name.ToLower());
+      overridenItems.Contains(color.Name?.ToLower());
     }
   }
 }
