@@ -1364,6 +1364,7 @@ namespace talnelor
             Execute(() => {
                 _removeSpecialCharacters = true;
                 Paste();
+                _removeSpecialCharacters = false;
             });
         }
 
@@ -1417,8 +1418,7 @@ namespace talnelor
                 // The file manager is told about every text paste before any cleaning, including
                 // pastes that are then redone with cleaned text.
                 SdApp.GetInstance().FileMngr.OnPaste(source);
-                // The flag is set by PasteSpecial and is never reset here, so once a paste special
-                // has run, every later paste also replaces smart characters.
+                // The flag is set by PasteSpecial for its own paste only.
                 string cleaned = _removeSpecialCharacters ? source.ReplaceSmartChars() : source;
                 if (source == cleaned) {
                     return;
