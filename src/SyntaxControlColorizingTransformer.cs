@@ -264,12 +264,12 @@ namespace talnelor
                     previousOffset = text.IndexOf(words[i], previousOffset);
                     // Maps the position in preprocessed text back to the position in the raw line.
                     currentOffset = this.preProcessor.TranslateOffset(previousOffset);
-                    // From here previousOffset points just past the word, and that end position is
-                    // what ShouldColorizeOffset tests.
+                    // From here previousOffset points just past the word; ShouldColorizeOffset
+                    // tests the word's start in the raw line.
                     previousOffset += words[i].Length;
 
                     // Do not match codeblock deletions etc...
-                    if (ShouldColorizeOffset(line.Offset, previousOffset, lineText) && !words[i].StartsWith("#") && words[i] != ">")
+                    if (ShouldColorizeOffset(line.Offset, currentOffset, lineText) && !words[i].StartsWith("#") && words[i] != ">")
                     {
                         // Penn Treebank tag prefixes select the group: NN for nouns, JJ
                         // adjectives, RB adverbs, VB verbs, CC coordinating conjunctions. Only the
