@@ -150,7 +150,6 @@ namespace talnelor
         {
             base.OnPreviewMouseDown(e);
             GongSolutions.Wpf.DragDrop.DragDrop.DoMouseButtonDown(this, e);
-            e.Handled = true;
         }
     }
 }
