@@ -46,6 +46,7 @@ namespace ICSharpCode.AvalonEdit.Rendering
                 {
                     // Flipping IsFolded collapses an open section and expands a folded one.
                     foldingSection.IsFolded = !foldingSection.IsFolded;
+                    e.Handled = true;
                 }
             }
         }
