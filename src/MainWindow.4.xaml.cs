@@ -744,8 +744,9 @@ namespace talnelor
 
             avalonEditor.Options.IndentHeaders = true;
 
-            // The header indent and space width are measured with the editor's current font size,
-            // before FontSize is reassigned below.
+            // The header indent and space width are measured with the new font size, so FontSize
+            // is assigned first.
+            avalonEditor.FontSize = fntSize;
             var headerIndent = SharpWidth();
             avalonEditor.Options.HeaderIndent = headerIndent;
             avalonEditor.Options.SpaceWidth = SpaceWidth();
@@ -753,7 +754,6 @@ namespace talnelor
             // outside the text column. The right side keeps the full margin, and the margin is
             // never below that seven-glyph indent.
             var hMargin = Math.Max(headerIndent * 7, (newWidth - linePixelsLenth(fntSize)) / 2);
-            avalonEditor.FontSize = fntSize;
             // Left padding is the margin minus the header hang. For example, with a margin of 200
             // and a '#' width of 10, the padding is 130 on the left and 200 on the right.
             avalonEditor.Padding = new Thickness(hMargin - headerIndent * 7, 0, hMargin, 0);
