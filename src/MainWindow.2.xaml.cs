@@ -263,10 +263,10 @@ namespace talnelor
             // failure leaves a partly initialised window rather than a crash.
             try {
                 this.InitializeComponent();
-                // Dispatcher.Invoke at Background priority runs the rest of start-up only after
-                // higher-priority work such as layout and rendering is processed, so the window
-                // can appear first.
-                base.Dispatcher.Invoke(DispatcherPriority.Background,
+                // Dispatcher.BeginInvoke at Background priority runs the rest of start-up only
+                // after higher-priority work such as layout and rendering is processed, so the
+                // window can appear first.
+                base.Dispatcher.BeginInvoke(DispatcherPriority.Background,
                                         new Action(
                                         delegate
                                         {
