@@ -1423,12 +1423,13 @@ namespace talnelor
                 if (source == cleaned) {
                     return;
                 }
-                // The original paste is cancelled, the cleaned text is put on the clipboard, and
+                // The cleaned text is put on the clipboard, the original paste is cancelled (only
+                // once the clipboard took the text, so a failure leaves the paste as copied), and
                 // the paste runs again. The second run sees source == cleaned and returns early,
                 // so there is no loop. This does overwrite the user's clipboard with the cleaned
                 // text.
-                pasteEventArgs.CancelCommand();
                 Clipboard.SetDataObject(cleaned);
+                pasteEventArgs.CancelCommand();
                 this.Focus();
                 this.Paste();
             }
