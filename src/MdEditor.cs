@@ -1544,11 +1544,9 @@ namespace talnelor
             // the whole document.
             spellCheckProvider.Enabled = false;
             spellCheckProvider.Enabled = true;
-            // Inserting a space and undoing it at once changes the text twice and leaves it as it
-            // was, which raises two change notifications so the view re-renders with the new
-            // dictionary word.
-            this.Document.Insert(0, " ");
-            this.Document.UndoStack.Undo();
+            // The view is redrawn with the new dictionary word; the text and its undo history
+            // stay as they were.
+            forceEditorUpdate();
         }
 
         private void HandleEditorPreviewMouseLeftButtonDown(object sender, MouseEventArgs e)
