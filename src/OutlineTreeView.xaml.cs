@@ -150,6 +150,9 @@ namespace talnelor
         {
             base.OnPreviewMouseDown(e);
             GongSolutions.Wpf.DragDrop.DragDrop.DoMouseButtonDown(this, e);
+            // A press on an item's expander goes on to it; any other press is kept from the items,
+            // so a click navigates (on mouse-up) without selecting the item or taking the focus.
+            e.Handled = !(e.OriginalSource is FrameworkElement element && element.TemplatedParent is System.Windows.Controls.Primitives.ToggleButton);
         }
     }
 }
