@@ -1364,6 +1364,7 @@ namespace talnelor
             Execute(() => {
                 _removeSpecialCharacters = true;
                 Paste();
+                _removeSpecialCharacters = false;
             });
         }
 
@@ -1417,18 +1418,18 @@ namespace talnelor
                 // The file manager is told about every text paste before any cleaning, including
                 // pastes that are then redone with cleaned text.
                 SdApp.GetInstance().FileMngr.OnPaste(source);
-                // The flag is set by PasteSpecial and is never reset here, so once a paste special
-                // has run, every later paste also replaces smart characters.
+                // The flag is set by PasteSpecial for its own paste only.
                 string cleaned = _removeSpecialCharacters ? source.ReplaceSmartChars() : source;
                 if (source == cleaned) {
                     return;
                 }
-                // The original paste is cancelled, the cleaned text is put on the clipboard, and
+                // The cleaned text is put on the clipboard, the original paste is cancelled (only
+                // once the clipboard took the text, so a failure leaves the paste as copied), and
                 // the paste runs again. The second run sees source == cleaned and returns early,
                 // so there is no loop. This does overwrite the user's clipboard with the cleaned
                 // text.
-                pasteEventArgs.CancelCommand();
                 Clipboard.SetDataObject(cleaned);
+                pasteEventArgs.CancelCommand();
                 this.Focus();
                 this.Paste();
             }
@@ -1543,11 +1544,9 @@ namespace talnelor
             // the whole document.
             spellCheckProvider.Enabled = false;
             spellCheckProvider.Enabled = true;
-            // Inserting a space and undoing it at once changes the text twice and leaves it as it
-            // was, which raises two change notifications so the view re-renders with the new
-            // dictionary word.
-            this.Document.Insert(0, " ");
-            this.Document.UndoStack.Undo();
+            // The view is redrawn with the new dictionary word; the text and its undo history
+            // stay as they were.
+            forceEditorUpdate();
         }
 
         private void HandleEditorPreviewMouseLeftButtonDown(object sender, MouseEventArgs e)
