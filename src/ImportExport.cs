@@ -177,16 +177,15 @@ namespace talnelor {
                     stream.Close();
                 }
 
-                // Stdout is read fully before waiting for exit so a full output pipe cannot block
-                // the process.
+                // Stderr is drained alongside stdout, and stdout is read fully before waiting for
+                // exit, so neither full pipe can block the process.
+                var errorsRead = proc.StandardError.ReadToEndAsync();
                 var output = proc.StandardOutput.ReadToEnd();
 
                 proc.WaitForExit();
 
                 if (proc.ExitCode != 0) {
-                    // Stderr is read only after exit; a large error output could fill its pipe
-                    // while pandoc is still running.
-                    var errors = proc.StandardError.ReadToEnd();
+                    var errors = errorsRead.Result;
                     if (!string.IsNullOrEmpty(errors)) {
                         System.Windows.MessageBox.Show(errors, "An error occured during export", MessageBoxButton.OK, MessageBoxImage.Error);
                     }
