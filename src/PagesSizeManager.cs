@@ -13,15 +13,14 @@ namespace talnelor {
 
         public int PixelsWidth {
             get {
-                // Width is in 1/10000 units; integer division truncates first, e.g. A4 210000
-                // gives 21, times 72 / 2.55957 gives 590.
-                return (int)((Width / 10000) * 72 / 2.55957);
+                // Width is in 1/10000 units, e.g. A4 210000 gives 21, times 72 / 2.55957 gives 590.
+                return (int)((Width / 10000d) * 72 / 2.55957);
             }
         }
         public int PixelsHeight {
             get {
                 // 72 units per inch
-                return (int)((Height / 10000) * 72 / 2.55957);
+                return (int)((Height / 10000d) * 72 / 2.55957);
             }
         }
         public int Height { get; set; }

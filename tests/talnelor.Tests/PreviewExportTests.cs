@@ -73,4 +73,12 @@ console.log(formats + ' ' + JSON.stringify(elements.map(function (e) { return e.
 
         Assert.Equal("[\"default\",\"yyyy\"] [\"Notes\",\"1 May 2024\",\"2024\",\"2\",\"<p>Text</p>\"]", output.Trim());
     }
+
+    // Letter is 215900 by 279400, 21.59 by 27.94 cm; its pixel size keeps the fraction of a cm.
+    [Fact]
+    public void LetterPixelSizeKeepsTheFraction()
+    {
+        var letter = PagesSizeManager.GetPageSizeFromName("Letter");
+        Assert.Equal((607, 785), (letter.PixelsWidth, letter.PixelsHeight));
+    }
 }
