@@ -77,7 +77,7 @@ namespace talnelor {
 
             // find all ![]() in document
             var regexImg = new Regex(@"!\[.*?\]\(.*?\)");
-            var matches = regexImg.Matches(sourceText).Cast<Match>().Select(m => m.Value).ToList();
+            var matches = regexImg.Matches(sourceText).Cast<Match>().Select(m => m.Value).Distinct().ToList();
 
             foreach (var m in matches) {
                 if (isLocalImage(m)) {
@@ -85,18 +85,22 @@ namespace talnelor {
                     string imgPath = extractImgPath(m);
 
                     if (!string.IsNullOrEmpty(imgPath)) {
-                        // create new path
+                        // create new path, numbered when another image took the file name
                         var newImgPath = Path.Combine(assetsPath, Path.GetFileName(imgPath));
-                        // copy to new path
-                        File.Copy(imgPath, newImgPath);
-                        // replace path with relative path
-                        md = md.Replace(imgPath, Path.Combine("./assets/", Path.GetFileName(imgPath)));
+                        for (int i = 2; File.Exists(newImgPath); i++) {
+                            newImgPath = Path.Combine(assetsPath, Path.GetFileNameWithoutExtension(imgPath) + "-" + i + Path.GetExtension(imgPath));
+                        }
+                        // copy to new path; a relative path is taken from the document's folder
+                        File.Copy(Path.Combine(Path.GetDirectoryName(sourceFileName), imgPath), newImgPath);
+                        // replace path with relative path, in this image reference only
+                        md = md.Replace(m, m.Replace(imgPath, Path.Combine("./assets/", Path.GetFileName(newImgPath))));
                     }
                 }
             }
 
             File.WriteAllText(Path.Combine(tempDir, "text.md"), md);
 
+            var saved = true;
             using (ZipFile zip = new ZipFile()) {
                 // Folder contents go at the zip root, so info.json, text.md and assets sit at the
                 // top level.
@@ -114,14 +118,15 @@ namespace talnelor {
                         MessageBox.Show("Export Done");
                     }
                 } catch (Exception) {
+                    saved = false;
                     MessageBox.Show("An error occured saving your file", "iA Writer TextPack Export", MessageBoxButton.OK, MessageBoxImage.Error);
                 }
             }
 
             // The temp folder is removed whether or not the user saved; true is returned even when
-            // canceled.
+            // canceled, false when saving failed.
             Directory.Delete(tempDir, true);
-            return true;
+            return saved;
         }
     }
 }
