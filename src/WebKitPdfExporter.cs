@@ -74,8 +74,8 @@ namespace talnelor
         }
 
         /// <summary>
-        /// Fire-and-forget: exceptions from the export start are swallowed so a failed set leaves
-        /// the exporter idle. An empty queue leaves currentOperationsSet unchanged.
+        /// Fire-and-forget: a set whose start throws is reported as canceled and released, and the
+        /// next queued set starts. An empty queue leaves currentOperationsSet unchanged.
         /// </summary>
         async private void startOperationSetAsync()
         {
@@ -90,7 +90,8 @@ namespace talnelor
                 }
                 catch (System.Exception )
                 {
-                  
+                    NotifyExportCanceled();
+                    cancelOperationsSet();
                 }
             }
         }
@@ -182,8 +183,9 @@ namespace talnelor
         /// content page below the template's header height, then the footer directly under the
         /// content.
         /// </summary>
-        private void combinePdfs()
+        private bool combinePdfs()
         {
+            var saved = false;
 
             stopWatch.Start();
             PdfDocument outputDocument = new PdfDocument();
@@ -298,6 +300,7 @@ namespace talnelor
                 try
                 {
                     outputDocument.Save(finalFileName);
+                    saved = true;
                 }
                 catch (System.Exception )
                 {
@@ -308,12 +311,14 @@ namespace talnelor
             }
 
             // Clearing the current set before starting the next is what lets
-            // startExportProcessAsync start a new set directly instead of requesting a cancel.
+            // startExportProcessAsync start a new set directly instead of requesting a cancel. A
+            // cancel requested during the merge was meant for the finished set, not the next one.
             currentOperationsSet = null;
+            cancelRequested = false;
 
             browser.LoadingStateChanged -= Browser_LoadingStateChanged;
             startOperationSetAsync();
-
+            return saved;
         }
 
         private void writeExecutionTime(string step)
@@ -456,9 +461,16 @@ namespace talnelor
             else
             {
                 
-                // With the queue drained, every part file exists on disk and can be merged.
-                combinePdfs();
-                NotifyExportDone();
+                // With the queue drained, every part file exists on disk and can be merged; a merge
+                // that saved no file is reported as a cancel.
+                if (combinePdfs())
+                {
+                    NotifyExportDone();
+                }
+                else
+                {
+                    NotifyExportCanceled();
+                }
             }
 
 
