@@ -86,15 +86,15 @@ namespace talnelor
 
 			browser.GetMainFrame().EvaluateScriptAsync(js).ContinueWith(x =>
 			{
-				var responseAfterTemplateJs = x.Result;
+				var responseAfterTemplateJs = x.Status == TaskStatus.RanToCompletion ? x.Result : null;
 				string imageJson = string.Empty;
 
-				if (responseAfterTemplateJs.Success && (responseAfterTemplateJs.Result != null))
+				if (responseAfterTemplateJs != null && responseAfterTemplateJs.Success && (responseAfterTemplateJs.Result != null))
 				{
 					
 					//preprocess images only after template has been included
 					var imageTask = browser.EvaluateScriptAsync("Word.preprocessImages();");
-					imageTask.ContinueWith(t =>
+					var imageRead = imageTask.ContinueWith(t =>
 					{
 						if (!imageTask.IsFaulted)
 						{
@@ -111,6 +111,7 @@ namespace talnelor
 
 
 					var htmlDocument = string.Empty;
+					var ended = false;
 					var getDocTask = browser.EvaluateScriptAsync("document.documentElement.innerHTML;");
 
 					getDocTask.ContinueWith(t =>
@@ -136,6 +137,7 @@ namespace talnelor
 
 										if (unzipWordTemplate() && runFinalTransform(htmlDocument))
 										{
+											imageRead.Wait();
 											if (imageJson != string.Empty)
 											{
 												copyImages(imageJson);
@@ -143,11 +145,13 @@ namespace talnelor
 
 											zipWordDoc();
 
+											ended = true;
 											browser.LoadingStateChanged -= Browser_LoadingStateChanged;
 											NotifyExportDone();
 										}
 										else
 										{
+											ended = true;
 											browser.LoadingStateChanged -= Browser_LoadingStateChanged;
 											NotifyExportCanceled();
 										}
@@ -157,6 +161,14 @@ namespace talnelor
 							}
 						}
 
+					}).ContinueWith(t =>
+					{
+						// A document that could not be read, or a step that threw, stops the export too.
+						if (!ended)
+						{
+							browser.LoadingStateChanged -= Browser_LoadingStateChanged;
+							NotifyExportCanceled();
+						}
 					});
 
 
@@ -241,8 +253,10 @@ namespace talnelor
 					using (XmlWriter writer = XmlWriter.Create(outString, xslTransform.OutputSettings))
 					{
 
-						XmlReader xmlReader = XmlReader.Create(inputFileName, settings);
-						xslTransform.Transform(xmlReader, null, writer, new LocalXmlResolver(Path.GetDirectoryName(inputFileName)));
+						using (XmlReader xmlReader = XmlReader.Create(inputFileName, settings))
+						{
+							xslTransform.Transform(xmlReader, null, writer, new LocalXmlResolver(Path.GetDirectoryName(inputFileName)));
+						}
 						output = outString.ToString();
 					}
 
@@ -353,6 +367,7 @@ namespace talnelor
 
 		private Boolean runIaConverter(string inputPath, string outputPath)
 		{
+			Boolean converted = false;
 			var sb = new StringBuilder();
 
 			sb.AppendFormat(" \"{0}\" ", inputPath);
@@ -383,6 +398,11 @@ namespace talnelor
 							p.Kill();
 						}
 					}
+					else
+					{
+						// Only a converter that finished cleanly has written the document part.
+						converted = p.ExitCode == 0;
+					}
 				}
 				catch (Exception e)
 				{
@@ -393,7 +413,7 @@ namespace talnelor
 
 			
 
-			return true;
+			return converted;
 		}
 		private void removeComments(HtmlNode node)
 		{
