@@ -37,7 +37,7 @@ namespace talnelor
                             {
                                 var key = sanitizeString(splits[0]);
                                 var value = sanitizeString(splits[1]);
-                                localizations.Add(key, value);                               
+                                localizations[key] = value;
                             }
                         }
                     }

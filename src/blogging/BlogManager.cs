@@ -79,14 +79,14 @@ namespace talnelor.blogging {
                         categories = categories,
                         format = blog.Language
                     };
-                    newPost.postid = proxy.NewPost(blog, newPost, true);
+                    newPost.postid = proxy.NewPost(blog, newPost, publish);
                 } else {
                     newPost = proxy.GetPost(existingPostId, blog);
                     newPost.title = _title;
                     newPost.description = (blog.Language == "HTML" ? converter.convert(doc, MarkdownConversionOptions.None, ref offsetsMM, false) : converter.stripMetaDataAndComments(doc));
                     newPost.categories = categories;
                     newPost.format = blog.Language;
-                    proxy.EditPost(existingPostId, blog, newPost, true);
+                    proxy.EditPost(existingPostId, blog, newPost, publish);
                 }
             } catch (WebException ex) {
                 MessageBox.Show(ex.Message, "briroLio: Error when publishing");
@@ -95,7 +95,8 @@ namespace talnelor.blogging {
             } catch (XmlRpcFaultException ex) {
                 MessageBox.Show(ex.Message, "briroLio: Error when publishing");
             }
-            return new SaveResult { Id = newPost.postid.ToString(), NewDocumentContent = doc };
+            // When creating or fetching failed there is no post id, and the given one is kept.
+            return new SaveResult { Id = newPost.postid?.ToString() ?? existingPostId, NewDocumentContent = doc };
         }
     }
 }
