@@ -100,6 +100,7 @@ namespace talnelor.StyleCheck
             {
                 this.Anchors = anchors;
             }
+            this.Tokens = new List<REMatchToken>();
         }
 
         /// <summary>
