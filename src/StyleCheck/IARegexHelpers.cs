@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace talnelor.StyleCheck
 {
@@ -56,16 +57,15 @@ namespace talnelor.StyleCheck
                     return false;
                 });
 
-                // Named references are spliced after all numbered ones, using the delta they left,
-                // so a named reference that sits before a numbered one is placed at the wrong
-                // offset.
+                // Named references are spliced after all numbered ones, each moved only by the text
+                // inserted at or before its own offset.
                 chunk.Data.EnumerateNamedBackReferencesUsingBlock((backReferenceName, location) =>
                 {
 
                     REChunk replacement = chunk.Data.BackReferenceContentsWithName(backReferenceName);
                     if (replacement != null)
                     {
-                        stringM = stringM.Insert(location + delta, replacement.String);
+                        stringM = stringM.Insert(location + deltaMap.Where(d => d.Key <= location).Sum(d => d.Value), replacement.String);
 
                         Range<int> range = new Range<int>(location, location + replacement.String.Length);
 

@@ -87,6 +87,7 @@ public class StyleCheckTests
     [InlineData(@"^\bx$", "x StringOrLineStart@0 WordBoundary@0 StringOrLineEnd@1")]
     [InlineData(@"^(\bx|y)", "x StringOrLineStart@0 WordBoundary@0|y StringOrLineStart@0")]
     [InlineData(@"(?<x>a)\k<x>\b", "aa WordBoundary@2")]
+    [InlineData(@"(?<x>a)(b)\k<x>c\1", "abacb")]
     [InlineData("~~very~~ unique", "very unique ~0 ~4")]
     [InlineData("(a)\\1~~b~~", "aab ~2 ~3")]
     public void ParserExpandsPatterns(string pattern, string expected)
