@@ -154,7 +154,7 @@ namespace talnelor.StyleCheck
         /// the caller's advance after the group steps past it. Each element is wrapped in a
         /// RERepeater, using Once when no quantifier follows.
         /// </summary>
-        static List<RENode> REParsePattern(ref StringSlice line, int numberOfGroups, REConfiguration configuration)
+        static List<RENode> REParsePattern(ref StringSlice line, ref int numberOfGroups, REConfiguration configuration)
         {
             var results = new List<RENode>();
 
@@ -174,7 +174,7 @@ namespace talnelor.StyleCheck
                                 // Steps past ':' or '>' onto the first character of the group
                                 // body.
                                 line.NextChar();
-                                previousNode = new REGroup(IARegexParser.REParsePattern(ref line, numberOfGroups, configuration));
+                                previousNode = new REGroup(IARegexParser.REParsePattern(ref line, ref numberOfGroups, configuration));
                             }
                             else if (REAdvanceIf(ref line, (ch) => ch == '#')) // (?# comment )
                             {
@@ -193,7 +193,7 @@ namespace talnelor.StyleCheck
                                 {
                                     lookaroundType = RELookaroundAssertion.RELookaroundTypeFromCharacter(line.CurrentChar);
                                     line.NextChar();
-                                    previousNode = new RELookaroundAssertion(REParsePattern(ref line, numberOfGroups, configuration), RELookaroundDirection.RELookahead, lookaroundType);
+                                    previousNode = new RELookaroundAssertion(REParsePattern(ref line, ref numberOfGroups, configuration), RELookaroundDirection.RELookahead, lookaroundType);
                                 }
                                 else if (REAdvanceIf(ref line, (ch) => ch == '<')) // (?<=...), (?<!...)
                                 {
@@ -201,7 +201,7 @@ namespace talnelor.StyleCheck
                                     {
                                         lookaroundType = RELookaroundAssertion.RELookaroundTypeFromCharacter(line.CurrentChar);
                                         line.NextChar();
-                                        previousNode = new RELookaroundAssertion(REParsePattern(ref line, numberOfGroups, configuration), RELookaroundDirection.RELookbehind, lookaroundType);
+                                        previousNode = new RELookaroundAssertion(REParsePattern(ref line, ref numberOfGroups, configuration), RELookaroundDirection.RELookbehind, lookaroundType);
                                     }
                                     else // (?<name>...)
                                     {
@@ -212,7 +212,7 @@ namespace talnelor.StyleCheck
                                         line.NextChar();
                                         line.NextChar();
 
-                                        previousNode = new REGroup(REParsePattern(ref line, numberOfGroups, configuration), name);
+                                        previousNode = new REGroup(REParsePattern(ref line, ref numberOfGroups, configuration), name);
                                     }
                                 }
                                 else // options
@@ -228,7 +228,7 @@ namespace talnelor.StyleCheck
                                     if (line.CurrentChar == ':')
                                     {
                                         line.NextChar();
-                                        previousNode = new REGroup(REParsePattern(ref line, numberOfGroups, configuration));
+                                        previousNode = new REGroup(REParsePattern(ref line, ref numberOfGroups, configuration));
                                     }
                                     else
                                     {
@@ -245,7 +245,7 @@ namespace talnelor.StyleCheck
                             var groupNumber = ++numberOfGroups;
 
                             line.NextChar();
-                            previousNode = new REGroup(IARegexParser.REParsePattern(ref line, numberOfGroups, configuration), groupNumber);
+                            previousNode = new REGroup(IARegexParser.REParsePattern(ref line, ref numberOfGroups, configuration), groupNumber);
                         }
 
                         break;
@@ -269,7 +269,7 @@ namespace talnelor.StyleCheck
                     // this level and is returned without a RERepeater wrapper.
                     case '|':
                         line.NextChar();
-                        var parsed = IARegexParser.REParsePattern(ref line, numberOfGroups, configuration);
+                        var parsed = IARegexParser.REParsePattern(ref line, ref numberOfGroups, configuration);
                         previousNode = new REOrGroup(results, parsed);
                         return new List<RENode> { previousNode };
                     case '^':
@@ -418,7 +418,7 @@ namespace talnelor.StyleCheck
         {   
             var numberOfGroups = 0;
             var slice = new StringSlice(str);
-            var nodes = IARegexParser.REParsePattern(ref slice, numberOfGroups, configuration);
+            var nodes = IARegexParser.REParsePattern(ref slice, ref numberOfGroups, configuration);
 
             var expanded = IARegexHelpers.REExpandNodes(nodes);
 

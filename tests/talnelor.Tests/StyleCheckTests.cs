@@ -83,6 +83,7 @@ public class StyleCheckTests
     [InlineData("a{2,4}", "aa|aaa|aaaa")]
     [InlineData("(a)\\1", "aa")]
     [InlineData("(a)(b)\\2\\1", "abba")]
+    [InlineData("(a(b))(c)\\3", "abcc")]
     [InlineData(@"\.\0101", ".A")]
     [InlineData(@"^\bx$", "x StringOrLineStart@0 WordBoundary@0 StringOrLineEnd@1")]
     [InlineData(@"^(\bx|y)", "x StringOrLineStart@0 WordBoundary@0|y StringOrLineStart@0")]
