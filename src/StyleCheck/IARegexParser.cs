@@ -60,9 +60,10 @@ namespace talnelor.StyleCheck
                     var cPrevious = characters[i - 1];
                     cNext = characters[i + 1];
 
-                    if ((cPrevious >= 'a' && cNext <= 'z') ||
+                    if (cPrevious <= cNext &&
+                        ((cPrevious >= 'a' && cNext <= 'z') ||
                         (cPrevious >= 'A' && cNext <= 'Z') ||
-                        (cPrevious >= '0' && cNext <= '9'))
+                        (cPrevious >= '0' && cNext <= '9')))
                     {
                         // The range start was already added on the previous pass, and the set
                         // absorbs the repeat.

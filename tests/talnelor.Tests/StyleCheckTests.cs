@@ -80,6 +80,7 @@ public class StyleCheckTests
     [InlineData("[a-c]x", "ax|bx|cx")]
     [InlineData("[!-z]b", "!b|-b|zb")]
     [InlineData("[a^]b", "^b|ab")]
+    [InlineData("[?-!]b", "!b|-b|?b")]
     [InlineData("a{2,4}", "aa|aaa|aaaa")]
     [InlineData("(a)\\1", "aa")]
     [InlineData("(a)(b)\\2\\1", "abba")]
