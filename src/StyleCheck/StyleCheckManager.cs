@@ -354,7 +354,7 @@ namespace talnelor.StyleCheck {
                     string substr = str.Substring(idx, prefixLength);
                     foreach (var match in needlesToMatches[substr]) {
                       
-                        var matchIdx = str.IndexOf(match.String.ToLower(), idx);
+                        var matchIdx = str.IndexOf(match.String.ToLower(), idx, Math.Min(match.String.Length, str.Length - idx));
                         if (matchIdx == idx) { // if found needle from string
                                              // match anchors                            
                             if (match.Anchors.Count == 0) {
