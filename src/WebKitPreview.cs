@@ -96,8 +96,9 @@ namespace talnelor
                 browser.IsBrowserInitializedChanged += Browser_IsBrowserInitializedChanged;
                 
                 browser.UseLayoutRounding = true;
-                browser.BrowserSettings.UniversalAccessFromFileUrls = CefState.Enabled;
-                browser.BrowserSettings.FileAccessFromFileUrls = CefState.Enabled;
+                // Page script may not read local files; the pdf viewer is served from the origin of its pdf.
+                browser.BrowserSettings.UniversalAccessFromFileUrls = CefState.Disabled;
+                browser.BrowserSettings.FileAccessFromFileUrls = CefState.Disabled;
                 browser.RequestHandler = new WebKitRequestHandler();
                 browser.LifeSpanHandler = new BrowserLifeSpanHandler(); //  this handles popup windows
                 browser.MenuHandler = new WebKitContextMenuHandler(); // override context menu
@@ -316,7 +317,7 @@ namespace talnelor
                     var executingPath = Assembly.GetExecutingAssembly().Location;
                     if (!string.IsNullOrEmpty(executingPath))
                     {
-                        var baseFolder =  "file:///" + Path.Combine(Path.GetDirectoryName(Path.GetDirectoryName(executingPath)), assetName);           
+                        var baseFolder = "http://127.0.0.1/" + assetName;
                         browser.RegisterResourceHandler(baseFolder, stream, ResourceHandler.GetMimeType(Path.GetExtension(assetName)));
                     }
                 }
@@ -355,8 +356,7 @@ namespace talnelor
 
             if (!string.IsNullOrEmpty(html))
             {
-                var folder = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-                browser.LoadHtml(html, folder);
+                browser.LoadHtml(html, "http://127.0.0.1/pdfviewer.html");
             }
         }
 
@@ -398,7 +398,7 @@ namespace talnelor
         private bool IsTemplateUrl(string url)
         {
             if (url.StartsWith("http"))
-                return false;
+                return url == "http://127.0.0.1/pdfviewer.html";
             return true;
         }
 

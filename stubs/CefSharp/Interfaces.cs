@@ -74,7 +74,8 @@ namespace CefSharp
 
     public enum CefState
     {
-        Enabled
+        Enabled,
+        Disabled
     }
 
     public enum WindowOpenDisposition
