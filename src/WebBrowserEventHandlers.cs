@@ -36,10 +36,10 @@ namespace talnelor
 
 
                 //直接跳转，用外部浏览器
-                if (string.IsNullOrEmpty(jumpToHash))
+                if (string.IsNullOrEmpty(jumpToHash) || IsExternalLink(targetUrl))
                 {
-                    // Only absolute http, https and mailto links go to the shell; any other target
-                    // without a hash is cancelled with no action.
+                    // Only absolute http, https and mailto links go to the shell, with or without
+                    // a hash; any other target without a hash is cancelled with no action.
                     if (IsExternalLink(targetUrl))
                     {
                         System.Diagnostics.Process.Start(targetUrl);
