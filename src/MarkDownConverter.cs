@@ -846,7 +846,7 @@ namespace talnelor
 
         public bool HasCover()
         {
-            if (string.IsNullOrEmpty(App.TemplatesManager.CurrentTemplate.Title))
+            if (string.IsNullOrEmpty(App.TemplatesManager.CurrentTemplate?.Title))
             {
                 return false;
             }
