@@ -537,7 +537,9 @@ namespace talnelor
 
         private void VerticalScrollBar_Scroll(object sender, System.Windows.Controls.Primitives.ScrollEventArgs e)
         {
-            var script = $"window.scroll(0, {verticalScrollBar.Value})";
+            var script = previewType == PreviewType.Pdf
+                ? $"document.getElementById('viewerContainer').scrollTop = {verticalScrollBar.Value}"
+                : $"window.scroll(0, {verticalScrollBar.Value})";
             browser.GetMainFrame().EvaluateScriptAsync(script);
         }
         private void scrollTimer_Tick(object sender, EventArgs e)
