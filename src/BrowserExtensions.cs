@@ -33,9 +33,7 @@ namespace talnelor
                 }
                 catch (Exception e)
                 {
-                    // Assumes the caught exception has an InnerException; without one this line
-                    // throws.
-                    Console.WriteLine(e.InnerException.Message);
+                    Console.WriteLine((e.InnerException ?? e).Message);
                 }
             }
 

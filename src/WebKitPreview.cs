@@ -169,7 +169,7 @@ namespace talnelor
             // it helps clean up display of the html  
             var style2 = StringExtensions.removeNewLines(style);
             var script =
-                $"var css = document.createElement('style'); css.type = 'text/css'; css.innerHTML = '{style2}'; document.getElementsByTagName('head')[0].appendChild(css);";
+                $"var css = document.createElement('style'); css.type = 'text/css'; css.innerHTML = {JsonConvert.ToString(style2)}; document.getElementsByTagName('head')[0].appendChild(css);";
 
             // inject CSS
             browser.ExecuteJavaScriptAsyncOnMainThread(script);
