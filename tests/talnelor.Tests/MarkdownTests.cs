@@ -226,6 +226,22 @@ public class MarkdownTests
         Directory.Delete(folder, true);
     }
 
+    // A file that transcludes itself, and two files that transclude each other, are expanded once.
+    [Fact]
+    public void TransclusionCyclesAreExpandedOnceAndReported()
+    {
+        var folder = TempFolder();
+        Directory.CreateDirectory(folder);
+        File.WriteAllText(Path.Combine(folder, "a.md"), "A\n/a.md\n");
+        File.WriteAllText(Path.Combine(folder, "b.md"), "B\n/c.md\n");
+        File.WriteAllText(Path.Combine(folder, "c.md"), "C\n/b.md\n");
+        var converter = Transcluding(folder);
+
+        Assert.Equal("X\nA\nB\nC\nY\n", converter.PreProcess("X\n/a.md\n/b.md\nY\n", false, new List<OffsetMapping>()));
+        Assert.True(converter.HasRecursion);
+        Directory.Delete(folder, true);
+    }
+
     [Theory]
     [InlineData("A4", 210000, 297000)]
     [InlineData("Letter", 215900, 279400)]
