@@ -96,8 +96,9 @@ namespace talnelor
                 browser.IsBrowserInitializedChanged += Browser_IsBrowserInitializedChanged;
                 
                 browser.UseLayoutRounding = true;
-                browser.BrowserSettings.UniversalAccessFromFileUrls = CefState.Enabled;
-                browser.BrowserSettings.FileAccessFromFileUrls = CefState.Enabled;
+                // Page script may not read local files; the pdf viewer is served from the origin of its pdf.
+                browser.BrowserSettings.UniversalAccessFromFileUrls = CefState.Disabled;
+                browser.BrowserSettings.FileAccessFromFileUrls = CefState.Disabled;
                 browser.RequestHandler = new WebKitRequestHandler();
                 browser.LifeSpanHandler = new BrowserLifeSpanHandler(); //  this handles popup windows
                 browser.MenuHandler = new WebKitContextMenuHandler(); // override context menu
@@ -168,7 +169,7 @@ namespace talnelor
             // it helps clean up display of the html  
             var style2 = StringExtensions.removeNewLines(style);
             var script =
-                $"var css = document.createElement('style'); css.type = 'text/css'; css.innerHTML = '{style2}'; document.getElementsByTagName('head')[0].appendChild(css);";
+                $"var css = document.createElement('style'); css.type = 'text/css'; css.innerHTML = {JsonConvert.ToString(style2)}; document.getElementsByTagName('head')[0].appendChild(css);";
 
             // inject CSS
             browser.ExecuteJavaScriptAsyncOnMainThread(script);
@@ -316,7 +317,7 @@ namespace talnelor
                     var executingPath = Assembly.GetExecutingAssembly().Location;
                     if (!string.IsNullOrEmpty(executingPath))
                     {
-                        var baseFolder =  "file:///" + Path.Combine(Path.GetDirectoryName(Path.GetDirectoryName(executingPath)), assetName);           
+                        var baseFolder = "http://127.0.0.1/" + assetName;
                         browser.RegisterResourceHandler(baseFolder, stream, ResourceHandler.GetMimeType(Path.GetExtension(assetName)));
                     }
                 }
@@ -355,8 +356,7 @@ namespace talnelor
 
             if (!string.IsNullOrEmpty(html))
             {
-                var folder = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-                browser.LoadHtml(html, folder);
+                browser.LoadHtml(html, "http://127.0.0.1/pdfviewer.html");
             }
         }
 
@@ -398,7 +398,7 @@ namespace talnelor
         private bool IsTemplateUrl(string url)
         {
             if (url.StartsWith("http"))
-                return false;
+                return url == "http://127.0.0.1/pdfviewer.html";
             return true;
         }
 
@@ -537,7 +537,9 @@ namespace talnelor
 
         private void VerticalScrollBar_Scroll(object sender, System.Windows.Controls.Primitives.ScrollEventArgs e)
         {
-            var script = $"window.scroll(0, {verticalScrollBar.Value})";
+            var script = previewType == PreviewType.Pdf
+                ? $"document.getElementById('viewerContainer').scrollTop = {verticalScrollBar.Value}"
+                : $"window.scroll(0, {verticalScrollBar.Value})";
             browser.GetMainFrame().EvaluateScriptAsync(script);
         }
         private void scrollTimer_Tick(object sender, EventArgs e)
