@@ -5,7 +5,7 @@ using MahApps.Metro.Controls;
 namespace talnelor
 {
     /// <summary>
-    /// The elements that InitializeComponent (MainWindow.6) creates.
+    /// The elements that InitializeComponent (MainWindow.InitializeComponent.cs) creates.
     /// </summary>
     public partial class MainWindow
     {
