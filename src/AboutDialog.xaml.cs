@@ -44,7 +44,7 @@ namespace talnelor
             // Build counts days and Revision counts 2-second steps since 2000-01-01: 864000000000
             // ticks is one day and 20000000 ticks is two seconds. For example, Build 100 and
             // Revision 1800 give 100 days after the base plus 3600 s, which is 01:00.
-            DateTime compileDate = new DateTime(2000, 1, 1).Add(new TimeSpan(864000000000 * version.Build + 20000000 * version.Revision));
+            DateTime compileDate = new DateTime(2000, 1, 1).Add(new TimeSpan(TimeSpan.TicksPerDay * version.Build + 20000000 * version.Revision));
 
             sVersion = fileVer;
 
