@@ -294,7 +294,7 @@ namespace talnelor
         public void ExecuteToggleFocusMode(object sender, ExecutedRoutedEventArgs ea)
         {
             // Any non-None level toggles back to None; None toggles to Paragraph.
-            App.UserSettings.FocusMode = App.UserSettings.FocusMode == 0 ? FocusModeLevel.Paragraph : FocusModeLevel.None;
+            App.UserSettings.FocusMode = App.UserSettings.FocusMode == FocusModeLevel.None ? FocusModeLevel.Paragraph : FocusModeLevel.None;
             avalonEditor.FocusLevel = App.UserSettings.FocusMode;
         }
 
