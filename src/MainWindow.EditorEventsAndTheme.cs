@@ -375,7 +375,7 @@ namespace talnelor
         Brushes.Black);
       // Trailing whitespace is included so that a stats string ending in spaces is not measured as
       // narrower than it renders.
-      return (double)formattedText.WidthIncludingTrailingWhitespace;
+      return formattedText.WidthIncludingTrailingWhitespace;
     }
 
     private void adjustWordCountVisibility()

@@ -377,7 +377,7 @@ namespace talnelor
 
         private void LanguageItem_Click(object sender, RoutedEventArgs e)
         {
-            var spellingService = (SpellingService)avalonEditor.SpellCheckProvider.SpellingService();
+            var spellingService = avalonEditor.SpellCheckProvider.SpellingService();
             MenuItem mi = (MenuItem)sender;
             spellingService.Language = (SpellingLanguage)mi.Tag;
             App.UserSettings.SpellCheckDictionary = spellingService.Language.DicName;
@@ -385,7 +385,7 @@ namespace talnelor
 
         private void LanguageItemNone_Click(object sender, RoutedEventArgs e)
         {
-            var spellingService = (SpellingService)avalonEditor.SpellCheckProvider.SpellingService();
+            var spellingService = avalonEditor.SpellCheckProvider.SpellingService();
             // An empty language name together with an empty stored dictionary marks spell checking
             // as off; the menu shows None as checked in that case.
             spellingService.SetLanguage("");
@@ -394,7 +394,7 @@ namespace talnelor
 
         private void LanguageItemAuto_Click(object sender, RoutedEventArgs e)
         {
-            var spellingService = (SpellingService)avalonEditor.SpellCheckProvider.SpellingService();
+            var spellingService = avalonEditor.SpellCheckProvider.SpellingService();
             App.UserSettings.SpellCheckDictionary = "auto";
             // "auto" is stored even when no document language is known yet, and only the service
             // switch waits for a language.
@@ -406,7 +406,7 @@ namespace talnelor
 
         private void viewSubMenu_Opened(object sender, RoutedEventArgs e)
         {
-            var spellingService = (SpellingService)avalonEditor.SpellCheckProvider.SpellingService();
+            var spellingService = avalonEditor.SpellCheckProvider.SpellingService();
             string currentDic = App.UserSettings.SpellCheckDictionary;
 
             // The menu is rebuilt on every open, so the checked item and the auto language name

@@ -128,7 +128,7 @@ namespace talnelor
 
         private void ApplySpellCheckLanguage()
         {
-            SpellingService spellingService = (SpellingService)this.avalonEditor.SpellCheckProvider.SpellingService();
+            SpellingService spellingService = this.avalonEditor.SpellCheckProvider.SpellingService();
 
             // Spell checking is switched off first and re-enabled only when a dictionary is named,
             // so an empty setting leaves it disabled.
@@ -340,7 +340,7 @@ namespace talnelor
             // is left alone.
             if (App.UserSettings.SpellCheckDictionary == "auto")
             {
-                SpellingService spellingService = (SpellingService)this.avalonEditor.SpellCheckProvider.SpellingService();
+                SpellingService spellingService = this.avalonEditor.SpellCheckProvider.SpellingService();
                 // A null detected language keeps the current auto language.
                 if (e.Language != null)
                 {
