@@ -835,8 +835,8 @@ namespace talnelor
             else
             {
 
-                dialog.ShowMessageBox(TranslationProvider.Translate("html-export"), TranslationProvider.Translate("export-done"), TranslationProvider.Translate("File-Open"), TranslationProvider.Translate("crash-close"), new Action<MessageBoxDialogResult>((res2) => {
-                    if (res2 == MessageBoxDialogResult.Button1)
+                dialog.ShowMessageBox(TranslationProvider.Translate("html-export"), TranslationProvider.Translate("export-done"), TranslationProvider.Translate("File-Open"), TranslationProvider.Translate("crash-close"), new Action<MessageBoxDialogResult>((dialogResult) => {
+                    if (dialogResult == MessageBoxDialogResult.Button1)
                     {
                         try
                         {
@@ -916,8 +916,8 @@ namespace talnelor
             else
             {
 
-                dialog.ShowMessageBox(TranslationProvider.Translate("markdown-export"), TranslationProvider.Translate("export-done"), TranslationProvider.Translate("File-Open"), TranslationProvider.Translate("crash-close"), new Action<MessageBoxDialogResult>((res2) => {
-                    if (res2 == MessageBoxDialogResult.Button1)
+                dialog.ShowMessageBox(TranslationProvider.Translate("markdown-export"), TranslationProvider.Translate("export-done"), TranslationProvider.Translate("File-Open"), TranslationProvider.Translate("crash-close"), new Action<MessageBoxDialogResult>((dialogResult) => {
+                    if (dialogResult == MessageBoxDialogResult.Button1)
                     {
                         try
                         {
