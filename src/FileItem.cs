@@ -460,7 +460,7 @@ namespace talnelor
 
         private string stripTitles(string rawPreview)
         {
-            StringBuilder h1s = new StringBuilder();
+            StringBuilder strippedPreview = new StringBuilder();
             // Removing empty entries drops blank LF lines, and the "\r" test drops blank CRLF
             // lines. Kept lines are joined by "\n". For example, "#
             // Title\r\n\r\nHello\r\nWorld" gives "Hello\r\nWorld".
@@ -469,12 +469,12 @@ namespace talnelor
             {
                 if (!line.StartsWith("#", StringComparison.Ordinal) && !line.StartsWith("\r") && !line.StartsWith("\n"))
                 {
-                    if (h1s.Length > 0) h1s.Append("\n");
-                    h1s.Append(line);
+                    if (strippedPreview.Length > 0) strippedPreview.Append("\n");
+                    strippedPreview.Append(line);
                 }
             }
 
-            return h1s.ToString();
+            return strippedPreview.ToString();
         }
 
         #endregion
@@ -637,7 +637,7 @@ namespace talnelor
 
         public int CompareTo(object o)
         {
-            FileItem item1 = (FileItem)this;
+            FileItem item1 = this;
             // A non-FileItem argument throws InvalidCastException. A null argument fails when its
             // IsFolder is read.
             FileItem item2 = (FileItem)o;
