@@ -369,8 +369,8 @@ namespace talnelor
 		{
 			if (ListBox_Files.SelectedItem != null)
 			{
-				FileItem itemA = (FileItem)ListBox_Files.SelectedItem;
-				if (itemA.FilePath != _path)
+				FileItem selectedItem = (FileItem)ListBox_Files.SelectedItem;
+				if (selectedItem.FilePath != _path)
 				{
 					// Clearing first makes setting the matching item raise SelectionChanged even
 					// if the list would otherwise treat the selection as unchanged.
@@ -633,9 +633,9 @@ namespace talnelor
 				var filePath = getFilePathUnderMouse(e);
 
 				// The extra warning line appears only for folders that still hold files.
-				string reply = FileExtensions.HasFilesInFolder(filePath) ? ("\n" + TranslationProvider.Translate("non-empty-folder")) : "";
+				string nonEmptyWarning = FileExtensions.HasFilesInFolder(filePath) ? ("\n" + TranslationProvider.Translate("non-empty-folder")) : "";
 
-				MessageBoxResult res = System.Windows.MessageBox.Show(TranslationProvider.Translate("library-sure-to-delete") + reply, "briroLio", MessageBoxButton.YesNo, MessageBoxImage.Warning); 
+				MessageBoxResult res = System.Windows.MessageBox.Show(TranslationProvider.Translate("library-sure-to-delete") + nonEmptyWarning, "briroLio", MessageBoxButton.YesNo, MessageBoxImage.Warning); 
 				if (res == MessageBoxResult.Yes) 
 				{
 					if (filePath != null) 
@@ -673,10 +673,10 @@ namespace talnelor
 
 		private void ShowInExplorerMenuItem_Click(object sender, RoutedEventArgs e)
 		{
-			var itm = getFilePathUnderMouse(e);
-			if (itm != null)
+			var filePath = getFilePathUnderMouse(e);
+			if (filePath != null)
 			{
-				FileExtensions.ShowFileInExplorer(itm);	
+				FileExtensions.ShowFileInExplorer(filePath);	
 			}  
 		}
 		
@@ -686,8 +686,8 @@ namespace talnelor
 		}
 
 		private void AddToFavoritesMenuItem_Click(object sender, RoutedEventArgs e) {
-			var itm = getFilePathUnderMouse(e);
-			SdApp.GetInstance().FileMngr.AddFavorite(itm);
+			var filePath = getFilePathUnderMouse(e);
+			SdApp.GetInstance().FileMngr.AddFavorite(filePath);
 		}
 
 		private void onLocationRemoved(string removedLocation) {
@@ -708,11 +708,11 @@ namespace talnelor
 		private void RemoveFavoritesMenuItem_Click(object sender, RoutedEventArgs e)
 		{
 			FileItem itemToRemove = null;
-			var itm = getFavoritePathUnderMouse(e);
+			var favoritePath = getFavoritePathUnderMouse(e);
 			
 			foreach (FileItem fileItem in App.UserSettings.Favorites)
 			{
-				if (fileItem.FilePath == itm)
+				if (fileItem.FilePath == favoritePath)
 				{
 					itemToRemove = fileItem;
 					break;
@@ -722,7 +722,7 @@ namespace talnelor
 			if (itemToRemove != null)
 			{
 				App.UserSettings.Favorites.Remove(itemToRemove);
-				onLocationRemoved(itm);
+				onLocationRemoved(favoritePath);
 				SdApp.GetInstance().FileMngr.CheckCurrentFileOutsideLibraryStatus();
 			}
 		}
@@ -1006,9 +1006,9 @@ namespace talnelor
 			var fileDesc = LogicalTreeHelper.FindLogicalNode (fileListCtx, "sortDescending") as MenuItem;
 
 			// empty space
-			ContextMenu favoritesCtx = ListBox_Files.ContextMenu;
-			var emptyAreaAsc = LogicalTreeHelper.FindLogicalNode(favoritesCtx, "sortAscendingEmptyArea") as MenuItem;
-			var emptyAreaDesc = LogicalTreeHelper.FindLogicalNode(favoritesCtx, "sortDescendingEmptyArea") as MenuItem;
+			ContextMenu emptyAreaCtx = ListBox_Files.ContextMenu;
+			var emptyAreaAsc = LogicalTreeHelper.FindLogicalNode(emptyAreaCtx, "sortAscendingEmptyArea") as MenuItem;
+			var emptyAreaDesc = LogicalTreeHelper.FindLogicalNode(emptyAreaCtx, "sortDescendingEmptyArea") as MenuItem;
 
 			string title;
 			if (App.UserSettings.LibrarySortProperty == "date") {
@@ -1303,17 +1303,17 @@ namespace talnelor
 		}
 
 		private void BrowseBackupsMenuItem_Click(object sender, RoutedEventArgs e) {
-			var itm = getFilePathUnderMouse(e);
-			if (!string.IsNullOrEmpty(itm))
+			var filePath = getFilePathUnderMouse(e);
+			if (!string.IsNullOrEmpty(filePath))
 			{
-				showBackupsForPath(itm);
+				showBackupsForPath(filePath);
 			} 
 		}
 		
 		private void BrowseBackupsForLocationMenuItem_Click(object sender, RoutedEventArgs e) {
-			var itm = getFavoritePathUnderMouse(e);
-			if (!string.IsNullOrEmpty(itm)) {
-				showBackupsForPath(itm);
+			var favoritePath = getFavoritePathUnderMouse(e);
+			if (!string.IsNullOrEmpty(favoritePath)) {
+				showBackupsForPath(favoritePath);
 			}
 		}
     }
