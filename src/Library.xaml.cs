@@ -993,9 +993,9 @@ namespace talnelor
 
 		private void setSortMenuHeader() {
 			if (App.UserSettings.LibrarySortProperty == "date") {
-				sortHeadreTextBlock.Text = TranslationProvider.Translate("sort-by-date");
+				sortHeaderTextBlock.Text = TranslationProvider.Translate("sort-by-date");
 			} else {
-				sortHeadreTextBlock.Text = TranslationProvider.Translate("sort-by-name");
+				sortHeaderTextBlock.Text = TranslationProvider.Translate("sort-by-name");
 			}
 		}
 
