@@ -9,7 +9,7 @@ using MahApps.Metro.Controls.Dialogs;
 namespace talnelor
 {
     /// <summary>
-    /// Interaction logic for SnippetsDialogs.xaml
+    /// Interaction logic for SnippetsDialog.xaml
     /// </summary>
     public partial class SnippetsDialog
     {
