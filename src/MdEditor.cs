@@ -719,8 +719,8 @@ namespace talnelor
                 topLine = topLine.NextLine;
             }
             var topVisualLine = textView.GetOrConstructVisualLine(topLine);
-            // The first item is a document offset, not a line number, despite the variable's name.
-            int firstLineNumber = topLine.Offset;
+            // The first item is a document offset, not a line number.
+            int firstLineOffset = topLine.Offset;
             double percentVisible = 0;
             if (topVisualLine != null) {
                 // For example, with ScrollOffset.Y at 130, a line starting at 120 that is 20 tall
@@ -728,9 +728,7 @@ namespace talnelor
                 // If empty lines were skipped, the value can be negative.
                 percentVisible = (textView.ScrollOffset.Y - topVisualLine.VisualTop) / topVisualLine.Height * 100;
             }
-            var visibleBlock = new Tuple<int, double>(firstLineNumber, percentVisible);
-
-            return visibleBlock;
+            return new Tuple<int, double>(firstLineOffset, percentVisible);
         }
 
         public Theme GetCurrentTheme()
