@@ -1062,7 +1062,7 @@ namespace talnelor
 
             string lUrl = urlUnderMouse();
             if (!String.IsNullOrEmpty(lUrl)) {
-                contextMenu.Items.Add(new MenuItem() { Header = TranslationProvider.Translate("editor-open-url"), Command = MdEditor.OpenUrl, CommandParameter = (object) lUrl });
+                contextMenu.Items.Add(new MenuItem() { Header = TranslationProvider.Translate("editor-open-url"), Command = MdEditor.OpenUrl, CommandParameter = lUrl });
                 contextMenu.Items.Add(new Separator());
             }
 
@@ -1104,7 +1104,6 @@ namespace talnelor
 
             contextMenu.Items.Add(new MenuItem() { Header = TranslationProvider.Translate("editor-menu-select-all"), Command = ApplicationCommands.SelectAll, InputGestureText = "Ctrl+A" });
 
-            var source = ea.Source as FrameworkElement;
             // A new menu is built every time it opens, so the spelling and table items match the
             // current position.
             this.ContextMenu = contextMenu;
