@@ -1464,11 +1464,11 @@ namespace talnelor
             // Ctrl is held. Any other file is opened separately. An empty transclusion result
             // inserts nothing.
             if (FileManager.imageExtensions.Any(ext => droppedPath.EndsWith(ext, StringComparison.OrdinalIgnoreCase))) {
-                var ref1 = SdApp.GetInstance().FileMngr.TranscludePath(droppedPath);
-                if (ref1 != string.Empty) {
+                var reference = SdApp.GetInstance().FileMngr.TranscludePath(droppedPath);
+                if (reference != string.Empty) {
                     // The path is put on its own line, with backslashes changed to forward
                     // slashes.
-                    this.Document.Insert(TextArea.Caret.Offset, string.Format("\n{0}\n", ref1.Replace("\\", "/")));
+                    this.Document.Insert(TextArea.Caret.Offset, string.Format("\n{0}\n", reference.Replace("\\", "/")));
                 }
             }
             else if (FileManager.mdExtensions.Any(ext => droppedPath.EndsWith(ext, StringComparison.OrdinalIgnoreCase))) {
@@ -1476,9 +1476,9 @@ namespace talnelor
                     SdApp.GetInstance().FileMngr.openIndependentFile(droppedPath);
                 }
                 else {
-                    var ref2 = SdApp.GetInstance().FileMngr.TranscludePath(droppedPath);
-                    if (ref2 != string.Empty) {
-                        this.Document.Insert(TextArea.Caret.Offset, string.Format("\n{0}\n", ref2.Replace("\\", "/")));
+                    var reference = SdApp.GetInstance().FileMngr.TranscludePath(droppedPath);
+                    if (reference != string.Empty) {
+                        this.Document.Insert(TextArea.Caret.Offset, string.Format("\n{0}\n", reference.Replace("\\", "/")));
                     }
                 }
             }
