@@ -719,8 +719,8 @@ namespace talnelor
                 topLine = topLine.NextLine;
             }
             var topVisualLine = textView.GetOrConstructVisualLine(topLine);
-            // The first item is a document offset, not a line number, despite the variable's name.
-            int firstLineNumber = topLine.Offset;
+            // The first item is a document offset, not a line number.
+            int firstLineOffset = topLine.Offset;
             double percentVisible = 0;
             if (topVisualLine != null) {
                 // For example, with ScrollOffset.Y at 130, a line starting at 120 that is 20 tall
@@ -728,9 +728,7 @@ namespace talnelor
                 // If empty lines were skipped, the value can be negative.
                 percentVisible = (textView.ScrollOffset.Y - topVisualLine.VisualTop) / topVisualLine.Height * 100;
             }
-            var visibleBlock = new Tuple<int, double>(firstLineNumber, percentVisible);
-
-            return visibleBlock;
+            return new Tuple<int, double>(firstLineOffset, percentVisible);
         }
 
         public Theme GetCurrentTheme()
@@ -1064,7 +1062,7 @@ namespace talnelor
 
             string lUrl = urlUnderMouse();
             if (!String.IsNullOrEmpty(lUrl)) {
-                contextMenu.Items.Add(new MenuItem() { Header = TranslationProvider.Translate("editor-open-url"), Command = MdEditor.OpenUrl, CommandParameter = (object) lUrl });
+                contextMenu.Items.Add(new MenuItem() { Header = TranslationProvider.Translate("editor-open-url"), Command = MdEditor.OpenUrl, CommandParameter = lUrl });
                 contextMenu.Items.Add(new Separator());
             }
 
@@ -1106,7 +1104,6 @@ namespace talnelor
 
             contextMenu.Items.Add(new MenuItem() { Header = TranslationProvider.Translate("editor-menu-select-all"), Command = ApplicationCommands.SelectAll, InputGestureText = "Ctrl+A" });
 
-            var source = ea.Source as FrameworkElement;
             // A new menu is built every time it opens, so the spelling and table items match the
             // current position.
             this.ContextMenu = contextMenu;
@@ -1467,11 +1464,11 @@ namespace talnelor
             // Ctrl is held. Any other file is opened separately. An empty transclusion result
             // inserts nothing.
             if (FileManager.imageExtensions.Any(ext => droppedPath.EndsWith(ext, StringComparison.OrdinalIgnoreCase))) {
-                var ref1 = SdApp.GetInstance().FileMngr.TranscludePath(droppedPath);
-                if (ref1 != string.Empty) {
+                var reference = SdApp.GetInstance().FileMngr.TranscludePath(droppedPath);
+                if (reference != string.Empty) {
                     // The path is put on its own line, with backslashes changed to forward
                     // slashes.
-                    this.Document.Insert(TextArea.Caret.Offset, string.Format("\n{0}\n", ref1.Replace("\\", "/")));
+                    this.Document.Insert(TextArea.Caret.Offset, string.Format("\n{0}\n", reference.Replace("\\", "/")));
                 }
             }
             else if (FileManager.mdExtensions.Any(ext => droppedPath.EndsWith(ext, StringComparison.OrdinalIgnoreCase))) {
@@ -1479,9 +1476,9 @@ namespace talnelor
                     SdApp.GetInstance().FileMngr.openIndependentFile(droppedPath);
                 }
                 else {
-                    var ref2 = SdApp.GetInstance().FileMngr.TranscludePath(droppedPath);
-                    if (ref2 != string.Empty) {
-                        this.Document.Insert(TextArea.Caret.Offset, string.Format("\n{0}\n", ref2.Replace("\\", "/")));
+                    var reference = SdApp.GetInstance().FileMngr.TranscludePath(droppedPath);
+                    if (reference != string.Empty) {
+                        this.Document.Insert(TextArea.Caret.Offset, string.Format("\n{0}\n", reference.Replace("\\", "/")));
                     }
                 }
             }
