@@ -85,8 +85,8 @@ namespace talnelor
             {
                 // The first rectangle of the visual line gives its vertical position. Lines with
                 // no rectangle are not shaded.
-                Rect startpointof = BackgroundGeometryBuilder.GetRectsFromVisualSegment(textView, line, 0, 1000).FirstOrDefault();
-                if (startpointof == default(Rect))
+                Rect firstRect = BackgroundGeometryBuilder.GetRectsFromVisualSegment(textView, line, 0, 1000).FirstOrDefault();
+                if (firstRect == default(Rect))
                     continue;
                 foreach (CodeBlock block in this.Ast?.Document?.Descendants<CodeBlock>())
                 {
@@ -123,7 +123,7 @@ namespace talnelor
                         // The left edge is eight times HeaderIndent. The rectangle starts 3 units
                         // above the line top and is one unit taller than the line.
                         drawingContext.DrawRectangle(BackgroundBrush, null, new
-                            Rect(textView.Options.HeaderIndent * 8, startpointof.Top - 3, textView.ActualWidth, line.Height + 1));
+                            Rect(textView.Options.HeaderIndent * 8, firstRect.Top - 3, textView.ActualWidth, line.Height + 1));
                     }
                 }
             }
