@@ -181,9 +181,8 @@ namespace talnelor
         // HTML special characters.
         public static string scrubHtml(string value)
         {
-            var step1 = Regex.Replace(value, @"<[^>]+>|&nbsp;", m => m.Value == "&nbsp;" ? " " : "").Trim();
-            var step2 = Regex.Replace(step1, @"\s{2,}", " ");
-            return step2;
+            var stripped = Regex.Replace(value, @"<[^>]+>|&nbsp;", m => m.Value == "&nbsp;" ? " " : "").Trim();
+            return Regex.Replace(stripped, @"\s{2,}", " ");
         }
 
         public string getFileNameSuggestion(string sText)
@@ -511,14 +510,14 @@ namespace talnelor
                 key = m.Value;
                 if (transclusion.Length > m.Index + m.Length)
                 {
-                    var tit = transclusion.Substring(m.Index + m.Length);
-                    tit = tit.Trim();
+                    var titleCandidate = transclusion.Substring(m.Index + m.Length);
+                    titleCandidate = titleCandidate.Trim();
                     // Trailing text becomes a title only if it is wrapped in matching quotes or
                     // parentheses, as in ./a.png "Cover".
-                    if (isValidTitle(tit))
+                    if (isValidTitle(titleCandidate))
                     {
                         // trim quotes, ' and (
-                        title = tit.Trim(new char[] { '\'', '"', '(', ')' });
+                        title = titleCandidate.Trim(new char[] { '\'', '"', '(', ')' });
                     }
                 }
 
@@ -552,10 +551,10 @@ namespace talnelor
         {
             var sb = new StringBuilder();
             var currentOffset = 0;
-            LineReader block = new LineReader(input);
+            LineReader reader = new LineReader(input);
             while (true)
             {
-                var result = block.ReadLine();
+                var result = reader.ReadLine();
                 var line = result.ToString();
 
                 if (IsContentBlockLine(line))
@@ -634,8 +633,7 @@ namespace talnelor
                                     }
                                     else if (transclusionDefinition.Key.ToLower().EndsWith(".csv", StringComparison.Ordinal))
                                     {
-                                        int l = processCsv(imagePath, sb, transclusionDefinition.Value);
-                                        mapping.SubstitutionLength = l;
+                                        mapping.SubstitutionLength = processCsv(imagePath, sb, transclusionDefinition.Value);
                                         mappings.Add(mapping);
                                     }
                                     else
@@ -643,8 +641,7 @@ namespace talnelor
                                         //check if it is a valid source code listing
                                         if (SdApp.GetInstance().FileMngr.IsSourceCode(imagePath))
                                         {
-                                            int l = processSourceCode(imagePath, sb); 
-                                            mapping.SubstitutionLength = l;
+                                            mapping.SubstitutionLength = processSourceCode(imagePath, sb);
                                             mappings.Add(mapping);
                                         }
                                         else
@@ -1159,11 +1156,11 @@ namespace talnelor
             }
             else
             {
-                HtmlConversionOptions am_options = HtmlConversionOptions.None;
+                HtmlConversionOptions htmlOptions = HtmlConversionOptions.None;
                 if (options.HasFlag(MarkdownConversionOptions.GenerateSourceIndex)) {
-                    am_options = HtmlConversionOptions.GenerateSourceIndex;
+                    htmlOptions = HtmlConversionOptions.GenerateSourceIndex;
                 }
-                html = Markdig.Markdown.ToHtml(input, am_options, pipeline);
+                html = Markdig.Markdown.ToHtml(input, htmlOptions, pipeline);
             }
             
             // Image sources are rewritten after rendering so that relative paths resolve against
@@ -1287,22 +1284,22 @@ namespace talnelor
         {
             if (partial)
             {
-                foreach(var x in partialPipeline.Extensions)
+                foreach(var extension in partialPipeline.Extensions)
                 {
-                    var y = x as Markdig.Extensions.TocExtension;
-                    if (y != null)
+                    var toc = extension as Markdig.Extensions.TocExtension;
+                    if (toc != null)
                     {
-                        y.ClearEntries();
+                        toc.ClearEntries();
                     }
                 }
             } else
             {
-                foreach (var x in pipeline.Extensions)
+                foreach (var extension in pipeline.Extensions)
                 {
-                    var y = x as Markdig.Extensions.TocExtension;
-                    if (y != null)
+                    var toc = extension as Markdig.Extensions.TocExtension;
+                    if (toc != null)
                     {
-                        y.ClearEntries();
+                        toc.ClearEntries();
                     }
                 }
             }
@@ -1316,46 +1313,46 @@ namespace talnelor
         /// </summary>
         public void SetQuotesStyle()
         {
-            foreach (var x in pipeline.Extensions)
+            foreach (var extension in pipeline.Extensions)
             {
-                var y = x as iASmartyPantsExtension;
-                if (y != null)
+                var smartyPants = extension as iASmartyPantsExtension;
+                if (smartyPants != null)
                 {
-                    y.Options.Mapping[SmartyPantType.LeftDoubleQuote] = leftQuoteFromSettings();
+                    smartyPants.Options.Mapping[SmartyPantType.LeftDoubleQuote] = leftQuoteFromSettings();
 
-                    y.Options.Mapping[SmartyPantType.RightDoubleQuote] = rightQuoteFromSettings();
+                    smartyPants.Options.Mapping[SmartyPantType.RightDoubleQuote] = rightQuoteFromSettings();
 
-                    y.Options.Mapping[SmartyPantType.LeftQuote] = leftSingleQuoteFromSettings();
+                    smartyPants.Options.Mapping[SmartyPantType.LeftQuote] = leftSingleQuoteFromSettings();
 
-                    y.Options.Mapping[SmartyPantType.RightQuote] = rightSingleQuoteFromSettings();
+                    smartyPants.Options.Mapping[SmartyPantType.RightQuote] = rightSingleQuoteFromSettings();
 
-                    y.Options.Mapping[SmartyPantType.Quote] = quoteFromSettings();
+                    smartyPants.Options.Mapping[SmartyPantType.Quote] = quoteFromSettings();
                 }
 
-                var hashTags = x as Markdig.Extensions.HashTagExtension;
+                var hashTags = extension as Markdig.Extensions.HashTagExtension;
                 if (hashTags != null)
                 {
                     hashTags.Hide = App.UserSettings.HideHashtags;
                 }
             }
 
-            foreach (var x in partialPipeline.Extensions)
+            foreach (var extension in partialPipeline.Extensions)
             {
-                var y = x as iASmartyPantsExtension;
-                if (y != null)
+                var smartyPants = extension as iASmartyPantsExtension;
+                if (smartyPants != null)
                 {
-                    y.Options.Mapping[SmartyPantType.LeftDoubleQuote] = leftQuoteFromSettings();
+                    smartyPants.Options.Mapping[SmartyPantType.LeftDoubleQuote] = leftQuoteFromSettings();
 
-                    y.Options.Mapping[SmartyPantType.RightDoubleQuote] = rightQuoteFromSettings();
+                    smartyPants.Options.Mapping[SmartyPantType.RightDoubleQuote] = rightQuoteFromSettings();
 
-                    y.Options.Mapping[SmartyPantType.LeftQuote] = leftSingleQuoteFromSettings();
+                    smartyPants.Options.Mapping[SmartyPantType.LeftQuote] = leftSingleQuoteFromSettings();
 
-                    y.Options.Mapping[SmartyPantType.RightQuote] = rightSingleQuoteFromSettings();
+                    smartyPants.Options.Mapping[SmartyPantType.RightQuote] = rightSingleQuoteFromSettings();
 
-                    y.Options.Mapping[SmartyPantType.Quote] = quoteFromSettings();
+                    smartyPants.Options.Mapping[SmartyPantType.Quote] = quoteFromSettings();
                 }
 
-                var hashTags = x as Markdig.Extensions.HashTagExtension;
+                var hashTags = extension as Markdig.Extensions.HashTagExtension;
                 if (hashTags != null)
                 {
                     hashTags.Hide = App.UserSettings.HideHashtags;
