@@ -15,8 +15,8 @@ namespace talnelor
         {
             Document = null;
             // Precise source locations let the code block spans be used as editor offsets.
-            var bld = new MarkdownPipelineBuilder().UsePreciseSourceLocation();
-            pipeline = bld.Build();
+            var builder = new MarkdownPipelineBuilder().UsePreciseSourceLocation();
+            pipeline = builder.Build();
         }
         
         /// <summary>

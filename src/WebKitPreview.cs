@@ -167,9 +167,9 @@ namespace talnelor
         {
             // wipe out linefeeds - we don't really need them and
             // it helps clean up display of the html  
-            var style2 = StringExtensions.removeNewLines(style);
+            var oneLineStyle = StringExtensions.removeNewLines(style);
             var script =
-                $"var css = document.createElement('style'); css.type = 'text/css'; css.innerHTML = {JsonConvert.ToString(style2)}; document.getElementsByTagName('head')[0].appendChild(css);";
+                $"var css = document.createElement('style'); css.type = 'text/css'; css.innerHTML = {JsonConvert.ToString(oneLineStyle)}; document.getElementsByTagName('head')[0].appendChild(css);";
 
             // inject CSS
             browser.ExecuteJavaScriptAsyncOnMainThread(script);
@@ -224,9 +224,9 @@ namespace talnelor
                     // javascript has an issue with executing asynchronously on multi threaded cefsharp so I explicitly keep it on the same thread
                     browser.GetMainFrame().EvaluateScriptAsync(jsCallback)
 
-                        .ContinueWith(x =>
+                        .ContinueWith(task =>
                         {
-                                JavascriptResponse response = x.Result;
+                                JavascriptResponse response = task.Result;
                                 if (response.Success) 
                                 {
                                     if(response.Result != null)
@@ -317,8 +317,8 @@ namespace talnelor
                     var executingPath = Assembly.GetExecutingAssembly().Location;
                     if (!string.IsNullOrEmpty(executingPath))
                     {
-                        var baseFolder = "http://127.0.0.1/" + assetName;
-                        browser.RegisterResourceHandler(baseFolder, stream, ResourceHandler.GetMimeType(Path.GetExtension(assetName)));
+                        var url = "http://127.0.0.1/" + assetName;
+                        browser.RegisterResourceHandler(url, stream, ResourceHandler.GetMimeType(Path.GetExtension(assetName)));
                     }
                 }
             }
@@ -557,25 +557,25 @@ namespace talnelor
 
         public object EvaluateScript(string script, TimeSpan timeout)
         {
-            var t = default(object);
+            var result = default(object);
 
             if (browser.IsBrowserInitialized && !browser.IsDisposed)
             {
                 browser.EvaluateScriptAsync(script, timeout)
                     .ContinueWith(
-                        t1 =>
+                        task =>
                         {
-                            if (!t1.IsFaulted)
+                            if (!task.IsFaulted)
                             {
-                                JavascriptResponse response = t1.Result;
+                                JavascriptResponse response = task.Result;
 
-                                t = !response.Success ? response.Message : response.Result ?? "null";
+                                result = !response.Success ? response.Message : response.Result ?? "null";
                             }
                         }, TaskScheduler.Default)
                     .Wait();
             }
 
-            return t;
+            return result;
         }
 
 
