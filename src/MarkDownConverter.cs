@@ -864,12 +864,12 @@ namespace talnelor
 
         private void setBaseTag(HtmlDocument doc)
         {
-            var htmlBody = doc.DocumentNode.SelectSingleNode("//head");
-            if (htmlBody != null)
+            var head = doc.DocumentNode.SelectSingleNode("//head");
+            if (head != null)
             {
                 // make sure to select the template as the base path
                 var newChild = HtmlNode.CreateNode("<base target=\"_blank\" href=\"file:///" + App.TemplatesManager.CurrentTemplate.basePath().Replace('\\', '/') + "/\">");
-                htmlBody.PrependChild(newChild);
+                head.PrependChild(newChild);
             }
         }
 
@@ -1072,11 +1072,11 @@ namespace talnelor
 
             if (current != null)
             {
-                var fastTemplate = current.HtmlDocument();
+                var templateHtml = current.HtmlDocument();
                 StringBuilder htmlAdditions = new StringBuilder();
 
                 // ID allows us to inject the content
-                string templateWithIdAttr = fastTemplate.Replace("data-document", " id=\"content\" data-document");
+                string templateWithIdAttr = templateHtml.Replace("data-document", " id=\"content\" data-document");
 
                 // Set default browser to <base target="_blank">
                 htmlAdditions.Append("<head>\n<meta http-equiv=\"X-UA-Compatible\" content=\"IE=edge\" />\n" +
