@@ -40,7 +40,7 @@ namespace talnelor {
         /// Runs once the browser is ready; the handler detaches itself so later exports do not
         /// restart from here.
         /// </summary>
-        async private void Browser_BrowserInitialized(object senderB, DependencyPropertyChangedEventArgs ep) {
+        async private void Browser_BrowserInitialized(object sender, DependencyPropertyChangedEventArgs e) {
             isBrowserInitialized = true;
             browser.IsBrowserInitializedChanged -= this.Browser_BrowserInitialized;
             boundObject = new WebKitProxy();
@@ -77,7 +77,7 @@ namespace talnelor {
 
                 return true;
             }
-            catch (Exception eL) {
+            catch (Exception ex) {
                 return false;
             }
         }
@@ -128,15 +128,15 @@ namespace talnelor {
 
                 return true;
             }
-            catch (Exception eL) {
+            catch (Exception ex) {
                 // Only PDF and Word failures show a message; other formats fail silently with
                 // false.
                 switch (exportFormat) {
                     case ExportFormat.Pdf:
-                        MessageBox.Show($"{TranslationProvider.Translate("pdf-export-error")}\n{eL.ToString()}", TranslationProvider.Translate("pdf-export"), MessageBoxButton.OK, MessageBoxImage.Error);
+                        MessageBox.Show($"{TranslationProvider.Translate("pdf-export-error")}\n{ex.ToString()}", TranslationProvider.Translate("pdf-export"), MessageBoxButton.OK, MessageBoxImage.Error);
                         break;
                     case ExportFormat.Word:
-                        MessageBox.Show($"{TranslationProvider.Translate("word-export-error")}\n{eL.ToString()}", TranslationProvider.Translate("word-export"), MessageBoxButton.OK, MessageBoxImage.Error);
+                        MessageBox.Show($"{TranslationProvider.Translate("word-export-error")}\n{ex.ToString()}", TranslationProvider.Translate("word-export"), MessageBoxButton.OK, MessageBoxImage.Error);
                         break;
                 }
                 return false;
