@@ -211,7 +211,7 @@ namespace talnelor.templates
 				// No external DTD or entity is resolved while loading.
 				doc.XmlResolver = null;
 				doc.Load(path);
-				bool hasName = false, hasDocument = false, hasBundleDentifier = false;
+				bool hasName = false, hasDocument = false, hasBundleIdentifier = false;
 
 				if (doc.DocumentElement.HasChildNodes)
 				{
@@ -280,14 +280,14 @@ namespace talnelor.templates
 
 								case "CFBundleIdentifier":
 									BundleIdentifier = node.InnerText;
-									hasBundleDentifier = true;
+									hasBundleIdentifier = true;
 									continue;
 							}
 						}
 					}
 				}
 
-				if (hasDocument == true && hasName == true && hasBundleDentifier == true)
+				if (hasDocument == true && hasName == true && hasBundleIdentifier == true)
 				{
 					return (true);
 				}
