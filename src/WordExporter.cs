@@ -176,7 +176,7 @@ namespace talnelor
 				}
 				else
 				{
-					// The script failed (the browser stand-in runs none): the export stops.
+					// The script failed: the export stops.
 					browser.LoadingStateChanged -= Browser_LoadingStateChanged;
 					NotifyExportCanceled();
 				}
