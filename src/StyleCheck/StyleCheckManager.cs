@@ -104,11 +104,11 @@ namespace talnelor.StyleCheck {
             }
 
             // Prefix lengths must be known before the searchers are built, because each searcher's
-            // window length is fixed at construction. AddNeddles needs both searchers in place.
+            // window length is fixed at construction. AddNeedles needs both searchers in place.
             UpdateMinLen();
             shortSearcher = new RabinKarpSearcher<char>(shortPrefixLength, new ASCIIHashFunction(101, shortPrefixLength));
             longSearcher = new RabinKarpSearcher<char>(longPrefixLength, new ASCIIHashFunction(101, longPrefixLength));
-            AddNeddles();
+            AddNeedles();
             // Raised only after every table is rebuilt, so listeners re-check with the new rules.
             RulesChanged?.Invoke(this, new EventArgs());
         }
@@ -173,7 +173,7 @@ namespace talnelor.StyleCheck {
         /// their first 7 chars. Patterns are keyed in lower case, as the text is searched, and a
         /// pattern that expands to "" is left out.
         /// </summary>
-        private void AddNeddles() {
+        private void AddNeedles() {
             shortNeedlesToMatches.Clear();
             longNeedlesToMatches.Clear();
             shortSearcher.ClearNeedles();

@@ -18,7 +18,7 @@ public class StyleCheckTests
 
     /// <summary>
     /// A custom rule store parsed and expanded by its own code, matched by a StyleCheckManager whose
-    /// tables are built by its own UpdateMinLen and AddNeddles (the constructor and SetupForLanguage
+    /// tables are built by its own UpdateMinLen and AddNeedles (the constructor and SetupForLanguage
     /// read App, which cannot load here; the two searchers are made as SetupForLanguage makes them).
     /// </summary>
     static string Check(string text, params string[] rules)
@@ -37,7 +37,7 @@ public class StyleCheckTests
             var length = (uint)manager.GetType().GetField(size + "PrefixLength", Private).GetValue(manager);
             Set(manager, size + "Searcher", new RabinKarpSearcher<char>(length, new ASCIIHashFunction(101, length)));
         }
-        Call(manager, "AddNeddles");
+        Call(manager, "AddNeedles");
 
         return string.Join(",", manager.StyleCheck(text).Select(r => r.Minimum + "-" + r.Maximum).OrderBy(r => r, System.StringComparer.Ordinal));
     }
