@@ -3,7 +3,7 @@ namespace talnelor.StyleCheck
     public enum RECompareOptions
     {
         RECompareDefault = 0,
-        RECompareCaseInsetsitive,
-        RECompareDiacriticInsetsitive
+        RECompareCaseInsensitive,
+        RECompareDiacriticInsensitive
     }
 }

@@ -178,9 +178,9 @@ namespace talnelor.StyleCheck
             switch (c)
             {
                 case 'i':
-                    return RECompareOptions.RECompareCaseInsetsitive;
+                    return RECompareOptions.RECompareCaseInsensitive;
                 case 'd':
-                    return RECompareOptions.RECompareDiacriticInsetsitive;
+                    return RECompareOptions.RECompareDiacriticInsensitive;
                 default:
                     return RECompareOptions.RECompareDefault;
             }
