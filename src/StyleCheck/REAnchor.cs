@@ -11,7 +11,7 @@ namespace talnelor.StyleCheck
         REAnchorStringStart,
         REAnchorStringEndOrBeforeEndingNewline,
         REAnchorStringEnd,
-        REAnchorContinguousMatch,
+        REAnchorContiguousMatch,
         REAnchorWordBoundary,
         REAnchorNonWordBoundary
     }

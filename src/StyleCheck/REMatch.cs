@@ -37,7 +37,7 @@ namespace talnelor.StyleCheck
                 case 'z':
                     return REAnchor.REAnchorStringEnd;
                 case 'G':
-                    return REAnchor.REAnchorContinguousMatch;
+                    return REAnchor.REAnchorContiguousMatch;
                 case 'b':
                     return REAnchor.REAnchorWordBoundary;
                 case 'B':

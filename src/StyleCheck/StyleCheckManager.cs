@@ -362,7 +362,7 @@ namespace talnelor.StyleCheck {
                             } else {
                                 bool valid = true;
                                 foreach (var anchor in match.Anchors) {
-                                    if (anchor.Anchor != REAnchor.REAnchorContinguousMatch && !REValidateAnchorInStringAtIndex(anchor.Anchor, str, matchIdx + anchor.Location)) {
+                                    if (anchor.Anchor != REAnchor.REAnchorContiguousMatch && !REValidateAnchorInStringAtIndex(anchor.Anchor, str, matchIdx + anchor.Location)) {
                                         valid = false;
                                     }
                                 }
