@@ -257,10 +257,10 @@ namespace talnelor.StyleCheck
                         line.NextChar();
                         // Reads up to ']'. The next advance lands on ']' itself, and the loop's
                         // advance moves beyond it.
-                        var id = IARegexParser.RECollectWhile(ref line, (ch, idx) => ch != ']');
+                        var characters = IARegexParser.RECollectWhile(ref line, (ch, idx) => ch != ']');
 
                         line.NextChar();
-                        previousNode = new RECharacterSet(IARegexParser.REParseCharacterSet(id.StripPrefix("^")), id.StartsWith("^"));
+                        previousNode = new RECharacterSet(IARegexParser.REParseCharacterSet(characters.StripPrefix("^")), characters.StartsWith("^"));
                         break;
                     case '.':
                         previousNode = new REDot();
