@@ -212,18 +212,18 @@ namespace talnelor.StyleCheck {
    
         /// <summary>
         /// shortPrefixLength is the shortest pattern of 5 chars or fewer. longPrefixLength (held in
-        /// maxLen) is the shortest pattern over 5 chars. Example: lengths 4, 5, 9 and 11 give 4 and
+        /// longMinLen) is the shortest pattern over 5 chars. Example: lengths 4, 5, 9 and 11 give 4 and
         /// 9. A group with no patterns gets 1. Patterns that expand to "" are not counted.
         /// </summary>
         void UpdateMinLen() {
             uint minLen = uint.MaxValue;
-            uint maxLen = uint.MaxValue;
+            uint longMinLen = uint.MaxValue;
             foreach (var pl in patternLists) {
                 foreach (var p in pl) {
                     foreach (var mtch in p.Matches) {
                         if (mtch.String.Length > 5) {
-                            if (mtch.String.Length < maxLen) {
-                                maxLen = (uint)mtch.String.Length;
+                            if (mtch.String.Length < longMinLen) {
+                                longMinLen = (uint)mtch.String.Length;
                             }
                         } else if (mtch.String.Length > 0 && mtch.String.Length < minLen) {
                             minLen = (uint)mtch.String.Length;
@@ -232,7 +232,7 @@ namespace talnelor.StyleCheck {
                 }
             }
             this.shortPrefixLength = minLen != uint.MaxValue ? minLen : 1;
-            this.longPrefixLength = maxLen != uint.MaxValue ? maxLen : 1;
+            this.longPrefixLength = longMinLen != uint.MaxValue ? longMinLen : 1;
         }
         
         int MinLen(IEnumerable<string> patterns) {
