@@ -128,8 +128,7 @@ namespace talnelor.StyleCheck
 					return (CreateDefaultCustomRules());
 				}
 
-				var returnRules = new CustomStyleCheckRulesManager() { CustomRules = customRulesFromFile };
-				return (returnRules);
+				return (new CustomStyleCheckRulesManager() { CustomRules = customRulesFromFile });
 			}
 			catch (Exception e)
 			{

@@ -39,12 +39,10 @@ namespace talnelor.StyleCheck
             }
             else if (ranges.Length == 2)
             {
-                int min = Convert.ToInt32(ranges[0]);
-                Min = min;
+                Min = Convert.ToInt32(ranges[0]);
 
                 // "{2,}" has no upper bound and is capped like '+' and '*'.
-                int max = ranges[1].Length > 0 ? Convert.ToInt32(ranges[1]) : RERepeaterMax;
-                Max = max;
+                Max = ranges[1].Length > 0 ? Convert.ToInt32(ranges[1]) : RERepeaterMax;
             }
             else
             {

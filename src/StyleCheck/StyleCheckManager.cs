@@ -327,14 +327,12 @@ namespace talnelor.StyleCheck {
                 if (tokenBegin == -1) {
                     tokenBegin = token.Location;
                 } else {
-                    var newRange = new Range<int>(tokenBegin + idx, idx + token.Location);
-                    range.Add(newRange);
+                    range.Add(new Range<int>(tokenBegin + idx, idx + token.Location));
                     tokenBegin = -1;
                 }
             }
             if (tokenBegin != -1) {
-                var newRange = new Range<int>(tokenBegin + idx, idx + match.String.Length);
-                range.Add(newRange);
+                range.Add(new Range<int>(tokenBegin + idx, idx + match.String.Length));
             }
             return range;
         }
