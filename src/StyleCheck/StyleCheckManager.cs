@@ -314,12 +314,12 @@ namespace talnelor.StyleCheck {
         /// tokens at 2 and 5 give 12 to 15.
         /// </summary>
         List<Range<int>> MatchRange(REMatch match, int idx) {
-            List<Range<int>> range = new List<Range<int>>();
+            List<Range<int>> ranges = new List<Range<int>>();
 
       
             if (match.Tokens.Count == 0) {
-                range.Add(new Range<int>(idx, idx + match.String.Length));
-                return range;
+                ranges.Add(new Range<int>(idx, idx + match.String.Length));
+                return ranges;
             }
           
             int tokenBegin = -1;
@@ -327,14 +327,14 @@ namespace talnelor.StyleCheck {
                 if (tokenBegin == -1) {
                     tokenBegin = token.Location;
                 } else {
-                    range.Add(new Range<int>(tokenBegin + idx, idx + token.Location));
+                    ranges.Add(new Range<int>(tokenBegin + idx, idx + token.Location));
                     tokenBegin = -1;
                 }
             }
             if (tokenBegin != -1) {
-                range.Add(new Range<int>(tokenBegin + idx, idx + match.String.Length));
+                ranges.Add(new Range<int>(tokenBegin + idx, idx + match.String.Length));
             }
-            return range;
+            return ranges;
         }
         
         /// <summary>
