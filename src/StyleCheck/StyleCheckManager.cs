@@ -251,21 +251,21 @@ namespace talnelor.StyleCheck {
         /// <summary>
         /// A hyphen counts as a word char, so hyphenated words form one word for boundary checks.
         /// </summary>
-        bool isAlphanumeric(char c) {
+        bool IsWordChar(char c) {
             return (Char.IsLetterOrDigit(c) || c == '-');
         }
         /// <summary>
         /// '\0' stands for a position outside the string and counts as a non-word char.
         /// </summary>
         bool REAtWordBoundary(char before, char after) {
-            bool beforeIsWordChar = (before == 0) ? false : isAlphanumeric(before);
-            bool afterIsWordChar = (after == 0) ? false : isAlphanumeric(after);
+            bool beforeIsWordChar = (before == 0) ? false : IsWordChar(before);
+            bool afterIsWordChar = (after == 0) ? false : IsWordChar(after);
             return (beforeIsWordChar != afterIsWordChar);
         }
         
         bool REAtNonWordBoundary(char before, char after) {
-            bool beforeIsWordChar = (before == 0) ? false : isAlphanumeric(before);
-            bool afterIsWordChar = (after == 0) ? false : isAlphanumeric(after);
+            bool beforeIsWordChar = (before == 0) ? false : IsWordChar(before);
+            bool afterIsWordChar = (after == 0) ? false : IsWordChar(after);
             return (beforeIsWordChar == afterIsWordChar);
         }
         bool REAtStringStart(int index) {
