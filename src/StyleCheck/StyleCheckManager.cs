@@ -104,11 +104,11 @@ namespace talnelor.StyleCheck {
             }
 
             // Prefix lengths must be known before the searchers are built, because each searcher's
-            // window length is fixed at construction. AddNeddles needs both searchers in place.
+            // window length is fixed at construction. AddNeedles needs both searchers in place.
             UpdateMinLen();
             shortSearcher = new RabinKarpSearcher<char>(shortPrefixLength, new ASCIIHashFunction(101, shortPrefixLength));
             longSearcher = new RabinKarpSearcher<char>(longPrefixLength, new ASCIIHashFunction(101, longPrefixLength));
-            AddNeddles();
+            AddNeedles();
             // Raised only after every table is rebuilt, so listeners re-check with the new rules.
             RulesChanged?.Invoke(this, new EventArgs());
         }
@@ -173,7 +173,7 @@ namespace talnelor.StyleCheck {
         /// their first 7 chars. Patterns are keyed in lower case, as the text is searched, and a
         /// pattern that expands to "" is left out.
         /// </summary>
-        private void AddNeddles() {
+        private void AddNeedles() {
             shortNeedlesToMatches.Clear();
             longNeedlesToMatches.Clear();
             shortSearcher.ClearNeedles();
@@ -212,18 +212,18 @@ namespace talnelor.StyleCheck {
    
         /// <summary>
         /// shortPrefixLength is the shortest pattern of 5 chars or fewer. longPrefixLength (held in
-        /// maxLen) is the shortest pattern over 5 chars. Example: lengths 4, 5, 9 and 11 give 4 and
+        /// longMinLen) is the shortest pattern over 5 chars. Example: lengths 4, 5, 9 and 11 give 4 and
         /// 9. A group with no patterns gets 1. Patterns that expand to "" are not counted.
         /// </summary>
         void UpdateMinLen() {
             uint minLen = uint.MaxValue;
-            uint maxLen = uint.MaxValue;
+            uint longMinLen = uint.MaxValue;
             foreach (var pl in patternLists) {
                 foreach (var p in pl) {
                     foreach (var mtch in p.Matches) {
                         if (mtch.String.Length > 5) {
-                            if (mtch.String.Length < maxLen) {
-                                maxLen = (uint)mtch.String.Length;
+                            if (mtch.String.Length < longMinLen) {
+                                longMinLen = (uint)mtch.String.Length;
                             }
                         } else if (mtch.String.Length > 0 && mtch.String.Length < minLen) {
                             minLen = (uint)mtch.String.Length;
@@ -232,7 +232,7 @@ namespace talnelor.StyleCheck {
                 }
             }
             this.shortPrefixLength = minLen != uint.MaxValue ? minLen : 1;
-            this.longPrefixLength = maxLen != uint.MaxValue ? maxLen : 1;
+            this.longPrefixLength = longMinLen != uint.MaxValue ? longMinLen : 1;
         }
         
         int MinLen(IEnumerable<string> patterns) {
@@ -251,21 +251,21 @@ namespace talnelor.StyleCheck {
         /// <summary>
         /// A hyphen counts as a word char, so hyphenated words form one word for boundary checks.
         /// </summary>
-        bool isAlphanumeric(char c) {
+        bool IsWordChar(char c) {
             return (Char.IsLetterOrDigit(c) || c == '-');
         }
         /// <summary>
         /// '\0' stands for a position outside the string and counts as a non-word char.
         /// </summary>
         bool REAtWordBoundary(char before, char after) {
-            bool beforeIsWordChar = (before == 0) ? false : isAlphanumeric(before);
-            bool afterIsWordChar = (after == 0) ? false : isAlphanumeric(after);
+            bool beforeIsWordChar = (before == 0) ? false : IsWordChar(before);
+            bool afterIsWordChar = (after == 0) ? false : IsWordChar(after);
             return (beforeIsWordChar != afterIsWordChar);
         }
         
         bool REAtNonWordBoundary(char before, char after) {
-            bool beforeIsWordChar = (before == 0) ? false : isAlphanumeric(before);
-            bool afterIsWordChar = (after == 0) ? false : isAlphanumeric(after);
+            bool beforeIsWordChar = (before == 0) ? false : IsWordChar(before);
+            bool afterIsWordChar = (after == 0) ? false : IsWordChar(after);
             return (beforeIsWordChar == afterIsWordChar);
         }
         bool REAtStringStart(int index) {
@@ -314,12 +314,12 @@ namespace talnelor.StyleCheck {
         /// tokens at 2 and 5 give 12 to 15.
         /// </summary>
         List<Range<int>> MatchRange(REMatch match, int idx) {
-            List<Range<int>> range = new List<Range<int>>();
+            List<Range<int>> ranges = new List<Range<int>>();
 
       
             if (match.Tokens.Count == 0) {
-                range.Add(new Range<int>(idx, idx + match.String.Length));
-                return range;
+                ranges.Add(new Range<int>(idx, idx + match.String.Length));
+                return ranges;
             }
           
             int tokenBegin = -1;
@@ -327,16 +327,14 @@ namespace talnelor.StyleCheck {
                 if (tokenBegin == -1) {
                     tokenBegin = token.Location;
                 } else {
-                    var newRange = new Range<int>(tokenBegin + idx, idx + token.Location);
-                    range.Add(newRange);
+                    ranges.Add(new Range<int>(tokenBegin + idx, idx + token.Location));
                     tokenBegin = -1;
                 }
             }
             if (tokenBegin != -1) {
-                var newRange = new Range<int>(tokenBegin + idx, idx + match.String.Length);
-                range.Add(newRange);
+                ranges.Add(new Range<int>(tokenBegin + idx, idx + match.String.Length));
             }
-            return range;
+            return ranges;
         }
         
         /// <summary>
@@ -362,7 +360,7 @@ namespace talnelor.StyleCheck {
                             } else {
                                 bool valid = true;
                                 foreach (var anchor in match.Anchors) {
-                                    if (anchor.Anchor != REAnchor.REAnchorContinguousMatch && !REValidateAnchorInStringAtIndex(anchor.Anchor, str, matchIdx + anchor.Location)) {
+                                    if (anchor.Anchor != REAnchor.REAnchorContiguousMatch && !REValidateAnchorInStringAtIndex(anchor.Anchor, str, matchIdx + anchor.Location)) {
                                         valid = false;
                                     }
                                 }

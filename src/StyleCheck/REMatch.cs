@@ -37,7 +37,7 @@ namespace talnelor.StyleCheck
                 case 'z':
                     return REAnchor.REAnchorStringEnd;
                 case 'G':
-                    return REAnchor.REAnchorContinguousMatch;
+                    return REAnchor.REAnchorContiguousMatch;
                 case 'b':
                     return REAnchor.REAnchorWordBoundary;
                 case 'B':
@@ -178,9 +178,9 @@ namespace talnelor.StyleCheck
             switch (c)
             {
                 case 'i':
-                    return RECompareOptions.RECompareCaseInsetsitive;
+                    return RECompareOptions.RECompareCaseInsensitive;
                 case 'd':
-                    return RECompareOptions.RECompareDiacriticInsetsitive;
+                    return RECompareOptions.RECompareDiacriticInsensitive;
                 default:
                     return RECompareOptions.RECompareDefault;
             }
