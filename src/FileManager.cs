@@ -27,7 +27,7 @@ namespace talnelor
         public event EventHandler<FileEventArgs> FileLoaded;
         public event EventHandler<FileEventArgs> LocationChanged;
         public event EventHandler CurrentFileRenamed;
-        public event EventHandler OusideLibraryStatusChanged;
+        public event EventHandler OutsideLibraryStatusChanged;
 
         public FileManager()
         {
@@ -63,7 +63,7 @@ namespace talnelor
 
         public BackupManager BackupManager { get; private set; }
 
-        public bool IsCurrentFileOusideLibrary { get; private set; }
+        public bool IsCurrentFileOutsideLibrary { get; private set; }
 
         #endregion
 
@@ -504,10 +504,10 @@ namespace talnelor
             string path = CurrentFile;
             bool outside = App.UserSettings.ShowOutsideLibraryMessage && !string.IsNullOrEmpty(path) && !whiteListedPaths.Contains(path) &&
                 !App.UserSettings.Favorites.Any(f => f.FilePath == path || path.StartsWith(f.FilePath + Path.DirectorySeparatorChar));
-            if (outside != IsCurrentFileOusideLibrary)
+            if (outside != IsCurrentFileOutsideLibrary)
             {
-                IsCurrentFileOusideLibrary = outside;
-                OusideLibraryStatusChanged?.Invoke(this, EventArgs.Empty);
+                IsCurrentFileOutsideLibrary = outside;
+                OutsideLibraryStatusChanged?.Invoke(this, EventArgs.Empty);
             }
         }
 

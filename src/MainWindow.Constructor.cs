@@ -843,7 +843,7 @@ namespace talnelor
             this.loadCustomFonts();
 
             // The window reacts when the current file moves into or out of the library.
-            SdApp.GetInstance().FileMngr.OusideLibraryStatusChanged += this.OutsideLibraryStatusChanged;
+            SdApp.GetInstance().FileMngr.OutsideLibraryStatusChanged += this.OutsideLibraryStatusChanged;
 
             // The library column is widened only when the saved setting says the sidebar is
             // visible. The toggle button icon is set to match that state in both branches.

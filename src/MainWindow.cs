@@ -88,7 +88,7 @@ namespace talnelor
         {
             // The banner mirrors the current file's flag each time it changes, so the same handler
             // both shows and hides it.
-            if (SdApp.GetInstance().FileMngr.IsCurrentFileOusideLibrary)
+            if (SdApp.GetInstance().FileMngr.IsCurrentFileOutsideLibrary)
             {
                 this.showOutsideLibraryMessage();
             }
