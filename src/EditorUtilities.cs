@@ -96,7 +96,7 @@ namespace talnelor
         /// Makes a list of the given kind of the selected lines; when every non-empty one already
         /// is, the list markers are removed instead.
         /// </summary>
-        public static void ToogleSelectionToList(MdEditor editor, ListMode mode)
+        public static void ToggleSelectionToList(MdEditor editor, ListMode mode)
         {
             bool remove = SelectedLines(editor).Where(l => l.Trim().Length > 0).All(l => ListModeOf(l) == mode);
             int number = 0;
@@ -142,7 +142,7 @@ namespace talnelor
         /// <summary>
         /// Quotes the selected lines, or unquotes them when every non-empty one is quoted.
         /// </summary>
-        public static void ToogleSelectionBlockQuote(MdEditor editor)
+        public static void ToggleSelectionBlockQuote(MdEditor editor)
         {
             bool remove = SelectedLines(editor).Where(l => l.Trim().Length > 0).All(l => l.StartsWith(">", StringComparison.Ordinal));
             TransformSelectedLines(editor, line => remove ? Regex.Replace(line, "^> ?", "") : "> " + line);

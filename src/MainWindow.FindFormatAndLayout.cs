@@ -120,19 +120,19 @@ namespace talnelor
 
         public void ExecuteFormatTaskList(object sender, ExecutedRoutedEventArgs ea)
         {
-            EditorUtilities.ToogleSelectionToList(avalonEditor, ListMode.Task);
+            EditorUtilities.ToggleSelectionToList(avalonEditor, ListMode.Task);
             avalonEditor.Focus();
         }
 
         public void ExecuteFormatUnorderedList(object sender, ExecutedRoutedEventArgs ea)
         {
-            EditorUtilities.ToogleSelectionToList(avalonEditor, ListMode.Unordered);
+            EditorUtilities.ToggleSelectionToList(avalonEditor, ListMode.Unordered);
             avalonEditor.Focus();
         }
 
         public void ExecuteFormatOrderedList(object sender, ExecutedRoutedEventArgs ea)
         {
-            EditorUtilities.ToogleSelectionToList(avalonEditor, ListMode.Ordered);
+            EditorUtilities.ToggleSelectionToList(avalonEditor, ListMode.Ordered);
             avalonEditor.Focus();
         }
 
@@ -195,7 +195,7 @@ namespace talnelor
 
         public void ExecuteBlockQuote(object sender, ExecutedRoutedEventArgs ea)
         {
-            EditorUtilities.ToogleSelectionBlockQuote(avalonEditor);
+            EditorUtilities.ToggleSelectionBlockQuote(avalonEditor);
         }
 
         public void ExecuteInsertTable(object sender, ExecutedRoutedEventArgs ea)

@@ -50,7 +50,7 @@ namespace talnelor
             return !string.IsNullOrEmpty(Abbreviation) && !Abbreviation.Contains(" ") && !string.IsNullOrEmpty(Replacement);
         }
 
-        public void SaveSate()
+        public void SaveState()
         {
             savedAbbreviation = Abbreviation;
             savedReplacement = Replacement;

@@ -104,14 +104,14 @@ namespace talnelor
         }
 
         /// <summary>
-        /// SaveSate takes a snapshot before editing so that InnerCancelButton_Click can return to
+        /// SaveState takes a snapshot before editing so that InnerCancelButton_Click can return to
         /// it with RestoreState.
         /// </summary>
         private void ModifySelectedItem()
         {
             if (snippetsListBox.SelectedItem != null)
             {
-                ((SnippetDefinition)snippetsListBox.SelectedItem).SaveSate();
+                ((SnippetDefinition)snippetsListBox.SelectedItem).SaveState();
                 ShowDetails();
             }
         }
@@ -324,7 +324,7 @@ namespace talnelor
             innerOkButton.IsEnabled = checkSnippet(abbreviationTextBox);
         }
 
-        private void ShowPSnippetHelpButton_Click(object sender, RoutedEventArgs e)
+        private void ShowSnippetHelpButton_Click(object sender, RoutedEventArgs e)
         {
             MainWindow.ShowHelpFile("Snippets.htm");
         }
