@@ -42,7 +42,7 @@ namespace talnelor
         /// shortcut works only where an InputBinding maps a key to it.
         /// </summary>
         public static RoutedCommand CloseOnceNonSupportedLanguageNotificationCommand = new RoutedCommand();
-        public static RoutedCommand CloseForeeverNonSupportedLanguageNotificationCommand = new RoutedCommand();
+        public static RoutedCommand CloseForeverNonSupportedLanguageNotificationCommand = new RoutedCommand();
         /// <summary>
         /// These commands hold no logic. Executing one raises the routed Executed event, and a
         /// CommandBinding on an element in the route decides what happens. If no binding is found,
@@ -139,7 +139,7 @@ namespace talnelor
         public static RoutedCommand IncreaseFontSizeCommand = new RoutedCommand();
         public static RoutedCommand DecreaseFontSizeCommand = new RoutedCommand();
         public static RoutedCommand DefaultFontSizeCommand = new RoutedCommand();
-        public static RoutedCommand LineLenghtCommand = new RoutedCommand();
+        public static RoutedCommand LineLengthCommand = new RoutedCommand();
         public static RoutedCommand FindCommand = new RoutedCommand();
         public static RoutedCommand ReplaceCommand = new RoutedCommand();
         public static RoutedCommand FindNextCommand = new RoutedCommand();

@@ -104,7 +104,7 @@ namespace talnelor
 
             this.CommandBindings.Add(
                 new CommandBinding(
-                    CloseForeeverNonSupportedLanguageNotificationCommand,
+                    CloseForeverNonSupportedLanguageNotificationCommand,
                     this.ExecuteCloseForeverNonSupportedLanguageNotification));
 
             this.CommandBindings.Add(
@@ -476,7 +476,7 @@ namespace talnelor
                 new CommandBinding(DefaultFontSizeCommand, this.ExecuteDefaultFont));
 
             this.CommandBindings.Add(
-                new CommandBinding(LineLenghtCommand, this.ExecuteLineLength));
+                new CommandBinding(LineLengthCommand, this.ExecuteLineLength));
 
             this.CommandBindings.Add(
                 new CommandBinding(ResetViewDefaults, this.ExecuteResetViewDefaults));
@@ -650,7 +650,7 @@ namespace talnelor
             this.addFileToLibraryMenuItem.Command = AddFileToLibraryCommand;
             this.addParentFolderToLibraryMenuItem.Command = AddParentFolderToLibraryCommand;
 
-            this.whiteListOusideLibraryMenuItem.Command = WhiteListOutsideOfLibraryCommand;
+            this.whiteListOutsideLibraryMenuItem.Command = WhiteListOutsideOfLibraryCommand;
             this.noMoreShowoutsideOfLibraryMenuItem.Command = NoMoreSeeOutsideOfLibraryCommand;
 
             // File Menu
@@ -767,14 +767,14 @@ namespace talnelor
 
             this.toolsShowStatsMenuItem.Command = toggleStatsVisibilityCommand;
             this.viewShowStatsMenuItem.Command = toggleStatsVisibilityCommand;
-            this.toolsShowHidenCharsMenuItem.Command = toggleShowHiddenCharsCommand;
+            this.toolsShowHiddenCharsMenuItem.Command = toggleShowHiddenCharsCommand;
 
             this.addGoalMenuItem.Command = statsGoalsCommand;
 
             this.viewToggleFullScreenMenuItem.Command = ToggleFullScreenCommand;
             this.increaseTextSizeButton.Command = IncreaseFontSizeCommand;
             this.decreaseTextSizeButton.Command = DecreaseFontSizeCommand;
-            this.viewLineLengthMenuItem.Command = LineLenghtCommand;
+            this.viewLineLengthMenuItem.Command = LineLengthCommand;
 
             this.viewToggleLibraryMenuItem.Command = ToggleLibraryCommand;
             this.toggleLibraryButton.Command = ToggleLibraryCommand;
@@ -782,7 +782,7 @@ namespace talnelor
             // Comment Check
             this.highlightAdjectivesMenuItem.Command = HighlightAdjectivesCommand;
             this.highlightAdverbsMenuItem.Command = HighlightAdverbsCommand;
-            this.highlightConjuctionsMenuItem.Command = HighlightConjunctionsCommand;
+            this.highlightConjunctionsMenuItem.Command = HighlightConjunctionsCommand;
             this.highlightNounsMenuItem.Command = HighlightNounsCommand;
             this.highlightVerbsMenuItem.Command = HighlightVerbsCommand;
             this.syntaxControlMenuItem.Command = UseSyntaxControlCommand;
@@ -821,7 +821,7 @@ namespace talnelor
 
             // Non language notifications
             nonSupportedLanguageCloseOnceMenuItem.Command = CloseOnceNonSupportedLanguageNotificationCommand;
-            nonSupportedLanguageCloseForeverMenuItem.Command = CloseForeeverNonSupportedLanguageNotificationCommand;
+            nonSupportedLanguageCloseForeverMenuItem.Command = CloseForeverNonSupportedLanguageNotificationCommand;
 
             // Bind the pdf preview refresh button to the refresh pdf preview command.
             this.webKitPreview.pdfPreviewRefreshButton.Command = RefreshPdfPreviewCommand;

@@ -122,7 +122,7 @@ namespace talnelor
         internal MenuItem highlightAdjectivesMenuItem;
         internal MenuItem highlightAdverbsMenuItem;
         internal MenuItem highlightClichesMenuItem;
-        internal MenuItem highlightConjuctionsMenuItem;
+        internal MenuItem highlightConjunctionsMenuItem;
         internal MenuItem highlightCustomMenuItem;
         internal MenuItem highlightFillersMenuItem;
         internal MenuItem highlightNounsMenuItem;
@@ -130,7 +130,7 @@ namespace talnelor
         internal MenuItem highlightVerbsMenuItem;
         internal Button increaseTextSizeButton;
         internal Grid innerEditorMenuGrid;
-        internal NumericUpDown lineLenghtNumericUpDown;
+        internal NumericUpDown lineLengthNumericUpDown;
         internal MenuItem listMenuItem;
         internal Grid mainGrid;
         internal Menu mainMenu;
@@ -189,7 +189,7 @@ namespace talnelor
         internal Button toggleLibraryButton;
         internal MenuItem toggleTypeWriterMenuItem;
         internal RowDefinition toolbarPaddingGridRow;
-        internal MenuItem toolsShowHidenCharsMenuItem;
+        internal MenuItem toolsShowHiddenCharsMenuItem;
         internal MenuItem toolsShowStatsMenuItem;
         internal MenuItem toolsToggleDarkModeMenuItem;
         internal Flyout topFlyout;
@@ -205,7 +205,7 @@ namespace talnelor
         internal MenuItem viewTogglePreviewMenuItem;
         internal MenuItem viewVisitOnlineSupportMenuItem;
         internal WebKitPreview webKitPreview;
-        internal MenuItem whiteListOusideLibraryMenuItem;
+        internal MenuItem whiteListOutsideLibraryMenuItem;
         internal TextBlock windowTitle;
     }
 }

@@ -721,7 +721,7 @@ namespace talnelor
         /// </summary>
         /// <param name="_fntSize"></param>
         /// <returns></returns>
-        private double linePixelsLenth(double _fntSize)
+        private double linePixelsLength(double _fntSize)
         {
             // Measures a run of LineLengthLimit '0' characters, trailing whitespace included, to
             // get the pixel length of a full line.
@@ -753,7 +753,7 @@ namespace talnelor
             // The left side gives up seven '#' widths of padding to the gutter so headers can hang
             // outside the text column. The right side keeps the full margin, and the margin is
             // never below that seven-glyph indent.
-            var hMargin = Math.Max(headerIndent * 7, (newWidth - linePixelsLenth(fntSize)) / 2);
+            var hMargin = Math.Max(headerIndent * 7, (newWidth - linePixelsLength(fntSize)) / 2);
             // Left padding is the margin minus the header hang. For example, with a margin of 200
             // and a '#' width of 10, the padding is 130 on the left and 200 on the right.
             avalonEditor.Padding = new Thickness(hMargin - headerIndent * 7, 0, hMargin, 0);
@@ -910,7 +910,7 @@ namespace talnelor
                 await Task.Delay(100);
                 if (!hasSubMenuOpen &&
                     !mainMenu.IsKeyboardFocusWithin &&
-                    !lineLenghtNumericUpDown.IsKeyboardFocused &&
+                    !lineLengthNumericUpDown.IsKeyboardFocused &&
                     (e.Key == Key.Return ||
                     e.Key == Key.Delete ||
                     e.Key == Key.Escape ||

@@ -602,7 +602,7 @@ namespace talnelor
             App.UserSettings.PreviewMode = talnelor.PreviewMode.SidePreview;
 
             // This halved width is computed but not used by the sizing below.
-            double editorColummnWidth = editorColumn.ActualWidth / 2;
+            double editorColumnWidth = editorColumn.ActualWidth / 2;
             previewColumn.Width = new GridLength(1, GridUnitType.Star);
 
 
@@ -774,7 +774,7 @@ namespace talnelor
 
         void ExecuteLineLength(Object sender, ExecutedRoutedEventArgs ea)
         {
-            App.UserSettings.LineLengthLimit = (int)this.lineLenghtNumericUpDown.Value;
+            App.UserSettings.LineLengthLimit = (int)this.lineLengthNumericUpDown.Value;
 
         }
         void ExecuteToggleShowHiddenChars(Object sender, ExecutedRoutedEventArgs ea)
